@@ -1,0 +1,9 @@
+using System.Drawing;
+
+/// <summary>
+/// Holds the colour of one LED for PWM brightness control.
+/// </summary>
+public class LEDSettingsPWM
+{
+    public Color rgb;
+}
