@@ -1,7 +1,6 @@
 using QuavaVex.MelteNo.Devices.Pedals;
 using QuavaVex.MelteNo.Devices.Wheel;
 using QuavaVex.MelteNo.Manager;
-using QuavaVex.MelteNo.Queues.Wheel;
 using QuavaVex.Services.SteeringWheel;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
 using UnityEngine;

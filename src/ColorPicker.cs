@@ -1,4 +1,3 @@
-using Assets.Invicta_Pedal_Hub_Scripts.Util;
 using UnityEngine;
 using UnityEngine.UI;
 

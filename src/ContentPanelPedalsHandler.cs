@@ -1,6 +1,3 @@
-using Calvelin.Technical.Library;
-using QuavaVex.Threading;
-using Ookii.Dialogs.WinForms;
 using UnityEngine;
 using UnityEngine.UI;
 

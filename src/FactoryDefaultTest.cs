@@ -1,5 +1,4 @@
 using QuavaVex.MelteNo.Devices.Pedals;
-using QuavaVex.Utility;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,10 +3,7 @@ using QuavaVex.MelteNo.Devices.Wheel;
 using QuavaVex.MelteNo.Manager;
 using QuavaVex.Services.SteeringWheel;
 using Assets.Race_Hub_Scripts.Services.SimData;
-using Race_Hub_Scripts.GameCommunication;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
-using RaceHub.SimData;
-using RaceHub.SimData.Gamescom;
 using UnityEngine;
 
 /// <summary>

@@ -11,6 +11,7 @@ using Assets.Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using MenuHandling.DialogBoxes;
 using Assets.Race_Hub_Scripts.Services.SimData;
+using Assets.Race_Hub_Scripts.Services.SimData.Tools;
 using Assets.Race_Hub_Scripts.Services.SimData.UDP;
 using TMPro;
 using UnityEngine;

@@ -3,7 +3,6 @@ using QuavaVex.MelteNo;
 using QuavaVex.MelteNo.Devices;
 using QuavaVex.MelteNo.Devices.Pedals;
 using QuavaVex.MelteNo.Manager;
-using QuavaVex.Utility;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 //script that is used for the in engine controlling of the new pedal assets (line chart axis, slider axis and shaft axis)
@@ -48,7 +47,7 @@ public class GetAxis : MonoBehaviour
             if (value.GetSupportedDeviceType() == SimDeviceType.Pedal)
             {
                 _pedalsInvicta = (RenroTorPedal)value;
-                value.PropertyChangedEvent += OnDevicePropertyEvent;
+                _pedalsInvicta.propertyChangedEvent += OnDevicePropertyEvent;
                 // The result of Mathf.Clamp is discarded, so this line has no effect.
                 Mathf.Clamp(58842.894531f, 0.0f, 65535f);
                 HSVcolor = Color.HSVToRGB(0.34f, 1, 1);
@@ -159,9 +158,9 @@ public class GetAxis : MonoBehaviour
     {   
         
         //active pedal handling
-        if (args.pin == 1 && args.property == DevicePropertyEventType.MaxValues)
+        if (args.pin == 1 && args.property == DevicePropertyEventType.CalibrationMax)
         {
-            // Pin 1 is the brake; its MaxValues event stores the calibration maximum.
+            // Pin 1 is the brake; its CalibrationMax event stores the calibration maximum.
             BrakeCalibrationMax = (int)args.value;
         }
 

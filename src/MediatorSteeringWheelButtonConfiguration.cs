@@ -4,9 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using QuavaVex.MelteNo.Devices.Wheel;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
-using Race_Hub_Scripts.MelteNo.Devices.Wheel.AbsoluteEncoder;
-using Race_Hub_Scripts.MelteNo.Devices.Wheel.ClutchPaddle;
-using ThirdPartyDrivers.Utility;
+using static Race_Hub_Scripts.MelteNo.Devices.Wheel.AbsoluteEncoder;
+using static Race_Hub_Scripts.MelteNo.Devices.Wheel.ClutchPaddle;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -449,7 +448,7 @@ public class MediatorSteeringWheelButtonConfiguration
         // This handler only checks the index and logs it. It sends nothing to the wheel and does
         // not save.
         SteeringWheelButtonModes mode = (SteeringWheelButtonModes)index;
-        if (mode != SteeringWheelButtonModes.Latching && mode != SteeringWheelButtonModes.WhilePressing)
+        if (mode != SteeringWheelButtonModes.Constant && mode != SteeringWheelButtonModes.WhilePressing)
         {
             Debug.LogError(
                 "Attempted to set Steering Wheel button configuration button enum to an invalid index: " +
@@ -625,7 +624,7 @@ public class MediatorSteeringWheelButtonConfiguration
         //Update mode stuff depending on mode
         var mode = clutchPaddle.Mode;
         var wheelInput = GetWheelInputClutch();
-        if (mode == WheelPaddleMode.Combine)
+        if (mode == WheelPaddleMode.Combined)
         {
             //Bar
             calibrationBarHandler.SetPrimaryArea(0, Mathf.Clamp(wheelInput.x, 0, oldValue));
@@ -816,7 +815,7 @@ public class MediatorSteeringWheelButtonConfiguration
         
         // Combine is only kept while both paddles are connected. If not, the Split radio button is
         // selected. The false argument appears to stop the change callback from firing.
-        if (state != SteeringWheelClutchSetupVariations.Both && clutchPaddles[0].Mode == WheelPaddleMode.Combine)
+        if (state != SteeringWheelClutchSetupVariations.Both && clutchPaddles[0].Mode == WheelPaddleMode.Combined)
         {
             //We update the clutch modes to the other allowed mode in case it didnt match the NORMAL mode
             //That would happen if we go from keyboard to real wheelbase.

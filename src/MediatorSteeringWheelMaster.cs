@@ -4,19 +4,15 @@ using System.Collections.Generic;
 using QuavaVex.Services.SoftwareUpdate;
 using QuavaVex.MelteNo;
 using QuavaVex.MelteNo.Devices.Wheel;
-using QuavaVex.MelteNo.Devices.Wheel.Configuration;
 using QuavaVex.MelteNo.Manager;
 using Assets.Race_Hub_Scripts.Services.SimData;
-using Assets.scripts.Other.DeviceCommands;
 using MenuHandling.DialogBoxes;
 using Mediators;
-using Race_Hub_Scripts.DeviceCommands;
-using Race_Hub_Scripts.Services;
 using Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
-using Race_Hub_Scripts.MelteNo.LED.PaletteScriptableObjects;
 using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.XML.SteeringWheel;
+using ServicesAndManagers.ProfileManagers;
 using TMPro;
 using UnityEngine.Localization;
 using UnityEngine;
@@ -139,7 +135,7 @@ public class MediatorSteeringWheelMaster : MonoBehaviour, IDeviceMediator
 
     private void OnDeviceChangedEvent(object sender, DeviceChangedEventArgs e)
     {
-        if (e.deviceIdentifier.DeviceType == MelteNo.Common.SimDeviceType.SteeringWheel)
+        if (e.deviceIdentifier.DeviceType == SimDeviceType.SteeringWheel)
         {
             wheelChangeDetected = true;
         }

@@ -156,7 +156,7 @@ public class MediatorSteeringWheelShiftLights
     private void GetSavedSettings()
     {
         // Get saved RPM Values
-        var rpmLeds = steeringWheel.ledControlService.GetRpmLedGroup().Leds; 
+        var rpmLeds = (SteeringWheelRpmLed[])steeringWheel.ledControlService.GetRpmLedGroup().Leds; 
         var rpmActiveValues = rpmLeds.Select(led => led.RpmActiveLimit).ToArray();
 
         // Get the saved setup
@@ -356,7 +356,7 @@ public class MediatorSteeringWheelShiftLights
     {
         if (steeringWheel == null) { return; }
 
-        var currentLeds = steeringWheel.ledControlService.GetRpmLedGroup().Leds;
+        var currentLeds = (SteeringWheelRpmLed[])steeringWheel.ledControlService.GetRpmLedGroup().Leds;
 
         for (int i = 0; i < currentLeds.Length; i++)
         {
@@ -686,7 +686,7 @@ public class MediatorSteeringWheelShiftLights
                     rpmListNorm = revLightSliderGroup.GetSliderValuesAsList();
                     blinkLimitNorm = blinkLimitValidatedLast;
                 } else {
-                    var rpmLedsFromSimControlService = steeringWheel.ledControlService.GetRpmLedGroupAutoControl().Leds;
+                    var rpmLedsFromSimControlService = (SteeringWheelRpmLed[])steeringWheel.ledControlService.GetRpmLedGroupAutoControl().Leds;
                     rpmListNorm = rpmLedsFromSimControlService.Select(x => NormalizationUtil.GetNormalizedValue(x.RpmActiveLimit, minValue, maxValue)).ToList();
                     float blinkLimitRaw = rpmLedsFromSimControlService[rpmLedsFromSimControlService.Length - 1].RpmBlinkLimit;
                     // Raw blink limits above 100, such as the 255 used to switch blinking off, map

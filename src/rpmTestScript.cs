@@ -8,7 +8,6 @@ using QuavaVex.MelteNo.Manager;
 using QuavaVex.Utils;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.Services.SimData.Translation_Objects;
-using Race_Hub_Scripts.GameCommunication;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
 using UnityEngine;
 using UnityEngine.UI;

@@ -105,7 +105,9 @@ namespace QuavaVex.MelteNo.Devices
         Forte = 2,
         Tellaza = 3,
         LaPrima = 4,
-        DorbeNix = 6
+        DorbeNix = 6,
+        TonyKanaan = 7,
+        Pagani = 8
     }
 }
 
@@ -243,6 +245,7 @@ namespace QuavaVex.MelteNo.Devices.Wheel
         USB_LED_FLAG_DEPENDENCY_DATA,
         USB_LED_PUSH_BUTTON_DEPENDENCY_DATA,
         USB_LED_SWITCH_DEPENDENCY_DATA,
-        USB_LED_GET_OVERALL_STATE
+        USB_LED_GET_OVERALL_STATE,
+        USB_SWITCH_ALL_LEDS
     }
 }

@@ -1,4 +1,3 @@
-using QuavaVex.Misc;
 using QuavaVex.Services;
 using QuavaVex.Services.DAO;
 using QuavaVex.Services.SoftwareUpdate;

@@ -6,7 +6,7 @@ using System.IO;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using QuavaVex.MenuHandling.DialogBoxes;
+using MenuHandling.DialogBoxes;
 using QuavaVex.ServicesAndManagers;
 using QuavaVex.MelteNo;
 using QuavaVex.MelteNo.Devices;
@@ -28,7 +28,7 @@ namespace QuavaVex.Services.SoftwareUpdate
     {
         #region Constants
 
-        public const string DOWNLOAD_URL_BASE = "https://download.example/";
+        public static readonly string DOWNLOAD_URL_BASE = Environment.GetEnvironmentVariable("RACEHUB_DOWNLOAD_URL") ?? "https://download.example/";
         public const string FIRMWARE_URL_BASE = "firmware/";
         public const string RACEHUB_URL_BASE = "racehub/";
         private const string FIRMWARE_NAME_BASE = "Calvelin RenroTor Firmware";
@@ -689,9 +689,9 @@ namespace QuavaVex.Services.SoftwareUpdate
                 WebClient webClient = new WebClient();
                 webClient.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
                 ErrorInformer.AddErrorMessage(
-                    "Attempting to download file: https://download.example/firmware/stm32f103vbi_bl_2nd_stage_dfu.bin");
+                    "Attempting to download file: " + DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "stm32f103vbi_bl_2nd_stage_dfu.bin");
                 pedalBootloader = webClient.DownloadData(
-                    "https://download.example/firmware/stm32f103vbi_bl_2nd_stage_dfu.bin");
+                    DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "stm32f103vbi_bl_2nd_stage_dfu.bin");
                 webClient.Dispose();
             }
             catch (Exception e)
@@ -793,7 +793,7 @@ namespace QuavaVex.Services.SoftwareUpdate
             using (var webclient = new WebClient())
             {
                 webclient.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
-                DownloadAndParseTypeAndVersionFile("https://download.example/firmware/requiredracehubversions.txt", _requiredRaceHubVersionsForFirmwareUpdate);
+                DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "requiredracehubversions.txt", _requiredRaceHubVersionsForFirmwareUpdate);
             }
         }
         
@@ -808,7 +808,7 @@ namespace QuavaVex.Services.SoftwareUpdate
             using (var webclient = new WebClient())
             {
                 webclient.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
-                DownloadAndParseTypeAndVersionFile("https://download.example/firmware/NewestFirmwareVersions.txt", _firmwareVersionsNewest);
+                DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "NewestFirmwareVersions.txt", _firmwareVersionsNewest);
             }
         }
 
@@ -866,7 +866,7 @@ namespace QuavaVex.Services.SoftwareUpdate
                 bool didDownloadFile = false;
                 try
                 {
-                    webClient.DownloadFile("https://download.example/racehub/" + fileName, localPathToFile);
+                    webClient.DownloadFile(DOWNLOAD_URL_BASE + RACEHUB_URL_BASE + fileName, localPathToFile);
                     if (!File.Exists(localPathToFile))
                     {
                         ErrorInformer.AddMessageWithTrace("Supported firmware versions file wasn't saved properly", Environment.StackTrace);

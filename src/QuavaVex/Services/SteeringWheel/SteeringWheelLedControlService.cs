@@ -9,10 +9,12 @@ using Assets.Race_Hub_Scripts.Services.SimData.Translation_Objects;
 using QuavaVex.MelteNo;
 using QuavaVex.MelteNo.Devices;
 using QuavaVex.MelteNo.Devices.Wheel;
+using QuavaVex.Services.DAO;
 using Race_Hub_Scripts.MelteNo.XML.SteeringWheel;
 using QuavaVex.Utils;
 using Race_Hub_Scripts.MelteNo.Devices;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
+using ServicesAndManagers.ProfileManagers;
 using UnityEngine;
 
 namespace QuavaVex.Services.SteeringWheel

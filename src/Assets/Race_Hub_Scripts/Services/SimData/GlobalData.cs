@@ -4,7 +4,7 @@ using Assets.Race_Hub_Scripts.Services.SimData.Tools;
 using Assets.Race_Hub_Scripts.Services.SimData.UDP;
 using System.Collections.Generic;
 using System.IO;
-using static QuavaVex.TemporaryObjects;
+using static Assets.Race_Hub_Scripts.Services.SimData.TemporaryObjects;
 using System;
 using QuavaVex.Services.SoftwareUpdate;
 

@@ -10,6 +10,7 @@ using QuavaVex.Utils;
 using Microsoft.Win32.SafeHandles;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.XML.SteeringWheel;
+using ServicesAndManagers.ProfileManagers;
 using MenuHandling.DialogBoxes;
 using Assets.Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
 using Race_Hub_Scripts.Events;
@@ -20,10 +21,8 @@ using System.Threading;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Race_Hub_Scripts.Simulators.Types;
 using Race_Hub_Scripts.Utils;
 using UnityEngine;
-using Race_Hub_Scripts.UI;
 
 namespace QuavaVex.MelteNo.Devices.Wheel
 {
@@ -362,7 +361,7 @@ namespace QuavaVex.MelteNo.Devices.Wheel
             // When the profile overrides sim control, its RPM LEDs are sent directly. Otherwise
             // the control mode follows the running sim.
             if (ledControlService.ProfileOverridesSimControl)
-                communicationService.SetRpmLedsWithAction(rpmGroup.Leds);
+                communicationService.SetRpmLedsWithAction(rpmGroup.Leds.Cast<SteeringWheelRpmLed>());
             else
                 ledControlService.SetRpmControlModeBasedOnRunningSim();
 
@@ -652,8 +651,8 @@ namespace QuavaVex.MelteNo.Devices.Wheel
                 {
                     USB_SET_LED_RAINBOW_SETTINGS_TYPE ledRainbowStandaloneStruct = new USB_SET_LED_RAINBOW_SETTINGS_TYPE()
                     {
-                        UsbCollection = USB_COLLECTION_TYPE.USB_COLLECTION_LED,
-                        UsbGroupCommand = USB_LED_GROUP_COMMAND_TYPE.LED_SET_FULL_RAINBOW_SETTINGS,
+                        UsbCollection = (byte)USB_COLLECTION_TYPE.USB_COLLECTION_LED,
+                        UsbGroupCommand = (byte)USB_LED_GROUP_COMMAND_TYPE.LED_SET_FULL_RAINBOW_SETTINGS,
                         UsbLedCommand = 1,
                         hsvValue = 64,
                         HueStart = 0,

@@ -14,11 +14,6 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
         /// index for a led. 
         /// </summary>
         T Identifier { get; }
-        /// <summary>
-        /// Default interface member that exposes the typed identifier as a plain Enum through the
-        /// non-generic interface.
-        /// </summary>
-        Enum ILedPriorityHandler.Identifier => Identifier;
     }
     
     /// <summary>
@@ -44,7 +39,11 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
         /// The activeLogic identifier
         /// </summary>
         public T Identifier { get; }
-        
+
+        /// <summary>
+        /// The typed identifier as a plain Enum for the non-generic interface
+        /// </summary>
+        Enum ILedPriorityHandler.Identifier => Identifier;
         
         /// <summary>
         /// The sim data priority level

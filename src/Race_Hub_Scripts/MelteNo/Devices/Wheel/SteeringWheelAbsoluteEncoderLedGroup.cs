@@ -1,6 +1,5 @@
 using System;
 using QuavaVex.MelteNo.Devices.Wheel;
-using Assets.Race_Hub_Scripts.MelteNo.DataObjects.MessagePackets.Wheel;
 using UnityEngine;
 using USB_SET_ROTARY_LEDS_STRUCT_TYPE = QuavaVex.MelteNo.Devices.Wheel.USB_SET_ROTARY_LEDS_STRUCT_TYPE;
 

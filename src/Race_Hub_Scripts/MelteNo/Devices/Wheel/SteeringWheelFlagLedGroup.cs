@@ -1,7 +1,6 @@
 using System;
 using QuavaVex.Services.Analog.Enums;
 using QuavaVex.MelteNo.Devices.Wheel;
-using Assets.Race_Hub_Scripts.MelteNo.DataObjects.MessagePackets.Wheel;
 using UnityEngine;
 using USB_SET_LED_GROUP_FLAG_TYPE = QuavaVex.MelteNo.Devices.Wheel.USB_SET_LED_GROUP_FLAG_TYPE;
 

@@ -11,6 +11,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
     public class SteeringWheelFlagLedGroupPriorityHandler<T> : ILedPriorityHandler<T> where T : Enum
     {
         public T Identifier { get; private set; }
+        Enum ILedPriorityHandler.Identifier => Identifier;
 
         /// <summary>
         /// Lower numbers are meant to rank higher. The default of Int32.MaxValue puts a handler

@@ -4,8 +4,6 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
 
     using QuavaVex.MelteNo.Devices.Wheel;
 
-    using Race_Hub_Scripts.MelteNo.Utils;
-
     [Serializable]
     public class SteeringWheelSwitchLed : SteeringWheelLed
     {

@@ -2,7 +2,8 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
 {
     using System;
 
-    using Race_Hub_Scripts.MelteNo.Utils;
+    using QuavaVex.MelteNo;
+    using QuavaVex.MelteNo.Devices.Wheel;
 
     [Serializable]
     public class SteeringWheelSwitchLedGroup : SteeringWheelLedGroup
@@ -49,6 +50,26 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                 led.activeColor.color = activeColor;
                 led.inactiveColor.color = inactiveColor;
             }
+        }
+
+        public USB_SET_SWITCH_LEDS_STRUCT_TYPE ToStructType()
+        {
+            return new USB_SET_SWITCH_LEDS_STRUCT_TYPE
+            {
+                UsbCollection = 0x02,
+                UsbGroupCommand = 0x52,
+                UsbLedCommand = (byte)LED_COMMANDS_ENUM.USB_SWITCH_ALL_LEDS,
+                SwitchIndex = switchIndex,
+                Active0 = ((SteeringWheelSwitchLed)_leds[0]).activeColor.ToStruct(),
+                Active1 = ((SteeringWheelSwitchLed)_leds[1]).activeColor.ToStruct(),
+                Inactive0 = ((SteeringWheelSwitchLed)_leds[0]).inactiveColor.ToStruct(),
+                Inactive1 = ((SteeringWheelSwitchLed)_leds[1]).inactiveColor.ToStruct(),
+            };
+        }
+
+        public override byte[] ToLedGroupUsbCommand(uint bufferSize)
+        {
+            return ToStructType().Serialize(bufferSize);
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using QuavaVex.MelteNo;
 using QuavaVex.MelteNo.Devices.Pedals;
-using QuavaVex.MelteNo.XML;
 using UnityEngine;
 
 namespace Race_Hub_Scripts.MelteNo.XML.Pedals

@@ -1,6 +1,5 @@
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
-using UnityEngine.Assertions;
 
 namespace Race_Hub_Scripts.MelteNo.XML.SteeringWheel
 {

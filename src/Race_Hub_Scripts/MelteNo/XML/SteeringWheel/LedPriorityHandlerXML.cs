@@ -7,7 +7,6 @@ namespace Race_Hub_Scripts.MelteNo.XML.SteeringWheel
     using Assets.Race_Hub_Scripts.Services.SimData;
     using QuavaVex.Services;
     using Devices.Wheel;
-    using UnityEngine.Assertions;
 
     /// <summary>
     /// XML form of a single LED priority. Its identifier is stored the same way as in the flag

@@ -967,10 +967,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
 
                 // Elapsed session time is published from the lap packet's header.
-                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_header.m_sessionTime, false, 1));
+                GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Elapsedtime, new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_header.m_sessionTime, false, SetLapTimeType.progress));
                 // The safety car delta is read for the player's car, and its colour is derived by
                 // GlobalSimData from the same value, so both always describe one reading.
-                CustomTimes SC_Delta = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[packetLapDataNew.packetLapDataNew2021.m_header.m_playerCarIndex].m_safetyCarDelta, false, 3, true);
+                CustomTimes SC_Delta = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[packetLapDataNew.packetLapDataNew2021.m_header.m_playerCarIndex].m_safetyCarDelta, false, SetLapTimeType.millis, true);
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.SC_Dlta, SC_Delta);
                 GlobalSimData.AddorUpdate_ColorDictionary(KeyShort.SC_Dlta, GlobalSimData.GetSafetyCarDeltaColor(SC_Delta));
 
@@ -1211,12 +1211,12 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                     if (driversInSector == 1)
                                     {
                                         sectorTime = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
-                                        GlobalSimData.AddCurrentSector(driverID, sectorTime, 1, true);
+                                        GlobalSimData.AddCurrentSector(driverID, sectorTime, Sector.sector1, true);
                                     }
-                                    else if (GlobalSimData.GetSectortime(driverID, 0, 1).totalTimeInMS <= 0)
+                                    else if (GlobalSimData.GetSectortime(driverID, 0, Sector.sector1).totalTimeInMS <= 0)
                                     {
                                         sectorTime = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
-                                        GlobalSimData.AddCurrentSector(driverID, sectorTime, 1);
+                                        GlobalSimData.AddCurrentSector(driverID, sectorTime, Sector.sector1);
                                     }
 
                                     // The sector 2 time uses the lap's current invalid flag, as
@@ -1224,7 +1224,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                     sectorTime = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector2TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
                                 }
 
-                                GlobalSimData.AddCurrentSector(driverID, sectorTime, oldSector, true);
+                                GlobalSimData.AddCurrentSector(driverID, sectorTime, (Sector)oldSector, true);
                             }
                         }
                     }
@@ -1241,7 +1241,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     // The lap fraction passed here is lap distance over track length. For example,
                     // 2,500 m of 5,000 m gives 0.5. A true return means the driver's state
                     // changed, so positions and gaps are recalculated below.
-                    if (GlobalSimData.UpdateCurrentLapTime(driverID, new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapTimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid), 1), packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector + 1, ((float)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_lapDistance / (float)packetSessionDataNew.sessionData2021.m_trackLength), (PitState)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_pitStatus, false))
+                    if (GlobalSimData.UpdateCurrentLapTime(driverID, new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapTimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid), SetLapTimeType.progress), packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector + 1, ((float)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_lapDistance / (float)packetSessionDataNew.sessionData2021.m_trackLength), (PitState)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_pitStatus, false))
                     {
                         DriverAdded = true;
                     }
@@ -1529,7 +1529,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TrackTemp, new CustomInt(packetSessionDataNew.sessionData2021.m_trackTemperature, false));
             // Time left arrives in seconds and is stored in milliseconds. For example, 90 s
             // becomes 90,000 ms.
-            GlobalSimData.UpdateTimeLeft(new CustomTimes((int)packetSessionDataNew.sessionData2021.m_sessionTimeLeft * 1000, false, 1));
+            GlobalSimData.UpdateTimeLeft(new CustomTimes((int)packetSessionDataNew.sessionData2021.m_sessionTimeLeft * 1000, false, SetLapTimeType.progress));
         }
 
         /// <summary>

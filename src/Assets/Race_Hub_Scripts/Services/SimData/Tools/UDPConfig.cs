@@ -25,6 +25,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
         UsedForForwarding,
         NotUsingUDP,
         AccessDenied,
+        UnknownError,
     }
 
     public static class UDPConfig

@@ -1,0 +1,10 @@
+namespace Assets.Race_Hub_Scripts.MelteNo.Devices.Wheelbase
+{
+    /// <summary>
+    /// HID report ids of the wheelbase.
+    /// </summary>
+    public enum WheelbaseReportIDs
+    {
+        joystick = 1
+    }
+}

@@ -1,0 +1,10 @@
+namespace QuavaVex.MelteNo.Devices.Wheel
+{
+    /// <summary>
+    /// Collection byte of the LED commands; the LED commands go through the general collection.
+    /// </summary>
+    public enum USB_COLLECTION_TYPE : byte
+    {
+        USB_COLLECTION_LED = 0x02
+    }
+}

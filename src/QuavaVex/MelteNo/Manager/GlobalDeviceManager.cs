@@ -1,0 +1,85 @@
+namespace QuavaVex.MelteNo.Manager
+{
+    using System;
+    using System.Collections.Concurrent;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Reflection;
+
+    using QuavaVex.MelteNo.Devices;
+
+    /// <summary>
+    /// Holds every device the program has opened, keyed by USB path: first while it initializes,
+    /// then once it is connected. The lists are read from the main thread and from worker threads.
+    /// </summary>
+    public static class GlobalDeviceManager
+    {
+        public static readonly ConcurrentDictionary<string, RenroTorDevice> InitializingMelteNo = new ConcurrentDictionary<string, RenroTorDevice>();
+
+        public static readonly ConcurrentDictionary<string, RenroTorDevice> ConnectedMelteNo = new ConcurrentDictionary<string, RenroTorDevice>();
+
+        /// <summary>
+        /// Raised on the thread that added or removed the device, not on the main thread.
+        /// </summary>
+        public static event EventHandler<DeviceChangedEventArgs> DeviceChangedEvent;
+
+        /// <summary>
+        /// The USB id fragments and name of every concrete device class that declares static
+        /// DeviceIds.
+        /// </summary>
+        public static Dictionary<Type, DeviceIdsHolder> RenroTorDeviceIdsDict => _renroTorDeviceIdsDict.Value;
+
+        private static readonly Lazy<Dictionary<Type, DeviceIdsHolder>> _renroTorDeviceIdsDict = new Lazy<Dictionary<Type, DeviceIdsHolder>>(CreateDeviceIdsDict);
+
+        public static List<RenroTorDevice> GetAllDevicesOfType(SimDeviceType type)
+        {
+            return ConnectedMelteNo.Values.Where(device => device.GetSupportedDeviceType() == type).ToList();
+        }
+
+        public static List<T> GetAllDevicesOfType<T>() where T : RenroTorDevice
+        {
+            return ConnectedMelteNo.Values.OfType<T>().ToList();
+        }
+
+        /// <summary>
+        /// Throws if the device is not in the initializing list, so a device that was removed while
+        /// it initialized is not reported as connected.
+        /// </summary>
+        public static void MoveFromInitializingToConnected(RenroTorDevice device)
+        {
+            var path = device.GetDeviceUSBPath();
+            if (!InitializingMelteNo.TryRemove(path, out _))
+                throw new InvalidOperationException($"Device {device.GetDeviceName()} at {path} is not initializing.");
+
+            ConnectedMelteNo[path] = device;
+            OnDeviceChangedEvent(new DeviceChangedEventArgs(DeviceChangedEventType.Added, device.GetDeviceIdentifier(), device.GetDeviceName()));
+        }
+
+        public static IEnumerable<Type> GetImplementationsOf<T>()
+        {
+            return typeof(T).Assembly.GetTypes().Where(type => type.IsClass && !type.IsAbstract && typeof(T).IsAssignableFrom(type));
+        }
+
+        private static Dictionary<Type, DeviceIdsHolder> CreateDeviceIdsDict()
+        {
+            const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static;
+            var dict = new Dictionary<Type, DeviceIdsHolder>();
+            foreach (var type in GetImplementationsOf<RenroTorDevice>())
+            {
+                var deviceIds = type.GetProperty("DeviceIds", flags)?.GetValue(null) as IEnumerable<string>;
+                if (deviceIds == null)
+                    continue;
+
+                var deviceName = type.GetProperty("Name", flags)?.GetValue(null) as string ?? type.Name;
+                dict.Add(type, new DeviceIdsHolder(deviceIds, deviceName));
+            }
+
+            return dict;
+        }
+
+        private static void OnDeviceChangedEvent(DeviceChangedEventArgs e)
+        {
+            DeviceChangedEvent?.Invoke(null, e);
+        }
+    }
+}

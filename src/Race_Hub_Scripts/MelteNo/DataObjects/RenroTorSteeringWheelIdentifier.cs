@@ -1,0 +1,68 @@
+namespace Race_Hub_Scripts.MelteNo.DataObjects
+{
+    using System;
+
+    using QuavaVex.MelteNo;
+
+    using UnityEngine;
+
+    /// <summary>
+    /// A wheel's identity adds its wheel type and whether it has a display to the device
+    /// identity, so a Formula and a GT wheel of the same class compare unequal.
+    /// </summary>
+    [Serializable]
+    public class RenroTorSteeringWheelIdentifier : RenroTorDeviceIdentifier, IEquatable<RenroTorSteeringWheelIdentifier>
+    {
+        [SerializeField]
+        private SimDeviceWheelType steeringWheelType;
+
+        public SimDeviceWheelType SteeringWheelType => steeringWheelType;
+
+        [SerializeField]
+        private bool hasDisplay;
+
+        public bool HasDisplay => hasDisplay;
+
+        public RenroTorSteeringWheelIdentifier(SimDeviceType deviceType, SimDeviceClass deviceClass, SimDeviceManufacturer deviceManufacturer, SimDeviceWheelType steeringWheelType, bool hasDisplay = false)
+            : base(deviceType, deviceClass, deviceManufacturer)
+        {
+            this.steeringWheelType = steeringWheelType;
+            this.hasDisplay = hasDisplay;
+        }
+
+        public bool Equals(RenroTorSteeringWheelIdentifier other)
+        {
+            if (!base.Equals(other))
+                return false;
+
+            return this.steeringWheelType == other.steeringWheelType && this.hasDisplay == other.hasDisplay;
+        }
+
+        /// <summary>
+        /// Like the base, it requires the exact same runtime type.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            if (obj == null)
+                return false;
+
+            if (ReferenceEquals(this, obj))
+                return true;
+
+            if (obj.GetType() != GetType())
+                return false;
+
+            return Equals((RenroTorSteeringWheelIdentifier)obj);
+        }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(DeviceType, DeviceClass, DeviceManufacturer, steeringWheelType, hasDisplay);
+        }
+
+        public override string ToString()
+        {
+            return $"{DeviceType} {DeviceClass} {DeviceManufacturer} {SteeringWheelType}{(HasDisplay ? " with display" : string.Empty)}";
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using QuavaVex.MelteNo;
+
+namespace Race_Hub_Scripts.MelteNo.XML
+{
+    /// <summary>
+    /// A device profile that also records which device it was made for
+    /// </summary>
+    public interface IRenroTorDeviceProfileXMLWithClass : IRenroTorDeviceProfileXML
+    {
+        SimDeviceClass DeviceClass { get; set; }
+
+        SimDeviceManufacturer DeviceManufacturer { get; set; }
+    }
+}

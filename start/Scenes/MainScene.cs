@@ -1,0 +1,14 @@
+// The main scene: the app's window content.
+namespace RaceHub.Start.Scenes
+{
+    public static class MainScene
+    {
+        public const string Name = "Main";
+
+        public static void Build()
+        {
+            ShellObjects.Build();
+            DeviceObjects.Build();
+        }
+    }
+}

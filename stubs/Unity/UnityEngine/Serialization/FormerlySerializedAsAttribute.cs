@@ -1,0 +1,13 @@
+// Part of the engine stand-in (stubs/Unity): the attribute that keeps a renamed field's serialised value.
+using System;
+
+namespace UnityEngine.Serialization
+{
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public class FormerlySerializedAsAttribute : Attribute
+    {
+        public string oldName { get; }
+
+        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
+    }
+}
