@@ -566,14 +566,20 @@ public class DropDownMenuHandler : MonoBehaviour
 
     public void MenuItemTrash()
     {
-        dropDownMenuItemCurrent.MenuItemTrash();
+        if (dropDownMenuItemCurrent != null)
+        {
+            dropDownMenuItemCurrent.MenuItemTrash();
+        }
     }
 
     // ================= Dropdown operations =========================
 
+    /// <summary>
+    /// -1 when no item is selected.
+    /// </summary>
     public int GetSelectedIndex()
     {
-        return dropDownMenuItemCurrent.buttonIndex;
+        return dropDownMenuItemCurrent != null ? dropDownMenuItemCurrent.buttonIndex : -1;
     }
 
     public int GetDropDownMenuItemMaxIndex()
@@ -647,7 +653,7 @@ public class DropDownMenuHandler : MonoBehaviour
         }
 
         // select next index.
-        if (Input.GetKey(UnityEngine.KeyCode.LeftShift) && Input.GetKeyDown(UnityEngine.KeyCode.DownArrow) && GetSelectedIndex() < maxMenuItems)
+        if (Input.GetKey(UnityEngine.KeyCode.LeftShift) && Input.GetKeyDown(UnityEngine.KeyCode.DownArrow) && GetSelectedIndex() < dropDownMenuItems.Count - 1)
         {
             SelectDropDownMenuItem(GetSelectedIndex() + 1);
         }

@@ -241,10 +241,8 @@ public class InputLockerManager : MonoBehaviour
     }
     public static void SetLoadingBarValueNormalizedAsync(float normalizedValue)
     {
-        // This sets the flag before the value, unlike the message setter, so Update may apply the
-        // previous value if it runs in between.
-        instance.updateLoadingBarValue = true;
         instance.loadingBarValueNew = normalizedValue;
+        instance.updateLoadingBarValue = true;
     }
     //--------------------------------------------------------------------
     

@@ -31,9 +31,8 @@ public class LeftPanelHandler : MonoBehaviour
         Debug.Log("Attempting to activate device with type " + type.ToString());
         foreach (LeftPanelButton b in leftPanelButtons)
         {
-            // A button matches by device type or by panel type, so with the NONE defaults any
-            // button whose field is NONE also matches.
-            if (b.deviceType == type || b.panelType == contentType)
+            // A button matches by device type, or by panel type when one is given.
+            if (b.deviceType == type || (contentType != ContentPanelType.NONE && b.panelType == contentType))
             {
                 b.ButtonActivate();
             }
@@ -48,7 +47,7 @@ public class LeftPanelHandler : MonoBehaviour
     {
         foreach (LeftPanelButton b in leftPanelButtons)
         {
-            if (b.deviceType == type || b.panelType == contentType)
+            if (b.deviceType == type || (contentType != ContentPanelType.NONE && b.panelType == contentType))
             {
                 b.ButtonDeactivate();
             }

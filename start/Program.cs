@@ -1,6 +1,8 @@
 // The start: does the host's part (the registry keys every Windows has, the scenes, the frames and the console).
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Hardware.Hid;
 using Microsoft.Win32;
 using RaceHub.Start.Scenes;
 using SFB;
@@ -24,11 +26,19 @@ namespace RaceHub.Start
             return 0;
         }
 
-        // Every argument of the start is read here. Stand-in devices (`--wheel` and the like) come with later issues.
+        // Every argument of the start is read here: --<device> plugs that simulated device in at start (--wheel).
         public static void ParseArguments(IEnumerable<string> args)
         {
+            // The hardware stand-in takes its console lines (plug, unplug, wheel ...) from the start on.
+            HidStack.RegisterConsole();
             foreach (string arg in args)
-                Console.WriteLine("Ignoring unknown argument: " + arg);
+            {
+                string device = arg.StartsWith("--") ? arg.Substring(2) : "";
+                if (HidStack.DeviceNames.Contains(device) && HidStack.Find(device)?.PluggedIn != true)
+                    HidStack.Plug(device);
+                else
+                    Console.WriteLine("Ignoring unknown argument: " + arg);
+            }
         }
 
         public static void RegisterScenes()

@@ -5,15 +5,21 @@ namespace QuavaVex.MelteNo.Manager
     using System.Collections.Generic;
     using System.Linq;
     using System.Reflection;
+    using System.Threading;
 
     using QuavaVex.MelteNo.Devices;
+    using QuavaVex.Services.USBHandler;
 
     /// <summary>
     /// Holds every device the program has opened, keyed by USB path: first while it initializes,
     /// then once it is connected. The lists are read from the main thread and from worker threads.
+    /// Its first use starts the device discovery, which looks for plugged and unplugged devices
+    /// on a background thread for as long as the program runs.
     /// </summary>
     public static class GlobalDeviceManager
     {
+        private const int DeviceDiscoveryPeriodMs = 250;
+
         public static readonly ConcurrentDictionary<string, RenroTorDevice> InitializingMelteNo = new ConcurrentDictionary<string, RenroTorDevice>();
 
         public static readonly ConcurrentDictionary<string, RenroTorDevice> ConnectedMelteNo = new ConcurrentDictionary<string, RenroTorDevice>();
@@ -30,6 +36,13 @@ namespace QuavaVex.MelteNo.Manager
         public static Dictionary<Type, DeviceIdsHolder> RenroTorDeviceIdsDict => _renroTorDeviceIdsDict.Value;
 
         private static readonly Lazy<Dictionary<Type, DeviceIdsHolder>> _renroTorDeviceIdsDict = new Lazy<Dictionary<Type, DeviceIdsHolder>>(CreateDeviceIdsDict);
+
+        private static readonly IUSBDeviceService _usbDeviceService = new USBDeviceService();
+
+        static GlobalDeviceManager()
+        {
+            new Thread(DiscoverDevices) { IsBackground = true, Name = "Device discovery" }.Start();
+        }
 
         public static List<RenroTorDevice> GetAllDevicesOfType(SimDeviceType type)
         {
@@ -55,6 +68,17 @@ namespace QuavaVex.MelteNo.Manager
             OnDeviceChangedEvent(new DeviceChangedEventArgs(DeviceChangedEventType.Added, device.GetDeviceIdentifier(), device.GetDeviceName()));
         }
 
+        /// <summary>
+        /// Drops a removed device; Removed is raised only for a device that was reported connected.
+        /// </summary>
+        internal static void RemoveDevice(RenroTorDevice device)
+        {
+            var path = device.GetDeviceUSBPath();
+            InitializingMelteNo.TryRemove(path, out _);
+            if (ConnectedMelteNo.TryRemove(path, out _))
+                OnDeviceChangedEvent(new DeviceChangedEventArgs(DeviceChangedEventType.Removed, device.GetDeviceIdentifier(), device.GetDeviceName()));
+        }
+
         public static IEnumerable<Type> GetImplementationsOf<T>()
         {
             return typeof(T).Assembly.GetTypes().Where(type => type.IsClass && !type.IsAbstract && typeof(T).IsAssignableFrom(type));
@@ -75,6 +99,23 @@ namespace QuavaVex.MelteNo.Manager
             }
 
             return dict;
+        }
+
+        private static void DiscoverDevices()
+        {
+            while (true)
+            {
+                try
+                {
+                    _usbDeviceService.CheckUSBDeviceChangesAndUpdateDevices();
+                }
+                catch (Exception e)
+                {
+                    ErrorInformer.AddException(e);
+                }
+
+                Thread.Sleep(DeviceDiscoveryPeriodMs);
+            }
         }
 
         private static void OnDeviceChangedEvent(DeviceChangedEventArgs e)

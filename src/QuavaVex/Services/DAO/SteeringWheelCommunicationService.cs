@@ -446,7 +446,7 @@ namespace QuavaVex.Services.DAO
             var result = DAO.SendDataWithReturn(buffer);
             if (result == null || result[0] != (byte) USB_COMMUNICATION_RESULT.USB_COMMUNICATION_SUCCESS)
             {
-                ErrorInformer.AddMessageWithTrace("SteeringWheelCommunicationService - error while setting Rpm Led", Environment.StackTrace);
+                ErrorInformer.AddMessageWithTrace("SteeringWheelCommunicationService - error while setting Led Priorities", Environment.StackTrace);
             }
         }
         

@@ -335,8 +335,7 @@ namespace QuavaVex.MelteNo.Devices.Wheel
             clutchPaddles[0].SetMode(profileXML.clutchModeLeft);
             clutchPaddles[0].SetBitePoint(profileXML.clutchBitepointLeft);
             clutchPaddles[1].SetMode(profileXML.clutchModeRight);
-            // The right paddle takes clutchBitepointLeft.
-            clutchPaddles[1].SetBitePoint(profileXML.clutchBitepointLeft);
+            clutchPaddles[1].SetBitePoint(profileXML.clutchBitepointRight);
             for (int i = 0; i < clutchPaddles.Length; i++)
             {
                 var paddleState = clutchPaddles[i];
@@ -518,8 +517,7 @@ namespace QuavaVex.MelteNo.Devices.Wheel
             if (hidData.id == 0)
             {
                 var data = safeFileHandleDAO.ReadDataWithLoopAndRetries(SteeringWheelReportId.GamepadCol2, this.GamepadCollectionHandles[GamepadCollectionNumbers[1]]);
-                // This checks the report id against GamepadCol1, not GamepadCol2.
-                if (data[0] != (byte)SteeringWheelReportId.GamepadCol1) //there was a read error and am empty package was sent
+                if (data[0] != (byte)SteeringWheelReportId.GamepadCol2) //there was a read error and am empty package was sent
                     return;
 
                 gamepadHid = StructUtil.Deserialize<SteeringWheelGamepadHid2>(data, 1);
@@ -561,8 +559,7 @@ namespace QuavaVex.MelteNo.Devices.Wheel
             if (hidData.id == 0)
             {
                 var data = safeFileHandleDAO.ReadDataWithLoopAndRetries(SteeringWheelReportId.GamepadCol3, this.GamepadCollectionHandles[GamepadCollectionNumbers[2]]);
-                // This checks the report id against GamepadCol1, not GamepadCol3.
-                if (data[0] != (byte)SteeringWheelReportId.GamepadCol1) //there was a read error and am empty package was sent
+                if (data[0] != (byte)SteeringWheelReportId.GamepadCol3) //there was a read error and am empty package was sent
                     return;
 
                 gamepadHid = StructUtil.Deserialize<SteeringWheelGamepadHid3>(data, 1);
@@ -618,7 +615,7 @@ namespace QuavaVex.MelteNo.Devices.Wheel
                     safeFileHandleDAO.Dispose();
                     ledControlService.StopWorkerThread();
 
-                    if (_periodicSleepCheckerThread != null)
+                    if (_periodicSleepCheckerThread.IsAlive)
                     {
                         // Wait for the thread to exit or kill it if it fails.
                         if (!_periodicSleepCheckerThread.Join(500))

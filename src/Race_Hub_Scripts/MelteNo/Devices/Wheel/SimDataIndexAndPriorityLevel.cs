@@ -43,7 +43,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
         /// Lower numbers mean higher priority. The buffer evicts the entry with the largest number
         /// first.
         /// </summary>
-        public int priorityLevel = 0;
+        public int priorityLevel = int.MaxValue;
 
         #endregion
 

@@ -49,8 +49,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
         public SteeringWheelFlagLedGroupPriorityHandler(T identifier, FlagLedGroupPriorityHandlerXML handlerXML)
         {
             Identifier = identifier;
-            // This assigns the field to itself, so a handler loaded from XML keeps a level of 0.
-            PriorityLevel = priorityLevel;
+            PriorityLevel = handlerXML.priorityLevel;
             this.activeValue = handlerXML.activeValue;
             // The ledControlBits array is shared by reference with handlerXML, so editing one
             // changes the other.

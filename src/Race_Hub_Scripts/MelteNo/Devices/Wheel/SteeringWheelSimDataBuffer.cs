@@ -339,7 +339,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                 _simDataObjectsData[simDataObject].priorityLevel = priorityLevel;
             }
             
-            return true;
+            return newIndex.HasValue;
         }
         
         /// <summary>
@@ -370,7 +370,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                 _simDataObjectsFlag[simDataObject].priorityLevel = priorityLevel;
             }
             
-            return true;
+            return newIndex.HasValue;
         }
         
         /// <summary>
@@ -561,12 +561,12 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
         /// </summary>
         public void ClearBuffer()
         {
-            // Does not set dirty. The next BuildSimDataBuffer writes back every slot whose entry
-            // value is not 0.
+            // The next BuildSimDataBuffer writes back every slot whose entry value is not 0.
             for (int i = 0; i < _simDataBuffer.Length; i++)
             {
                 _simDataBuffer[i] = 0;
             }
+            dirty = true;
         }
     }
 }

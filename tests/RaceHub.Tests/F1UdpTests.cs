@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Assets.Race_Hub_Scripts.Services.SimData;
+using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
+using Xunit;
+using static F12021UDPFormat;
+
+// The F1 game classes turn the game's UDP datagrams into GlobalSimData. Each datagram goes in where
+// the class's receive loop hands it over (DoStuff); the loop itself only runs while SimConnect sees
+// the game's process.
+public class F1UdpTests : IDisposable
+{
+    public void Dispose()
+    {
+        GlobalSimData.Clear();
+    }
+
+    // A datagram laid out as the struct, zeros except the header and the given fields
+    // ("m_carTelemetryData[0].m_gear", value, ...).
+    static byte[] Packet(Type packet, PacketType id, ushort format, params object[] fields)
+    {
+        var bytes = new byte[Marshal.SizeOf(packet)];
+        Set(bytes, packet, "m_header.m_packetFormat", format);
+        Set(bytes, packet, "m_header.m_packetId", (byte)id);
+        Set(bytes, packet, "m_header.m_sessionUID", 7UL);
+        Set(bytes, packet, "m_header.m_sessionTime", 12.5f);
+        Set(bytes, packet, "m_header.m_frameIdentifier", 100U);
+        for (int i = 0; i < fields.Length; i += 2)
+        {
+            Set(bytes, packet, (string)fields[i], fields[i + 1]);
+        }
+        return bytes;
+    }
+
+    static void Set(byte[] bytes, Type type, string path, object value)
+    {
+        int offset = 0;
+        foreach (string part in path.Split('.'))
+        {
+            int bracket = part.IndexOf('[');
+            string name = bracket < 0 ? part : part.Substring(0, bracket);
+            offset += (int)Marshal.OffsetOf(type, name);
+            type = type.GetField(name).FieldType;
+            if (bracket >= 0)
+            {
+                type = type.GetElementType();
+                offset += int.Parse(part.Substring(bracket + 1, part.Length - bracket - 2)) * Marshal.SizeOf(type);
+            }
+        }
+        byte[] raw = value switch
+        {
+            byte b => new[] { b },
+            sbyte s => new[] { (byte)s },
+            ushort u => BitConverter.GetBytes(u),
+            uint u => BitConverter.GetBytes(u),
+            ulong u => BitConverter.GetBytes(u),
+            float f => BitConverter.GetBytes(f),
+            _ => throw new ArgumentException(value.GetType().Name)
+        };
+        Array.Copy(raw, 0, bytes, offset, raw.Length);
+    }
+
+    public static IEnumerable<object[]> Games()
+    {
+        yield return new object[] { typeof(F1_2021), (ushort)2021, typeof(SessionData), typeof(PacketLapData) };
+        yield return new object[] { typeof(F1_2022), (ushort)2022, typeof(F12022UDPFormat.SessionData), typeof(F12022UDPFormat.PacketLapData) };
+    }
+
+    // The game class, fed one datagram at a time, after the datagrams of one frame of a race: the
+    // player's car at 9000 of 12000 rpm in third gear, DRS open, a yellow flag, rev lights at 40 %.
+    static Action<byte[]> Race(Type game, ushort format, Type session, Type lap)
+    {
+        object decoder = Activator.CreateInstance(game, new List<string>());
+        MethodInfo receive = game.GetMethod("DoStuff", BindingFlags.Instance | BindingFlags.NonPublic);
+        Action<byte[]> send = datagram => receive.Invoke(decoder, new object[] { datagram });
+        send(Packet(session, PacketType.Session, format, "m_sessionType", (byte)SessionType.Race, "m_trackLength", (ushort)5301, "m_totalLaps", (byte)5));
+        send(Packet(typeof(PacketParticipantData), PacketType.Participants, format, "m_numActiveCars", (byte)1, "m_participants[0].m_teamId", (byte)1));
+        send(Packet(typeof(PacketMotionData), PacketType.Motion, format));
+        send(Packet(lap, PacketType.Lap_Data, format, "m_lapData[0].m_currentLapNum", (byte)1, "m_lapData[0].m_resultStatus", (byte)ResultStatus.Active,
+            "m_lapData[0].m_lapDistance", 100f));
+        send(Telemetry(format, 40));
+        send(Packet(typeof(PacketCarStatusData), PacketType.Car_Status, format, "m_carStatusData[0].m_maxRPM", (ushort)12000,
+            "m_carStatusData[0].m_maxGears", (byte)9, "m_carStatusData[0].m_vehicleFiaFlags", (sbyte)3, "m_carStatusData[0].m_fuelCapacity", 110f));
+        return send;
+    }
+
+    static byte[] Telemetry(ushort format, byte revLightsPercent)
+    {
+        return Packet(typeof(PacketCarTelemetryData), PacketType.Car_Telemetry, format, "m_carTelemetryData[0].m_speed", (ushort)250,
+            "m_carTelemetryData[0].m_gear", (sbyte)3, "m_carTelemetryData[0].m_engineRPM", (ushort)9000, "m_carTelemetryData[0].m_drs", (byte)1,
+            "m_carTelemetryData[0].m_revLightsPercent", revLightsPercent);
+    }
+
+    static double RevPercent() => ((CustomDouble)GlobalSimData.GetValue_DataDictionary(KeyShort.OrigRevPercent)).val;
+
+    [Theory]
+    [MemberData(nameof(Games))]
+    public void AFrameOfTheGamePublishesTheRevBarGearDrsAndFlags(Type game, ushort format, Type session, Type lap)
+    {
+        Race(game, format, session, lap);
+
+        Assert.Equal(0.75, ((CustomDouble)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM_Bar)).val, 3);
+        Assert.Equal("3", GlobalSimData.GetValue_DataDictionary(KeyShort.Gear));
+        Assert.Equal(true, GlobalSimData.GetValue_DataDictionary(KeyShort.DRS));
+        Assert.True(GlobalSimData.GetValue_FlagDictionary(FIA_Flags.YellowFlag));
+        Assert.False(GlobalSimData.GetValue_FlagDictionary(FIA_Flags.GreenFlag));
+        Assert.Equal(8, GlobalSimData.GetMaxGear());
+    }
+
+    [Theory]
+    [MemberData(nameof(Games))]
+    public void TheGamesRevLightsBecomeTheShiftLightBarAndOverTheShiftPointTheOspEvent(Type game, ushort format, Type session, Type lap)
+    {
+        Action<byte[]> send = Race(game, format, session, lap);
+        // 40 % is above the sixth of the team's 16 steps.
+        Assert.Equal(6 * 0.0667, RevPercent(), 4);
+        Assert.False(GlobalSimData.GetValue_LedDictionary(LED_EventNew.OSP));
+
+        send(Telemetry(format, 95));
+        Assert.True(GlobalSimData.GetValue_LedDictionary(LED_EventNew.OSP));
+        Assert.Equal(1.0, RevPercent());
+
+        // A gear change drops the rev lights to 0 for a moment: the OSP event waits for five readings.
+        for (int i = 0; i < 4; i++)
+        {
+            send(Telemetry(format, 0));
+        }
+        Assert.True(GlobalSimData.GetValue_LedDictionary(LED_EventNew.OSP));
+        send(Telemetry(format, 0));
+        Assert.False(GlobalSimData.GetValue_LedDictionary(LED_EventNew.OSP));
+        Assert.Equal(0.0, RevPercent());
+    }
+}

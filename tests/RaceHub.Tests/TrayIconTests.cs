@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Xunit;
+
+// The tray icon through NotifyIconWrapper and System.Windows.NotifyIcon over Windows Forms (needs a display: the
+// tests run under xvfb-run). The shipped icon is a blank placeholder.
+public class TrayIconTests
+{
+    static object Field(Type type, object target, string name)
+        => type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).GetValue(target);
+
+    [Fact]
+    public void TheTrayIconShowsTheShippedIconAndTooltipAndRunsEachClickActionOnce()
+    {
+        NotifyIconWrapper.SetNotifyIconIcon(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TrayIcon.ico"));
+        int clicks = 0;
+        Action onClick = () => clicks++;
+        NotifyIconWrapper.AddNotifyClickEventAction(onClick);
+        NotifyIconWrapper.AddNotifyClickEventAction(onClick);
+        NotifyIconWrapper.SetNotifyIconTooltip("Race Hub");
+        NotifyIconWrapper.SetNotifyIconVisible(true);
+
+        var icon = (System.Windows.NotifyIcon)Field(typeof(NotifyIconWrapper), null, "notifyIcon");
+        Assert.Equal(1, icon.Icon.Width);
+        Assert.Equal("Race Hub", icon.Text);
+        Assert.True(icon.Visible);
+
+        // What a click on the tray icon raises.
+        object forms = Field(typeof(System.Windows.NotifyIcon), icon, "notifyIcon");
+        forms.GetType().GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(forms, new object[] { EventArgs.Empty });
+        Assert.Equal(1, clicks);
+
+        NotifyIconWrapper.SetNotifyIconVisible(false);
+        Assert.False(icon.Visible);
+        NotifyIconWrapper.DisposeNotifyIcon();
+    }
+}
