@@ -94,7 +94,7 @@ public static class AnalogUtilPIC
     /// </summary>
     public static bool IsReplyTo(byte[] reply, byte[] request)
     {
-        return reply.Length > 3 && reply[0] == request[0] && reply[1] == request[1] && reply[2] == request[2] && reply[3] == request[3];
+        return reply[0] == request[0] && reply[1] == request[1] && reply[2] == request[2] && reply[3] == request[3];
     }
 
     public static ushort ReadUShort(byte[] buffer, int index)
@@ -102,7 +102,7 @@ public static class AnalogUtilPIC
         return (ushort)((buffer[index] << 8) | buffer[index + 1]);
     }
 
-    public static void WriteUShort(byte[] buffer, int index, ushort value)
+    private static void WriteUShort(byte[] buffer, int index, ushort value)
     {
         buffer[index] = (byte)(value >> 8);
         buffer[index + 1] = (byte)(value & 0xFF);

@@ -8,20 +8,16 @@ using UnityEngine;
 public class ColorStyleUtil
 {
     private static ColorStyleUtil _instance;
-    private static readonly object _lock = new object();
 
     public static ColorStyleUtil instance
     {
         get
         {
-            lock (_lock)
+            if (_instance == null)
             {
-                if (_instance == null)
-                {
-                    _instance = new ColorStyleUtil();
-                }
-                return _instance;
+                _instance = new ColorStyleUtil();
             }
+            return _instance;
         }
     }
 

@@ -6,8 +6,6 @@ using UnityEngine;
 /// </summary>
 public static class ErrorInformer
 {
-    private static readonly object _lock = new object();
-
     public static void AddErrorMessage(string message)
     {
         Write(message);
@@ -32,9 +30,6 @@ public static class ErrorInformer
 
     private static void Write(string text)
     {
-        lock (_lock)
-        {
-            Debug.Log(text);
-        }
+        Debug.Log(text);
     }
 }

@@ -895,7 +895,7 @@ public static class F12021UDPFormat
     /// <summary>
     /// A name the game sends as UTF-8, ended by a zero byte.
     /// </summary>
-    public static string ToName(byte[] name)
+    private static string ToName(byte[] name)
     {
         int length = Array.IndexOf(name, (byte)0);
         return Encoding.UTF8.GetString(name, 0, length < 0 ? name.Length : length);

@@ -8,8 +8,8 @@
 /// </summary>
 public static class GeneralFunctionsUtilPIC
 {
-    public const int PacketSize = 64;
-    public const byte ReportId = 2;
+    private const int PacketSize = 64;
+    private const byte ReportId = 2;
 
     private const byte SetFactoryDefaultsCommand = 1;
     private const byte SaveAllSettingsCommand = 3;

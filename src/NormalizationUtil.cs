@@ -38,7 +38,7 @@ public static class NormalizationUtil
         return GetNormalizedValue(rawValue, min, max);
     }
 
-    public static void GetRange(PresetNormalizationRange range, out float min, out float max)
+    private static void GetRange(PresetNormalizationRange range, out float min, out float max)
     {
         switch (range)
         {

@@ -9,24 +9,9 @@ public class RadioButtonHandler : MonoBehaviour
 {
     public Button button;
     [SerializeField] private GameObject radioButtonOnGraphics;
-    [SerializeField] private RadioButtonState state = RadioButtonState.OFF;
-
-    public RadioButtonState State
-    {
-        get
-        {
-            return state;
-        }
-    }
-
-    public void SetRadioButtonState(RadioButtonState newState)
-    {
-        state = newState;
-        radioButtonOnGraphics.SetActive(state == RadioButtonState.ON);
-    }
 
     public void SetRadioButtonStateWithBool(bool on)
     {
-        SetRadioButtonState(on ? RadioButtonState.ON : RadioButtonState.OFF);
+        radioButtonOnGraphics.SetActive(on);
     }
 }

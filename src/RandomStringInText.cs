@@ -10,13 +10,11 @@ public class RandomStringInText : MonoBehaviour
     public TextMeshProUGUI text;
     [SerializeField] private LocalizedString[] randomStrings;
 
-    private static readonly System.Random random = new System.Random();
-
     private void OnEnable()
     {
-        if (randomStrings != null && randomStrings.Length > 0)
+        if (randomStrings.Length > 0)
         {
-            text.text = randomStrings[random.Next(randomStrings.Length)].GetLocalizedString();
+            text.text = randomStrings[Random.Range(0, randomStrings.Length)].GetLocalizedString();
         }
     }
 }

@@ -51,7 +51,7 @@ public class SelectorButtonHandler : MonoBehaviour
         button.onClick.AddListener(OnClick);
     }
 
-    public void OnClick()
+    private void OnClick()
     {
         ActionUtil.RunActionListWithT(selectorClickActions, this);
     }

@@ -9,7 +9,7 @@ public class SliderGroupRuleset
 {
     private readonly ShiftLightDropdownSettings setting;
 
-    public SliderGroupRuleset(ShiftLightDropdownSettings setting)
+    private SliderGroupRuleset(ShiftLightDropdownSettings setting)
     {
         this.setting = setting;
     }

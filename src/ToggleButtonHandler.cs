@@ -22,7 +22,7 @@ public class ToggleButtonHandler : MonoBehaviour
         UpdateGraphics();
     }
 
-    public void OnToggleButtonClick()
+    private void OnToggleButtonClick()
     {
         SetButtonState(!state);
     }

@@ -1,6 +1,5 @@
 // The start: does the host's part (the registry keys every Windows has, the scenes, the frames and the console).
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Hardware.Hid;
 using Microsoft.Win32;
@@ -27,7 +26,7 @@ namespace RaceHub.Start
         }
 
         // Every argument of the start is read here: --<device> plugs that simulated device in at start (--wheel).
-        public static void ParseArguments(IEnumerable<string> args)
+        static void ParseArguments(string[] args)
         {
             // The hardware stand-in takes its console lines (plug, unplug, wheel ...) from the start on.
             HidStack.RegisterConsole();
@@ -60,10 +59,7 @@ namespace RaceHub.Start
             {
                 try
                 {
-                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey(path))
-                    {
-                        if (key != null) continue;
-                    }
+                    // Opens the key where it exists already.
                     Registry.LocalMachine.CreateSubKey(path)?.Dispose();
                 }
                 catch (Exception)

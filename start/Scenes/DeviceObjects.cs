@@ -1,9 +1,9 @@
 // The main scene's device holders: the objects the device layer needs awake before a device is found.
-using System.Reflection;
 using QuavaVex.MelteNo;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.XML.SteeringWheel;
 using Race_Hub_Scripts.Utils;
+using RaceHub.Start.Scenes.Shell;
 using ServicesAndManagers.ProfileManagers;
 using UnityEngine;
 
@@ -19,7 +19,7 @@ namespace RaceHub.Start.Scenes
             // A wheel's initialization applies its model's default profile.
             var profileManager = new GameObject("SteeringWheelProfileManager").AddComponent<SteeringWheelProfileManager>();
             var forteFormula = new RenroTorSteeringWheelIdentifier(SimDeviceType.SteeringWheel, SimDeviceClass.Forte, SimDeviceManufacturer.Calvelin, SimDeviceWheelType.Formula);
-            typeof(SteeringWheelProfileManager).GetField("_defaultProfiles", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(profileManager, new[]
+            profileManager.Set("_defaultProfiles", new[]
             {
                 SteeringWheelDefaultProfileXmlContainer.Create(forteFormula, SteeringWheelProfileManager.DefaultProfileGuid),
             });

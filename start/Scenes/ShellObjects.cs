@@ -1,5 +1,5 @@
 // The main scene's shell: left panel, content panels, dialogs, drop-downs, colours, overlay, focus and 3D camera.
-// The parts are built in start/Scenes/Shell/; other builders reach the panels' pages through Panels.
+// The parts are built in start/Scenes/Shell/.
 using System.Collections.Generic;
 using RaceHub.Start.Scenes.Shell;
 using UnityEngine;
@@ -10,14 +10,8 @@ namespace RaceHub.Start.Scenes
 {
     public static class ShellObjects
     {
-        // The content panels of the scene last built, by type: root, sub-menu tabs and pages.
-        public static readonly Dictionary<ContentPanelType, ContentPanel> Panels = new Dictionary<ContentPanelType, ContentPanel>();
-
-        public static ContentPanelHandler ContentPanelHandler { get; private set; }
-
         public static void Build()
         {
-            Panels.Clear();
             DropDownMenu.CreateItemPrefab();
 
             var canvasObject = new GameObject("Canvas");
@@ -36,18 +30,20 @@ namespace RaceHub.Start.Scenes
             home.AddComponent<VideoPlayerUtil>().Set("videoPlayer", video).Set("videoObject", screen);
 
             LeftPanelHandler leftPanel = LeftPanel.Build(root);
-            ContentPanelHandler = ContentPanels.Build(root, Panels);
+            // The content panels by type: root, sub-menu tabs and pages.
+            var panels = new Dictionary<ContentPanelType, ContentPanel>();
+            ContentPanelHandler contentPanelHandler = ContentPanels.Build(root, panels);
             Overlay.ToolTip(root);
             GameObject dialogs = Dialogs.Build(root).gameObject;
-            LeftPanel.Wire(leftPanel, ContentPanelHandler, dialogs);
+            LeftPanel.Wire(leftPanel, contentPanelHandler, dialogs);
 
             Text version = Ui.Text(leftPanel.transform, "Version", "", ColorStyleNames.TEXTSUBTLE);
             var swVersion = version.gameObject.AddComponent<GetSWVersion>();
             swVersion.versionLabel = version;
             swVersion.versionType = SWVersionType.RELEASE;
 
-            BuildDebugPage(Panels[ContentPanelType.DEBUG].Pages["Debug"]);
-            DropDownMenu.Build(Panels[ContentPanelType.DEVPLAYGROUND].Pages["Tests"].transform, "DropDownDemo", "Drop-down demo", 10)
+            BuildDebugPage(panels[ContentPanelType.DEBUG].Pages["Debug"]);
+            DropDownMenu.Build(panels[ContentPanelType.DEVPLAYGROUND].Pages["Tests"].transform, "DropDownDemo", "Drop-down demo", 10)
                 .testDropDown = true;
 
             Overlay.InputLocker(root);

@@ -11,11 +11,6 @@ namespace AwesomeCharts
     {
         public List<LineEntry> Entries = new List<LineEntry>();
 
-        public void AddEntry(LineEntry entry)
-        {
-            Entries.Add(entry);
-        }
-
         public LineEntry GetEntryAt(int index)
         {
             return Entries[index];

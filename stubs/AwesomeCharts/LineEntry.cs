@@ -8,15 +8,5 @@ namespace AwesomeCharts
     {
         public float Position;
         public float Value;
-
-        public LineEntry()
-        {
-        }
-
-        public LineEntry(float position, float value)
-        {
-            Position = position;
-            Value = value;
-        }
     }
 }

@@ -42,7 +42,7 @@ public class DropDownTests
     }
 
     [Fact]
-    public void ItemsAreSelectedAddedRenamedMarkedAndTrashedFromTheMenuAndTheKeys()
+    public void ItemsAreSelectedAddedRenamedMarkedAndTrashedFromTheMenuAndTheKeysWhichNeedASelectionAndStopAtTheLastItem()
     {
         DropDownMenuHandler menu = OpenDemo();
         Assert.Equal("Uneditable 1", Header());
@@ -73,6 +73,27 @@ public class DropDownTests
         Host.RunFrame();
         Assert.Equal(new[] { "Uneditable 1", "Uneditable 2", "Uneditable 3", "Uneditable 4", "Editable 2", "Editable 3", "Editable 4", "Rain" }, Names());
         Assert.Equal(Enumerable.Range(0, 8), Items().Select(i => i.buttonIndex));
+
+        // Without a selection the keys do nothing; Shift+Down stops at the last item, whatever maxMenuItems says.
+        menu.maxMenuItems = 0;
+        menu.SelectDropDownMenuItem(-1);
+        Host.Execute("key F2");
+        Host.Execute("key LeftShift+Delete");
+        Host.Execute("key LeftShift+UpArrow");
+        Host.RunFrame();
+        Assert.Null(Host.FindPath("Canvas/Dialogs/EnterText(Clone)"));
+        Assert.Equal(8, Items().Count);
+        Assert.Equal(-1, menu.GetSelectedIndex());
+
+        Host.Execute("key LeftShift+DownArrow");
+        Host.RunFrame();
+        Assert.Equal(0, menu.GetSelectedIndex());
+        menu.SelectDropDownMenuItem(6);
+        Host.Execute("key LeftShift+DownArrow");
+        Host.RunFrame();
+        Host.Execute("key LeftShift+DownArrow");
+        Host.RunFrame();
+        Assert.Equal(7, menu.GetSelectedIndex());
     }
 
     [Fact]
@@ -92,31 +113,5 @@ public class DropDownTests
         Host.RunFrame();
         Assert.Null(Host.FindPath("Canvas/Dialogs/EnterText(Clone)"));
         Assert.Equal("Too many items", Host.FindPath("Canvas/Dialogs/Confirmation(Clone)/Box/Title").GetComponent<UnityEngine.UI.Text>().text);
-    }
-
-    [Fact]
-    public void TheShortcutKeysNeedASelectionAndShiftDownStopsAtTheLastItem()
-    {
-        DropDownMenuHandler menu = OpenDemo();
-        menu.maxMenuItems = 0;
-        menu.SelectDropDownMenuItem(-1);
-
-        Host.Execute("key F2");
-        Host.Execute("key LeftShift+Delete");
-        Host.Execute("key LeftShift+UpArrow");
-        Host.RunFrame();
-        Assert.Null(Host.FindPath("Canvas/Dialogs/EnterText(Clone)"));
-        Assert.Equal(8, Items().Count);
-        Assert.Equal(-1, menu.GetSelectedIndex());
-
-        Host.Execute("key LeftShift+DownArrow");
-        Host.RunFrame();
-        Assert.Equal(0, menu.GetSelectedIndex());
-        menu.SelectDropDownMenuItem(6);
-        Host.Execute("key LeftShift+DownArrow");
-        Host.RunFrame();
-        Host.Execute("key LeftShift+DownArrow");
-        Host.RunFrame();
-        Assert.Equal(7, menu.GetSelectedIndex());
     }
 }

@@ -1,19 +1,28 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
+using System.Diagnostics;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData;
-using Assets.Race_Hub_Scripts.Services.SimData.GameClasses;
+using RaceHub.Start;
 using Xunit;
 using static F12021UDPFormat;
 
-// The F1 game classes turn the game's UDP datagrams into GlobalSimData. Each datagram goes in where
-// the class's receive loop hands it over (DoStuff); the loop itself only runs while SimConnect sees
-// the game's process.
+// The F1 game classes turn the game's UDP datagrams into GlobalSimData. The datagrams go the program's
+// way: SimConnect takes this test's process for the game's (as if it were in the game's process
+// names), opens the game's UDP port and runs the game class, which decodes what arrives there.
 public class F1UdpTests : IDisposable
 {
+    static readonly string ThisProcess = Process.GetCurrentProcess().ProcessName.ToLower();
+
+    readonly UdpClient client = new UdpClient();
+
     public void Dispose()
     {
+        client.Close();
+        SimConnect.Stop();
+        GlobalData.simProcessNames.Remove(ThisProcess);
         GlobalSimData.Clear();
     }
 
@@ -64,18 +73,41 @@ public class F1UdpTests : IDisposable
 
     public static IEnumerable<object[]> Games()
     {
-        yield return new object[] { typeof(F1_2021), (ushort)2021, typeof(SessionData), typeof(PacketLapData) };
-        yield return new object[] { typeof(F1_2022), (ushort)2022, typeof(F12022UDPFormat.SessionData), typeof(F12022UDPFormat.PacketLapData) };
+        yield return new object[] { Sim_ID.F1_2021, (ushort)2021, typeof(SessionData), typeof(PacketLapData) };
+        yield return new object[] { Sim_ID.F1_2022, (ushort)2022, typeof(F12022UDPFormat.SessionData), typeof(F12022UDPFormat.PacketLapData) };
     }
 
-    // The game class, fed one datagram at a time, after the datagrams of one frame of a race: the
-    // player's car at 9000 of 12000 rpm in third gear, DRS open, a yellow flag, rev lights at 40 %.
-    static Action<byte[]> Race(Type game, ushort format, Type session, Type lap)
+    static bool WaitFor(Func<bool> condition)
     {
-        object decoder = Activator.CreateInstance(game, new List<string>());
-        MethodInfo receive = game.GetMethod("DoStuff", BindingFlags.Instance | BindingFlags.NonPublic);
-        Action<byte[]> send = datagram => receive.Invoke(decoder, new object[] { datagram });
-        send(Packet(session, PacketType.Session, format, "m_sessionType", (byte)SessionType.Race, "m_trackLength", (ushort)5301, "m_totalLaps", (byte)5));
+        var clock = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > 10)
+            {
+                return false;
+            }
+            Thread.Sleep(10);
+        }
+        return true;
+    }
+
+    // The game running, after the datagrams of one frame of a race: the player's car at 9000 of
+    // 12000 rpm in third gear, DRS open, a yellow flag, rev lights at 40 %.
+    Action<byte[]> Race(Sim_ID sim, ushort format, Type session, Type lap)
+    {
+        Program.CreateRegistryKeys();
+        GlobalData.simProcessNames[ThisProcess] = sim;
+        SimConnect.Start();
+        int port = GlobalData.GetUDPinfo(sim).UDP_Port;
+        Action<byte[]> send = datagram => client.Send(datagram, datagram.Length, "127.0.0.1", port);
+
+        // Until SimConnect has opened the port the session datagram is lost, so it goes again until
+        // one has come in.
+        Assert.True(WaitFor(() =>
+        {
+            send(Session(session, format, 0));
+            return GlobalData.ConnectionInfo == ConnectionState.Connected;
+        }));
         send(Packet(typeof(PacketParticipantData), PacketType.Participants, format, "m_numActiveCars", (byte)1, "m_participants[0].m_teamId", (byte)1));
         send(Packet(typeof(PacketMotionData), PacketType.Motion, format));
         send(Packet(lap, PacketType.Lap_Data, format, "m_lapData[0].m_currentLapNum", (byte)1, "m_lapData[0].m_resultStatus", (byte)ResultStatus.Active,
@@ -83,7 +115,22 @@ public class F1UdpTests : IDisposable
         send(Telemetry(format, 40));
         send(Packet(typeof(PacketCarStatusData), PacketType.Car_Status, format, "m_carStatusData[0].m_maxRPM", (ushort)12000,
             "m_carStatusData[0].m_maxGears", (byte)9, "m_carStatusData[0].m_vehicleFiaFlags", (sbyte)3, "m_carStatusData[0].m_fuelCapacity", 110f));
+        Decoded(send, session, format, 1);
         return send;
+    }
+
+    static byte[] Session(Type session, ushort format, sbyte airTemperature)
+    {
+        return Packet(session, PacketType.Session, format, "m_sessionType", (byte)SessionType.Race, "m_trackLength", (ushort)5301, "m_totalLaps", (byte)5,
+            "m_airTemperature", airTemperature);
+    }
+
+    // The game class decodes the datagrams one after another on its own thread: a session datagram
+    // with a new air temperature, sent after the others, shows when they all have been decoded.
+    static void Decoded(Action<byte[]> send, Type session, ushort format, sbyte step)
+    {
+        send(Session(session, format, step));
+        Assert.True(WaitFor(() => ((CustomInt)GlobalSimData.GetValue_DataDictionary(KeyShort.AirTemp))?.val == step));
     }
 
     static byte[] Telemetry(ushort format, byte revLightsPercent)
@@ -97,9 +144,9 @@ public class F1UdpTests : IDisposable
 
     [Theory]
     [MemberData(nameof(Games))]
-    public void AFrameOfTheGamePublishesTheRevBarGearDrsAndFlags(Type game, ushort format, Type session, Type lap)
+    public void AFrameOfTheGamePublishesItsValuesAndOverTheShiftPointTheOspEvent(Sim_ID sim, ushort format, Type session, Type lap)
     {
-        Race(game, format, session, lap);
+        Action<byte[]> send = Race(sim, format, session, lap);
 
         Assert.Equal(0.75, ((CustomDouble)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM_Bar)).val, 3);
         Assert.Equal("3", GlobalSimData.GetValue_DataDictionary(KeyShort.Gear));
@@ -107,18 +154,14 @@ public class F1UdpTests : IDisposable
         Assert.True(GlobalSimData.GetValue_FlagDictionary(FIA_Flags.YellowFlag));
         Assert.False(GlobalSimData.GetValue_FlagDictionary(FIA_Flags.GreenFlag));
         Assert.Equal(8, GlobalSimData.GetMaxGear());
-    }
 
-    [Theory]
-    [MemberData(nameof(Games))]
-    public void TheGamesRevLightsBecomeTheShiftLightBarAndOverTheShiftPointTheOspEvent(Type game, ushort format, Type session, Type lap)
-    {
-        Action<byte[]> send = Race(game, format, session, lap);
-        // 40 % is above the sixth of the team's 16 steps.
+        // The game's rev lights become the shift light bar: 40 % is above the sixth of the team's
+        // 16 steps.
         Assert.Equal(6 * 0.0667, RevPercent(), 4);
         Assert.False(GlobalSimData.GetValue_LedDictionary(LED_EventNew.OSP));
 
         send(Telemetry(format, 95));
+        Decoded(send, session, format, 2);
         Assert.True(GlobalSimData.GetValue_LedDictionary(LED_EventNew.OSP));
         Assert.Equal(1.0, RevPercent());
 
@@ -127,8 +170,10 @@ public class F1UdpTests : IDisposable
         {
             send(Telemetry(format, 0));
         }
+        Decoded(send, session, format, 3);
         Assert.True(GlobalSimData.GetValue_LedDictionary(LED_EventNew.OSP));
         send(Telemetry(format, 0));
+        Decoded(send, session, format, 4);
         Assert.False(GlobalSimData.GetValue_LedDictionary(LED_EventNew.OSP));
         Assert.Equal(0.0, RevPercent());
     }

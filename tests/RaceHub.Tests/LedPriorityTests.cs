@@ -21,62 +21,57 @@ public class LedPriorityTests : IDisposable
     }
 
     [Fact]
-    public void AnLedRuleIsActiveAboveItsActiveValueAndBlinksAboveItsBlinkValue()
+    public void AnLedRuleFollowsTheValueOfItsSimDataAndAFlagRuleItsFlag()
     {
+        // A rule on the rev percent: active above its active value, blinking above its blink value.
         var rev = SimDataTranslatorSimple.GetValueDataDictionary(KeyShort.OrigRevPercent);
-        var rule = new LedPriorityHandler<KeyShort>(KeyShort.OrigRevPercent, new LedPriority
+        var revRule = new LedPriorityHandler<KeyShort>(KeyShort.OrigRevPercent, new LedPriority
         {
             activeValue = ConverterUtil.ToUshortWithPercent(50f, true, true),
             blinkValue = ConverterUtil.ToUshortWithPercent(90f, true, true)
         }, 0);
-        rev.RegisterLedPriorityHandler(rule);
+        rev.RegisterLedPriorityHandler(revRule);
 
         rev.UpdateSimData(KeyShort.OrigRevPercent, new CustomDouble(0.5, false, 2));
-        Assert.False(rule.IsActive);
+        Assert.False(revRule.IsActive);
 
         rev.UpdateSimData(KeyShort.OrigRevPercent, new CustomDouble(0.6, false, 2));
-        Assert.True(rule.ActiveValueMet);
-        Assert.False(rule.BlinkValueMet);
+        Assert.True(revRule.ActiveValueMet);
+        Assert.False(revRule.BlinkValueMet);
 
         rev.UpdateSimData(KeyShort.OrigRevPercent, new CustomDouble(0.95, false, 2));
-        Assert.True(rule.BlinkValueMet);
-    }
+        Assert.True(revRule.BlinkValueMet);
 
-    [Fact]
-    public void TheDrsRuleOfTheTestPatternFollowsTheDrsTheGamePublishes()
-    {
-        // As SetTestLedPriorities builds it: on while DRS is above 1.
-        var rule = new LedPriorityHandler<KeyShort>(KeyShort.DRS, new LedPriority { activeValue = 1 }, 10);
+        // The DRS rule of the test pattern, as SetTestLedPriorities builds it: on while DRS is above 1,
+        // following the DRS the game publishes.
+        var drsRule = new LedPriorityHandler<KeyShort>(KeyShort.DRS, new LedPriority { activeValue = 1 }, 10);
         SimDataSubscriptionService.SimDataSubscriptions.TryAdd(KeyShort.DRS, SimDataTranslatorSimple.GetValueDataDictionary(KeyShort.DRS));
-        SimDataSubscriptionService.SimDataSubscriptions[KeyShort.DRS].RegisterLedPriorityHandler(rule);
+        SimDataSubscriptionService.SimDataSubscriptions[KeyShort.DRS].RegisterLedPriorityHandler(drsRule);
 
         GlobalSimData.AddorUpdate_DataDictionary(KeyShort.DRS, true);
         SimDataSubscriptionService.UpdateAllSubscriptions();
-        Assert.True(rule.IsActive);
+        Assert.True(drsRule.IsActive);
 
         GlobalSimData.AddorUpdate_DataDictionary(KeyShort.DRS, false);
         SimDataSubscriptionService.UpdateAllSubscriptions();
-        Assert.False(rule.IsActive);
-    }
+        Assert.False(drsRule.IsActive);
 
-    [Fact]
-    public void AFlagGroupRuleIsActiveWhileItsFlagIsShown()
-    {
-        // As the flag lights panel builds it (active value 0).
-        var rule = new SteeringWheelFlagLedGroupPriorityHandler<FIA_Flags>(FIA_Flags.BlueFlag, 0, 0,
+        // A flag group rule, as the flag lights panel builds it (active value 0): active while its
+        // flag is shown.
+        var flagRule = new SteeringWheelFlagLedGroupPriorityHandler<FIA_Flags>(FIA_Flags.BlueFlag, 0, 0,
             new LedColor(new UnityEngine.Color(0f, 0f, 1f)), false, new[] { true, true, false, false, true, true }, 100, new LedColor());
         SimDataSubscriptionService.SimDataSubscriptionsFlags.TryAdd(FIA_Flags.BlueFlag, SimDataTranslatorSimple.GetValueFlagDictionary(FIA_Flags.BlueFlag));
         var flag = SimDataSubscriptionService.SimDataSubscriptionsFlags[FIA_Flags.BlueFlag];
-        flag.RegisterLedPriorityHandler(rule);
+        flag.RegisterLedPriorityHandler(flagRule);
         flag.Dirty = false;
 
         GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlueFlag, true);
         SimDataSubscriptionService.UpdateAllSubscriptions();
-        Assert.True(rule.IsActive);
+        Assert.True(flagRule.IsActive);
         Assert.True(flag.Dirty);
 
         GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlueFlag, false);
         SimDataSubscriptionService.UpdateAllSubscriptions();
-        Assert.False(rule.IsActive);
+        Assert.False(flagRule.IsActive);
     }
 }

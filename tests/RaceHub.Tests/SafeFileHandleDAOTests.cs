@@ -60,7 +60,6 @@ public class SafeFileHandleDAOTests
         dao.WaitForQueueToEmptyAndTasksToFinish();
 
         Assert.Equal(Enumerable.Range(0, 11), ran);
-        dao.Dispose();
     }
 
     [Fact]
@@ -79,7 +78,6 @@ public class SafeFileHandleDAOTests
         dao.WaitForQueueToEmptyAndTasksToFinish();
 
         Assert.Equal(new[] { "status 2", "rpm" }, ran);
-        dao.Dispose();
     }
 
     [Fact]
@@ -125,6 +123,5 @@ public class SafeFileHandleDAOTests
         HidStack.Unplug(device.Name);
         Assert.Equal((byte)CommunicationResult.ErrorNotAttached, dao.ReadDataWithLoopAndRetries(SteeringWheelReportId.GamepadCol1, gamepad)[0]);
         gamepad.Dispose();
-        dao.Dispose();
     }
 }

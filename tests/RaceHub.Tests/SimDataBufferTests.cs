@@ -20,17 +20,19 @@ public class SimDataBufferTests
     static SimDataObject<KeyShort> Data(KeyShort key) => SimDataTranslatorSimple.GetValueDataDictionary(key);
 
     [Fact]
-    public void SlotsAreHandedOutSmallestFirstOncePerDataAndTheRulesSendThemAsTheirDependency()
+    public void SlotsGoToTheMostImportantDataAndOnlyChangedValuesAreWrittenAndSent()
     {
-        var buffer = new SteeringWheelSimDataBuffer(10, SteeringWheelLedGroupType.RPM);
+        // Slots are handed out smallest first, once per data, and the rules send them as their
+        // dependency.
+        var rpm = new SteeringWheelSimDataBuffer(10, SteeringWheelLedGroupType.RPM);
         var drs = Data(KeyShort.DRS);
         var rev = Data(KeyShort.OrigRevPercent);
-        var drsRule = Rule(buffer, drs, KeyShort.DRS, 10);
-        var revRule = Rule(buffer, rev, KeyShort.OrigRevPercent, 20);
+        var drsRule = Rule(rpm, drs, KeyShort.DRS, 10);
+        var revRule = Rule(rpm, rev, KeyShort.OrigRevPercent, 20);
 
-        Assert.True(buffer.GetIndexForSimData(drs, 10));
-        Assert.True(buffer.GetIndexForSimData(rev, 20));
-        Assert.True(buffer.GetIndexForSimData(drs, 10));
+        Assert.True(rpm.GetIndexForSimData(drs, 10));
+        Assert.True(rpm.GetIndexForSimData(rev, 20));
+        Assert.True(rpm.GetIndexForSimData(drs, 10));
 
         var led = new SteeringWheelRpmLed();
         led.priorities[0] = drsRule.Priority;
@@ -42,77 +44,68 @@ public class SimDataBufferTests
 
         drs.UpdateSimData(KeyShort.DRS, true);
         rev.UpdateSimData(KeyShort.OrigRevPercent, new CustomDouble(0.5, false, 2));
-        buffer.BuildSimDataBuffer();
-        Assert.Equal(new ushort[] { 10000, 5000, 0, 0, 0, 0, 0, 0, 0, 0 }, buffer.SimDataBuffer);
-        Assert.True(buffer.dirty);
-    }
+        rpm.BuildSimDataBuffer();
+        Assert.Equal(new ushort[] { 10000, 5000, 0, 0, 0, 0, 0, 0, 0, 0 }, rpm.SimDataBuffer);
+        Assert.True(rpm.dirty);
 
-    [Fact]
-    public void OnlyAChangedValueIsRewrittenAndMarksTheBufferForSending()
-    {
-        var buffer = new SteeringWheelSimDataBuffer(10, SteeringWheelLedGroupType.PushButton);
-        var rev = Data(KeyShort.OrigRevPercent);
-        Rule(buffer, rev, KeyShort.OrigRevPercent, 0);
-        buffer.GetIndexForSimData(rev, 0);
-        rev.UpdateSimData(KeyShort.OrigRevPercent, new CustomDouble(0.25, false, 2));
-        buffer.BuildSimDataBuffer();
-        buffer.dirty = false;
+        // Only a changed value is rewritten and marks the buffer for sending.
+        var push = new SteeringWheelSimDataBuffer(10, SteeringWheelLedGroupType.PushButton);
+        var pushRev = Data(KeyShort.OrigRevPercent);
+        Rule(push, pushRev, KeyShort.OrigRevPercent, 0);
+        push.GetIndexForSimData(pushRev, 0);
+        pushRev.UpdateSimData(KeyShort.OrigRevPercent, new CustomDouble(0.25, false, 2));
+        push.BuildSimDataBuffer();
+        push.dirty = false;
 
-        buffer.BuildSimDataBuffer();
-        Assert.False(buffer.dirty);
+        push.BuildSimDataBuffer();
+        Assert.False(push.dirty);
 
-        rev.UpdateSimData(KeyShort.OrigRevPercent, new CustomDouble(0.75, false, 2));
-        buffer.BuildSimDataBuffer();
-        Assert.True(buffer.dirty);
-        Assert.Equal(7500, buffer.SimDataBuffer[0]);
-    }
+        pushRev.UpdateSimData(KeyShort.OrigRevPercent, new CustomDouble(0.75, false, 2));
+        push.BuildSimDataBuffer();
+        Assert.True(push.dirty);
+        Assert.Equal(7500, push.SimDataBuffer[0]);
 
-    [Fact]
-    public void AFullBufferGivesTheSlotOfTheLeastImportantDataToMoreImportantData()
-    {
-        var buffer = new SteeringWheelSimDataBuffer(2, SteeringWheelLedGroupType.RPM);
-        var rev = Data(KeyShort.OrigRevPercent);
-        var drsAllowed = Data(KeyShort.DrsAllowed);
-        var drs = Data(KeyShort.DRS);
-        var revRule = Rule(buffer, rev, KeyShort.OrigRevPercent, 20);
-        var drsAllowedRule = Rule(buffer, drsAllowed, KeyShort.DrsAllowed, 10);
-        var drsRule = Rule(buffer, drs, KeyShort.DRS, 1);
-        buffer.GetIndexForSimData(rev, 20);
-        buffer.GetIndexForSimData(drsAllowed, 10);
+        // A full buffer gives the slot of the least important data to more important data.
+        var full = new SteeringWheelSimDataBuffer(2, SteeringWheelLedGroupType.RPM);
+        var fullRev = Data(KeyShort.OrigRevPercent);
+        var fullDrsAllowed = Data(KeyShort.DrsAllowed);
+        var fullDrs = Data(KeyShort.DRS);
+        var fullRevRule = Rule(full, fullRev, KeyShort.OrigRevPercent, 20);
+        var fullDrsAllowedRule = Rule(full, fullDrsAllowed, KeyShort.DrsAllowed, 10);
+        var fullDrsRule = Rule(full, fullDrs, KeyShort.DRS, 1);
+        full.GetIndexForSimData(fullRev, 20);
+        full.GetIndexForSimData(fullDrsAllowed, 10);
 
         // Two passes of the LED service, each asking for every rule's slot by level.
         for (int pass = 0; pass < 2; pass++)
         {
-            buffer.GetIndexForSimData(drs, 1);
-            buffer.GetIndexForSimData(drsAllowed, 10);
+            full.GetIndexForSimData(fullDrs, 1);
+            full.GetIndexForSimData(fullDrsAllowed, 10);
         }
 
-        Assert.Equal(0, drsRule.Priority.gameDataBufferIndex);
-        Assert.Equal(1, drsAllowedRule.Priority.gameDataBufferIndex);
-        Assert.Equal(255, revRule.Priority.gameDataBufferIndex);
+        Assert.Equal(0, fullDrsRule.Priority.gameDataBufferIndex);
+        Assert.Equal(1, fullDrsAllowedRule.Priority.gameDataBufferIndex);
+        Assert.Equal(255, fullRevRule.Priority.gameDataBufferIndex);
         // Nothing less important than it is left to give way.
-        Assert.False(buffer.GetIndexForSimData(rev, 20));
-        Assert.Equal(255, revRule.Priority.gameDataBufferIndex);
-    }
+        Assert.False(full.GetIndexForSimData(fullRev, 20));
+        Assert.Equal(255, fullRevRule.Priority.gameDataBufferIndex);
 
-    [Fact]
-    public void ClearedSlotsAreSentAsZerosAndTheNextBuildWritesTheValuesBack()
-    {
-        var buffer = new SteeringWheelSimDataBuffer(18, SteeringWheelLedGroupType.Flag);
-        var drs = Data(KeyShort.DRS);
-        Rule(buffer, drs, KeyShort.DRS, 0);
-        buffer.GetIndexForSimData(drs, 0);
-        drs.UpdateSimData(KeyShort.DRS, true);
-        buffer.BuildSimDataBuffer();
-        buffer.dirty = false;
+        // Cleared slots are sent as zeros and the next build writes the values back.
+        var flag = new SteeringWheelSimDataBuffer(18, SteeringWheelLedGroupType.Flag);
+        var flagDrs = Data(KeyShort.DRS);
+        Rule(flag, flagDrs, KeyShort.DRS, 0);
+        flag.GetIndexForSimData(flagDrs, 0);
+        flagDrs.UpdateSimData(KeyShort.DRS, true);
+        flag.BuildSimDataBuffer();
+        flag.dirty = false;
 
-        buffer.ClearBuffer();
-        Assert.True(buffer.SimDataBuffer.All(value => value == 0));
-        Assert.True(buffer.dirty);
+        flag.ClearBuffer();
+        Assert.True(flag.SimDataBuffer.All(value => value == 0));
+        Assert.True(flag.dirty);
 
-        buffer.dirty = false;
-        buffer.BuildSimDataBuffer();
-        Assert.True(buffer.dirty);
-        Assert.Equal(10000, buffer.SimDataBuffer[0]);
+        flag.dirty = false;
+        flag.BuildSimDataBuffer();
+        Assert.True(flag.dirty);
+        Assert.Equal(10000, flag.SimDataBuffer[0]);
     }
 }

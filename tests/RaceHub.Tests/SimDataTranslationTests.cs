@@ -37,9 +37,10 @@ public class SimDataTranslationTests : IDisposable
     static ushort Limit(float percent) => new SteeringWheelRpmLed { RpmActiveLimit = percent }.ToRpmLedUsbCommandStruct().RpmActiveLimit;
 
     [Fact]
-    public void TheRevBarReachesTheWheelInTheScaleOfItsShiftLightLimits()
+    public void TheRevBarAndGearReachTheWheelInItsScaleAndClearingPutsThemBackToNoData()
     {
         var bar = RevBar();
+        var gear = Gear();
         GlobalSimData.SetMaxRPM(12000);
         GlobalSimData.UpdateRPM(9000, true);
 
@@ -50,13 +51,8 @@ public class SimDataTranslationTests : IDisposable
         // Over the shift point the LED service forces 110 %, the blink limit of sim control.
         bar.UpdateSimData(KeyShort.RPM_Bar, new CustomDouble(1.1, false, 2));
         Assert.Equal(Limit(110f), bar.GetSimDataBufferValue());
-    }
 
-    [Fact]
-    public void ClearingTheSimDataPutsEverySubscriptionBackToNoDataAndMarksItChanged()
-    {
-        var bar = RevBar();
-        var gear = Gear();
+        // Clearing the sim data puts every subscription back to no data and marks it changed.
         GlobalSimData.SetMaxRPM(10000);
         GlobalSimData.UpdateRPM(5000, true);
         GlobalSimData.UpdateGear(4);

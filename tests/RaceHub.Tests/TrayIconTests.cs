@@ -10,6 +10,8 @@ public class TrayIconTests
     static object Field(Type type, object target, string name)
         => type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).GetValue(target);
 
+    static object Property(object target, string name) => target.GetType().GetProperty(name).GetValue(target);
+
     [Fact]
     public void TheTrayIconShowsTheShippedIconAndTooltipAndRunsEachClickActionOnce()
     {
@@ -21,18 +23,18 @@ public class TrayIconTests
         NotifyIconWrapper.SetNotifyIconTooltip("Race Hub");
         NotifyIconWrapper.SetNotifyIconVisible(true);
 
-        var icon = (System.Windows.NotifyIcon)Field(typeof(NotifyIconWrapper), null, "notifyIcon");
-        Assert.Equal(1, icon.Icon.Width);
-        Assert.Equal("Race Hub", icon.Text);
-        Assert.True(icon.Visible);
+        // The Windows Forms tray icon under the wrapper.
+        object forms = Field(typeof(System.Windows.NotifyIcon), Field(typeof(NotifyIconWrapper), null, "notifyIcon"), "notifyIcon");
+        Assert.Equal(1, ((System.Drawing.Icon)Property(forms, "Icon")).Width);
+        Assert.Equal("Race Hub", Property(forms, "Text"));
+        Assert.True((bool)Property(forms, "Visible"));
 
         // What a click on the tray icon raises.
-        object forms = Field(typeof(System.Windows.NotifyIcon), icon, "notifyIcon");
         forms.GetType().GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(forms, new object[] { EventArgs.Empty });
         Assert.Equal(1, clicks);
 
         NotifyIconWrapper.SetNotifyIconVisible(false);
-        Assert.False(icon.Visible);
+        Assert.False((bool)Property(forms, "Visible"));
         NotifyIconWrapper.DisposeNotifyIcon();
     }
 }

@@ -135,10 +135,6 @@ namespace MenuHandling.DialogBoxes
 
         private static void AddCloseListener(Button button, DialogBoxBehavior dialog, Action action)
         {
-            if (button == null)
-            {
-                return;
-            }
             button.onClick.AddListener(() =>
             {
                 action?.Invoke();

@@ -21,19 +21,16 @@ namespace System.Windows
 
         public Icon Icon
         {
-            get { return notifyIcon.Icon; }
             set { notifyIcon.Icon = value; }
         }
 
         public string Text
         {
-            get { return notifyIcon.Text; }
             set { notifyIcon.Text = value; }
         }
 
         public bool Visible
         {
-            get { return notifyIcon.Visible; }
             set { notifyIcon.Visible = value; }
         }
 

@@ -9,7 +9,6 @@ namespace RaceHub.Start.Scenes.Shell
 {
     public sealed class ContentPanel
     {
-        public ContentPanelType Type;
         public GameObject Root;
         public PanelMenuHandler Menu;
         public readonly Dictionary<string, GameObject> Pages = new Dictionary<string, GameObject>();
@@ -35,7 +34,7 @@ namespace RaceHub.Start.Scenes.Shell
             var entries = new List<ContentPanelActivatableObjectArray>();
             foreach (var (name, type, device, pages) in Layout)
             {
-                ContentPanel panel = Panel(g.transform, name, type, device, pages);
+                ContentPanel panel = Panel(g.transform, name, device, pages);
                 panels[type] = panel;
                 entries.Add(new ContentPanelActivatableObjectArray
                 {
@@ -49,9 +48,9 @@ namespace RaceHub.Start.Scenes.Shell
             return handler;
         }
 
-        static ContentPanel Panel(Transform parent, string name, ContentPanelType type, bool device, string[] pages)
+        static ContentPanel Panel(Transform parent, string name, bool device, string[] pages)
         {
-            var panel = new ContentPanel { Type = type, Root = Ui.Object(name, parent, false) };
+            var panel = new ContentPanel { Root = Ui.Object(name, parent, false) };
             Ui.Image(panel.Root, ColorStyleNames.BACKGROUNDSECONDARY);
 
             GameObject menu = Ui.Object("Menu", panel.Root);

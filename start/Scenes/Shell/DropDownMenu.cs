@@ -9,14 +9,14 @@ namespace RaceHub.Start.Scenes.Shell
 {
     public static class DropDownMenu
     {
-        // The item prefab of the scene being built (made by ItemPrefab, once a scene).
-        public static GameObject ItemPrefab { get; private set; }
+        // The item prefab of the scene being built (made by CreateItemPrefab, once a scene).
+        static GameObject itemPrefab;
 
         public static DropDownMenuHandler Build(Transform parent, string name, string title, int maxMenuItems)
         {
             GameObject g = Ui.Object(name, parent);
             var handler = g.AddComponent<DropDownMenuHandler>();
-            handler.dropDownMenuItemPrefab = ItemPrefab;
+            handler.dropDownMenuItemPrefab = itemPrefab;
             handler.maxMenuItems = maxMenuItems;
             handler.title = Ui.Label(g.transform, "Title", title, ColorStyleNames.TEXTSUBTLE);
 
@@ -62,7 +62,7 @@ namespace RaceHub.Start.Scenes.Shell
             return g;
         }
 
-        public static GameObject CreateItemPrefab()
+        public static void CreateItemPrefab()
         {
             GameObject g = Host.CreatePrefab("DropDownMenuItem");
             var item = g.AddComponent<DropDownMenuItem>();
@@ -83,7 +83,7 @@ namespace RaceHub.Start.Scenes.Shell
             Button trash = Ui.Button(g.transform, "Trash", null, ColorStyleNames.SECONDARY, item.MenuItemTrash);
             item.menuItemTrash = trash.gameObject;
             item.trashToolTip = Ui.Object("ToolTip", trash.gameObject, false).AddComponent<ToolTipInstantiator>();
-            return ItemPrefab = g;
+            itemPrefab = g;
         }
     }
 }

@@ -40,23 +40,11 @@ namespace SFB
         }
 
         /// <summary>
-        /// Blocks the calling thread until the dialog is answered, as the native modal dialog does:
-        /// on the main thread only with an answer queued before.
+        /// Blocks the calling thread until the dialog is answered, as the native modal dialog does.
         /// </summary>
         public static string[] OpenFilePanel(string title, string directory, string extension, bool multiselect)
         {
-            ExtensionFilter[] extensions = string.IsNullOrEmpty(extension) ? null : new[] { new ExtensionFilter("", extension) };
-            return OpenFilePanel(title, directory, extensions, multiselect);
-        }
-
-        public static string[] OpenFilePanel(string title, string directory, ExtensionFilter[] extensions, bool multiselect)
-        {
-            return WaitForAnswer("file", title, directory, extensions);
-        }
-
-        public static string[] OpenFolderPanel(string title, string directory, bool multiselect)
-        {
-            return WaitForAnswer("folder", title, directory, null);
+            return WaitForAnswer("file", title, directory, extension);
         }
 
         /// <summary>
@@ -64,13 +52,7 @@ namespace SFB
         /// </summary>
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
         {
-            ExtensionFilter[] extensions = string.IsNullOrEmpty(extension) ? null : new[] { new ExtensionFilter("", extension) };
-            return SaveFilePanel(title, directory, defaultName, extensions);
-        }
-
-        public static string SaveFilePanel(string title, string directory, string defaultName, ExtensionFilter[] extensions)
-        {
-            string[] paths = WaitForAnswer("save", title + " (" + defaultName + ")", directory, extensions);
+            string[] paths = WaitForAnswer("save", title + " (" + defaultName + ")", directory, extension);
             return paths.Length == 0 ? "" : paths[0];
         }
 
@@ -93,25 +75,27 @@ namespace SFB
             cb(answer);
         }
 
-        private static string[] WaitForAnswer(string kind, string title, string directory, ExtensionFilter[] extensions)
+        private static string[] WaitForAnswer(string kind, string title, string directory, string extension)
         {
             lock (lockObj)
             {
                 if (answers.Count == 0)
                 {
-                    Prompt(kind, title, directory, extensions);
+                    Prompt(kind, title, directory, extension);
                 }
                 while (answers.Count == 0)
                 {
-                    Monitor.Wait(lockObj);
+                    Monitor.Wait(lockObj, 20);
+                    // The console lines that came in meanwhile, so a "dialog" line can answer.
+                    Host.RunPendingConsoleLines();
                 }
                 return answers.Dequeue();
             }
         }
 
-        private static void Prompt(string kind, string title, string directory, ExtensionFilter[] extensions)
+        private static void Prompt(string kind, string title, string directory, string extension)
         {
-            string filter = extensions == null ? "" : " [" + string.Join(", ", extensions.SelectMany(e => e.Extensions)) + "]";
+            string filter = string.IsNullOrEmpty(extension) ? "" : " [" + extension + "]";
             Debug.Log("File dialog (" + kind + "): " + title + " in '" + directory + "'" + filter
                 + ". Answer with: " + Command + " <path>[|<path>...] or " + Command + " cancel");
         }

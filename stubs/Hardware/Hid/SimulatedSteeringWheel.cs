@@ -76,8 +76,6 @@ namespace Hardware.Hid
 
         public byte LedState { get { lock (this) return ledState; } }
 
-        public ushort Rpm { get { lock (this) return rpm; } }
-
         public byte RotaryMode(int encoder)
         {
             lock (this) return rotaryModes[encoder];

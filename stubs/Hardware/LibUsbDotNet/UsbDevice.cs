@@ -6,8 +6,9 @@ namespace LibUsbDotNet
     public abstract class UsbDevice
     {
         /// <summary>
-        /// The USB devices present now, as a new list on each call.
+        /// The USB devices present now, as a new list on each call: none, as no simulated device
+        /// enters DFU mode yet.
         /// </summary>
-        public static UsbRegDeviceList AllDevices => UsbRegDeviceList.Present();
+        public static UsbRegDeviceList AllDevices => new UsbRegDeviceList();
     }
 }

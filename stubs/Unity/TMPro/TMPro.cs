@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public abstract class TMP_Text : MaskableGraphic, IDescribe
+    public abstract class TMP_Text : Graphic, IDescribe
     {
         string textValue = "";
 
@@ -32,34 +32,21 @@ namespace TMPro
         public class SubmitEvent : UnityEvent<string> { }
 
         [Serializable]
-        public class OnChangeEvent : UnityEvent<string> { }
-
-        [Serializable]
         public class SelectionEvent : UnityEvent<string> { }
 
         string textValue = "";
 
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
 
         public string text
         {
             get { return textValue; }
-            set { Set(value, true); }
+            set { textValue = value ?? ""; }
         }
 
-        public void SetTextWithoutNotify(string input) => Set(input, false);
-
-        void Set(string input, bool notify)
-        {
-            input = input ?? "";
-            if (textValue == input) return;
-            textValue = input;
-            if (notify) onValueChanged.Invoke(input);
-        }
+        public void SetTextWithoutNotify(string input) => text = input;
 
         public void ActivateInputField() { }
 
@@ -77,39 +64,25 @@ namespace TMPro
     public class TMP_Dropdown : Selectable
     {
         [Serializable]
-        public class OptionData
-        {
-            public string text;
-            public Sprite image;
-
-            public OptionData() { }
-
-            public OptionData(string text) { this.text = text; }
-        }
-
-        [Serializable]
         public class DropdownEvent : UnityEvent<int> { }
 
         int valueField;
 
-        public List<OptionData> options { get; set; } = new List<OptionData>();
+        // The options' texts.
+        List<string> options = new List<string>();
 
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
         public int value
         {
             get { return valueField; }
-            set { Set(value, true); }
-        }
-
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
-        void Set(int input, bool notify)
-        {
-            int v = Mathf.Clamp(input, 0, Math.Max(0, options.Count - 1));
-            if (valueField == v) return;
-            valueField = v;
-            if (notify) onValueChanged.Invoke(v);
+            set
+            {
+                int v = Mathf.Clamp(value, 0, Math.Max(0, options.Count - 1));
+                if (valueField == v) return;
+                valueField = v;
+                onValueChanged.Invoke(v);
+            }
         }
 
         public void ClearOptions()
@@ -118,10 +91,10 @@ namespace TMPro
             valueField = 0;
         }
 
-        public void AddOptions(List<string> texts) => texts.ForEach(t => options.Add(new OptionData(t)));
+        public void AddOptions(List<string> texts) => options.AddRange(texts);
 
         internal override void SetFromConsole(string input) => value = int.Parse(input, CultureInfo.InvariantCulture);
 
-        public override string Describe() => WithState("dropdown " + value + " [" + string.Join(", ", options.ConvertAll(o => o.text)) + "]");
+        public override string Describe() => WithState("dropdown " + value + " [" + string.Join(", ", options) + "]");
     }
 }

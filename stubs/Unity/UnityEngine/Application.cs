@@ -1,6 +1,5 @@
 // Part of the engine stand-in (stubs/Unity): Application, Screen, QualitySettings, Time and ThreadPriority.
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using UnityEngine.StandIn;
@@ -9,16 +8,11 @@ namespace UnityEngine
 {
     public enum ThreadPriority
     {
-        Low = 0,
-        BelowNormal = 1,
-        Normal = 2,
-        High = 4
+        Low = 0
     }
 
     public static class Application
     {
-        static event Func<bool> wantsToQuitHandlers;
-
         public static bool isEditor => false;
 
         public static bool isPlaying => true;
@@ -27,32 +21,17 @@ namespace UnityEngine
 
         public static int targetFrameRate { get; set; } = -1;
 
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
+        public static ThreadPriority backgroundLoadingPriority { get; set; }
 
         public static string version => "1.0.0";
 
         // As in a Windows player: the folder <product>_Data beside the executable.
         public static string dataPath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RaceHub_Data").Replace('\\', '/');
 
-        public static event Func<bool> wantsToQuit
-        {
-            add { wantsToQuitHandlers += value; }
-            remove { wantsToQuitHandlers -= value; }
-        }
-
-        internal static IEnumerable<Func<bool>> WantsToQuitHandlers()
-        {
-            Func<bool> handlers = wantsToQuitHandlers;
-            if (handlers == null) yield break;
-            foreach (Delegate d in handlers.GetInvocationList()) yield return (Func<bool>)d;
-        }
-
         internal static void Reset()
         {
-            wantsToQuitHandlers = null;
             isFocused = true;
             targetFrameRate = -1;
-            backgroundLoadingPriority = ThreadPriority.BelowNormal;
         }
 
         // There is no browser: the address is printed.
@@ -67,7 +46,7 @@ namespace UnityEngine
 
         public static int height { get; private set; } = 768;
 
-        public static bool fullScreen { get; set; } = true;
+        public static bool fullScreen { get; private set; } = true;
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
@@ -93,7 +72,7 @@ namespace UnityEngine
 
         public static float deltaTime { get; private set; }
 
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime { get; } = 0.02f;
 
         public static int frameCount { get; private set; }
 

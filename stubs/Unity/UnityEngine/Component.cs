@@ -1,5 +1,4 @@
 // Part of the engine stand-in (stubs/Unity): Component, Behaviour and MonoBehaviour.
-using System;
 using System.Collections;
 using UnityEngine.StandIn;
 
@@ -17,13 +16,9 @@ namespace UnityEngine
 
         public T GetComponent<T>() => owner.GetComponent<T>();
 
-        public Component GetComponent(Type type) => owner.GetComponent(type);
-
-        public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>(false);
-
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
 
-        public T GetComponentInParent<T>(bool includeInactive = false) => owner.GetComponentInParent<T>(includeInactive);
+        public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -49,7 +44,5 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
 
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(routine);
-
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
     }
 }

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        internal static readonly object consoleLock = new object();
+        static readonly object consoleLock = new object();
 
         public static bool isDebugBuild => false;
 

@@ -13,8 +13,6 @@ namespace UnityEngine
         internal SceneRecord sceneRecord;
         internal bool isTemplate;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -24,8 +22,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-
-        public GameObject gameObject => this;
 
         public bool activeSelf => activeSelfValue;
 
@@ -104,11 +100,11 @@ namespace UnityEngine
                 Collect(child.gameObject, includeInactive, list);
         }
 
-        public T GetComponentInParent<T>(bool includeInactive = false)
+        public T GetComponentInParent<T>()
         {
             for (Transform t = transform; t != null; t = t.parent)
             {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
+                if (!t.gameObject.activeInHierarchy) continue;
                 T found = t.gameObject.GetComponent<T>();
                 if (found != null) return found;
             }

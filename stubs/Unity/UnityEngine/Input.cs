@@ -6,22 +6,21 @@ namespace UnityEngine
     // The keys the scripts read (values as in Unity).
     public enum KeyCode
     {
-        None = 0, Return = 13, Escape = 27, N = 110, Delete = 127, KeypadEnter = 271, UpArrow = 273, DownArrow = 274,
+        Return = 13, Escape = 27, N = 110, Delete = 127, KeypadEnter = 271, UpArrow = 273, DownArrow = 274,
         F2 = 283, LeftShift = 304
     }
 
     public static class Input
     {
         static readonly HashSet<KeyCode> queued = new HashSet<KeyCode>();
-        static HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static HashSet<KeyCode> down = new HashSet<KeyCode>();
 
-        public static Vector3 mousePosition { get; internal set; }
+        // There is no pointer: it stays at the origin.
+        public static Vector3 mousePosition { get; }
 
         public static bool GetKey(KeyCode key) => down.Contains(key);
 
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 
         // Keys pressed together: down (and held) during the next frame, released in the frame after.
         internal static void Press(IEnumerable<KeyCode> keys)
@@ -31,7 +30,6 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
-            up = down;
             down = new HashSet<KeyCode>(queued);
             queued.Clear();
         }
@@ -40,8 +38,6 @@ namespace UnityEngine
         {
             queued.Clear();
             down.Clear();
-            up.Clear();
-            mousePosition = Vector3.zero;
         }
     }
 }

@@ -10,8 +10,6 @@ namespace UnityEngine
 
     public sealed class CanvasGroup : Behaviour
     {
-        public bool interactable { get; set; } = true;
-
         public bool blocksRaycasts { get; set; } = true;
     }
 
@@ -28,8 +26,6 @@ namespace UnityEngine
     {
         List<AnimationState> states = new List<AnimationState>();
 
-        public bool isPlaying { get; private set; }
-
         public AnimationState this[string name]
         {
             get
@@ -40,12 +36,7 @@ namespace UnityEngine
             }
         }
 
-        public bool Play(string animation)
-        {
-            AnimationState state = this[animation];
-            isPlaying = true;
-            return state != null;
-        }
+        public bool Play(string animation) => this[animation] != null;
     }
 
     public class Material : Object
@@ -93,6 +84,6 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; internal set; } = new Texture2D();
+        public Texture2D texture { get; } = new Texture2D();
     }
 }

@@ -24,11 +24,7 @@ namespace UnityEngine
             set { localPosition = parentValue == null ? value : Vector3.Divide(value - parentValue.position, parentValue.lossyScale); }
         }
 
-        public Transform parent
-        {
-            get { return parentValue; }
-            set { SetParent(value); }
-        }
+        public Transform parent => parentValue;
 
         public void SetParent(Transform p) => SetParent(p, true);
 
@@ -66,6 +62,6 @@ namespace UnityEngine
     {
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
 
-        public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
+        public Rect rect => new Rect { width = sizeDelta.x, height = sizeDelta.y };
     }
 }

@@ -13,8 +13,8 @@ namespace QuavaVex.MelteNo.Devices
     using Race_Hub_Scripts.MelteNo.DataObjects;
 
     /// <summary>
-    /// Base of every device class. It keeps the USB path and the handles the device was opened
-    /// with; the device classes build their transport and services on top of them.
+    /// Base of every device class. It keeps the USB path and the gamepad handles the device was
+    /// opened with; the device classes build their transport and services on its handles.
     /// </summary>
     public abstract class RenroTorDevice : IRenroTorDevice
     {
@@ -26,8 +26,6 @@ namespace QuavaVex.MelteNo.Devices
         protected bool disposeRunning;
 
         protected readonly string USBPath;
-        protected readonly SafeFileHandle writeHandle;
-        protected readonly SafeFileHandle readHandle;
 
         /// <summary>
         /// Set by PrepareForDispose once the last commands have gone out. The manager waits for it
@@ -63,8 +61,6 @@ namespace QuavaVex.MelteNo.Devices
         protected RenroTorDevice(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, uint bufferSize, Dictionary<int, SafeFileHandle> gamepadSafeFileHandles)
         {
             this.USBPath = USBPath;
-            this.writeHandle = writeHandle;
-            this.readHandle = readHandle;
             BufferSize = bufferSize;
             GamepadCollectionHandles = gamepadSafeFileHandles;
         }

@@ -30,8 +30,8 @@ namespace QuavaVex.MelteNo.Manager
         public static event EventHandler<DeviceChangedEventArgs> DeviceChangedEvent;
 
         /// <summary>
-        /// The USB id fragments and name of every concrete device class that declares static
-        /// DeviceIds.
+        /// The USB id fragments and name of every concrete device class, from its static DeviceIds
+        /// and Name.
         /// </summary>
         public static Dictionary<Type, DeviceIdsHolder> RenroTorDeviceIdsDict => _renroTorDeviceIdsDict.Value;
 
@@ -90,11 +90,8 @@ namespace QuavaVex.MelteNo.Manager
             var dict = new Dictionary<Type, DeviceIdsHolder>();
             foreach (var type in GetImplementationsOf<RenroTorDevice>())
             {
-                var deviceIds = type.GetProperty("DeviceIds", flags)?.GetValue(null) as IEnumerable<string>;
-                if (deviceIds == null)
-                    continue;
-
-                var deviceName = type.GetProperty("Name", flags)?.GetValue(null) as string ?? type.Name;
+                var deviceIds = (IEnumerable<string>)type.GetProperty("DeviceIds", flags).GetValue(null);
+                var deviceName = (string)type.GetProperty("Name", flags).GetValue(null);
                 dict.Add(type, new DeviceIdsHolder(deviceIds, deviceName));
             }
 

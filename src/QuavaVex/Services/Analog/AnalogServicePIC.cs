@@ -117,37 +117,30 @@ namespace QuavaVex.Services.Analog
 
         public void SetCalibrationMax(int pinNum, ushort Value)
         {
-            EnqueueSet(AnalogUtilPIC.SetAnalogOptionDataPackage(GetAnalogOptionRequest_tag.Get_Calibration_Max, pinNum, Value), reply =>
-            {
-                Pin(pinNum).CalibrationMax = Value;
-                pedal.OnPropertyChangedEvent(new DevicePropertyEventArgs(DevicePropertyEventType.CalibrationMax, pinNum, (int)Value));
-            });
+            SetUShortValue(GetAnalogOptionRequest_tag.Get_Calibration_Max, DevicePropertyEventType.CalibrationMax, pinNum, Value, v => Pin(pinNum).CalibrationMax = v);
         }
 
         public void SetCalibrationMin(int pinNum, ushort Value)
         {
-            EnqueueSet(AnalogUtilPIC.SetAnalogOptionDataPackage(GetAnalogOptionRequest_tag.Get_Calibration_Min, pinNum, Value), reply =>
-            {
-                Pin(pinNum).CalibrationMin = Value;
-                pedal.OnPropertyChangedEvent(new DevicePropertyEventArgs(DevicePropertyEventType.CalibrationMin, pinNum, (int)Value));
-            });
+            SetUShortValue(GetAnalogOptionRequest_tag.Get_Calibration_Min, DevicePropertyEventType.CalibrationMin, pinNum, Value, v => Pin(pinNum).CalibrationMin = v);
         }
 
         public void SetDeadzoneMax(int pinNum, ushort Value)
         {
-            EnqueueSet(AnalogUtilPIC.SetAnalogOptionDataPackage(GetAnalogOptionRequest_tag.Get_Deadzone_MAX, pinNum, Value), reply =>
-            {
-                Pin(pinNum).DeadzoneMax = Value;
-                pedal.OnPropertyChangedEvent(new DevicePropertyEventArgs(DevicePropertyEventType.DeadzoneMax, pinNum, (int)Value));
-            });
+            SetUShortValue(GetAnalogOptionRequest_tag.Get_Deadzone_MAX, DevicePropertyEventType.DeadzoneMax, pinNum, Value, v => Pin(pinNum).DeadzoneMax = v);
         }
 
         public void SetDeadzoneMin(int pinNum, ushort Value)
         {
-            EnqueueSet(AnalogUtilPIC.SetAnalogOptionDataPackage(GetAnalogOptionRequest_tag.Get_Deadzone_MIN, pinNum, Value), reply =>
+            SetUShortValue(GetAnalogOptionRequest_tag.Get_Deadzone_MIN, DevicePropertyEventType.DeadzoneMin, pinNum, Value, v => Pin(pinNum).DeadzoneMin = v);
+        }
+
+        private void SetUShortValue(GetAnalogOptionRequest_tag option, DevicePropertyEventType property, int pinNum, ushort value, Action<int> store)
+        {
+            EnqueueSet(AnalogUtilPIC.SetAnalogOptionDataPackage(option, pinNum, value), reply =>
             {
-                Pin(pinNum).DeadzoneMin = Value;
-                pedal.OnPropertyChangedEvent(new DevicePropertyEventArgs(DevicePropertyEventType.DeadzoneMin, pinNum, (int)Value));
+                store(value);
+                pedal.OnPropertyChangedEvent(new DevicePropertyEventArgs(property, pinNum, (int)value));
             });
         }
 

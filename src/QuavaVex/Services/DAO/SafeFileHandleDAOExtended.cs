@@ -32,7 +32,6 @@ namespace QuavaVex.Services.DAO
 
         public readonly ConcurrentDictionary<UniqueReplacementQueueCommand, Action> _uniqueReplacementQueue = new ConcurrentDictionary<UniqueReplacementQueueCommand, Action>();
 
-        protected readonly uint reportId;
         protected readonly RenroTorDevice device;
 
         private readonly ConcurrentDictionary<SafeFileHandle, FileStream> _gamepadStreams = new ConcurrentDictionary<SafeFileHandle, FileStream>();
@@ -45,7 +44,6 @@ namespace QuavaVex.Services.DAO
         public SafeFileHandleDAOExtended(string USBPath, SafeFileHandle writeHandle, SafeFileHandle readHandle, uint reportId, RenroTorDevice device, uint bufferSize)
             : base(USBPath, writeHandle, readHandle, bufferSize)
         {
-            this.reportId = reportId;
             this.device = device;
         }
 
@@ -156,7 +154,7 @@ namespace QuavaVex.Services.DAO
         {
             _uniqueReplacementQueue.Clear();
             base.Dispose();
-            foreach (var handle in device?.GamepadCollectionHandles?.Values ?? Enumerable.Empty<SafeFileHandle>())
+            foreach (var handle in device.GamepadCollectionHandles?.Values ?? Enumerable.Empty<SafeFileHandle>())
             {
                 handle?.Dispose();
             }

@@ -54,9 +54,6 @@ namespace QuavaVex.Services.DAO
                 case SteeringWheelLedGroupType.PushButton:
                     ledCommand = LED_COMMANDS_ENUM.USB_LED_PUSH_BUTTON_DEPENDENCY_DATA;
                     break;
-                case SteeringWheelLedGroupType.RockerSwitch:
-                    ledCommand = LED_COMMANDS_ENUM.USB_LED_SWITCH_DEPENDENCY_DATA;
-                    break;
                 default:
                     ErrorInformer.AddMessageWithTrace($"SendSimDataBuffer - no sim data buffer for led group {simDataBuffer.LedGroupType}", Environment.StackTrace);
                     return;

@@ -11,10 +11,7 @@ namespace Race_Hub_Scripts.MelteNo.XML
     {
         public static void OpenFolderPanelWithAction(string title, string startPath, bool multiSelect, Action<string[]> onDone)
         {
-            StandaloneFileBrowser.OpenFolderPanelAsync(title, startPath ?? string.Empty, multiSelect, paths =>
-            {
-                onDone(paths ?? new string[0]);
-            });
+            StandaloneFileBrowser.OpenFolderPanelAsync(title, startPath, multiSelect, onDone);
         }
     }
 }

@@ -1,5 +1,3 @@
-using QuavaVex.MelteNo;
-
 namespace Race_Hub_Scripts.MelteNo.XML
 {
     /// <summary>
@@ -7,8 +5,5 @@ namespace Race_Hub_Scripts.MelteNo.XML
     /// </summary>
     public interface IRenroTorDeviceProfileXMLWithClass : IRenroTorDeviceProfileXML
     {
-        SimDeviceClass DeviceClass { get; set; }
-
-        SimDeviceManufacturer DeviceManufacturer { get; set; }
     }
 }

@@ -6,17 +6,5 @@ namespace LibUsbDotNet.Main
 
     public class UsbRegDeviceList : List<UsbRegistry>
     {
-        private static readonly List<UsbRegistry> present = new List<UsbRegistry>();
-
-        internal static UsbRegDeviceList Present()
-        {
-            var list = new UsbRegDeviceList();
-            lock (present)
-            {
-                list.AddRange(present);
-            }
-
-            return list;
-        }
     }
 }

@@ -3,17 +3,11 @@ using System;
 
 namespace UnityEngine.InputSystem
 {
-    public class InputControl
-    {
-    }
-
-    public class ButtonControl : InputControl
+    public class ButtonControl
     {
         internal readonly KeyCode key;
 
         internal ButtonControl(KeyCode key) { this.key = key; }
-
-        public bool isPressed => Input.GetKey(key);
 
         public bool wasPressedThisFrame => Input.GetKeyDown(key);
     }
@@ -23,12 +17,8 @@ namespace UnityEngine.InputSystem
         internal KeyControl(KeyCode key) : base(key) { }
     }
 
-    public class InputDevice
-    {
-    }
-
     // The stand-in always has a keyboard; its keys follow the console's `key` line.
-    public sealed class Keyboard : InputDevice
+    public sealed class Keyboard
     {
         public static Keyboard current { get; } = new Keyboard();
 

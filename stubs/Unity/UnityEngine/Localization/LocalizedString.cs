@@ -11,37 +11,35 @@ namespace UnityEngine.Localization
         // The name of the serialised field holding it (set when the scene is filled): shown when there is no text.
         internal string fallback;
 
+        // The text ({0}-style arguments), standing in for the string-table entry.
+        readonly string text;
+
         public LocalizedString() { }
 
-        public LocalizedString(string text) { Text = text; }
-
-        // The text ({0}-style arguments), standing in for the string-table entry.
-        public string Text { get; set; }
-
-        public bool IsEmpty => Text == null;
+        public LocalizedString(string text) { this.text = text; }
 
         public string GetLocalizedString() => GetLocalizedString(null);
 
         public string GetLocalizedString(params object[] arguments)
         {
             bool hasArgs = arguments != null && arguments.Length > 0;
-            if (Text == null)
+            if (text == null)
             {
                 string shown = fallback ?? "";
                 return hasArgs ? shown + " " + string.Join(" ", Array.ConvertAll(arguments, a => Convert.ToString(a, CultureInfo.InvariantCulture))) : shown;
             }
-            if (!hasArgs) return Text;
+            if (!hasArgs) return text;
             try
             {
-                return string.Format(CultureInfo.InvariantCulture, Text, arguments);
+                return string.Format(CultureInfo.InvariantCulture, text, arguments);
             }
             catch (FormatException)
             {
-                return Text;
+                return text;
             }
         }
 
-        internal LocalizedString Clone() => new LocalizedString(Text) { fallback = fallback };
+        internal LocalizedString Clone() => new LocalizedString(text) { fallback = fallback };
 
         public override string ToString() => GetLocalizedString();
     }

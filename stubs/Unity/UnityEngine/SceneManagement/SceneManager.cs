@@ -3,28 +3,18 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode
-    {
-        Single = 0,
-        Additive = 1
-    }
-
     public struct Scene
     {
         public string name { get; internal set; }
-
-        public bool isLoaded { get; internal set; }
     }
 
     public static class SceneManager
     {
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-
-        // The scene is built at the start of the next frame; then the operation is done.
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        // The scene is built at the start of the next frame, in place of the loaded ones; then the operation is done.
+        public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             var operation = new AsyncOperation();
-            Engine.QueueSceneOperation(() => operation.doneValue = Engine.LoadScene(sceneName, mode));
+            Engine.QueueSceneOperation(() => operation.doneValue = Engine.LoadScene(sceneName));
             return operation;
         }
 
@@ -46,6 +36,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static Scene GetActiveScene()
-            => Engine.activeScene == null ? default(Scene) : new Scene { name = Engine.activeScene.name, isLoaded = true };
+            => Engine.activeScene == null ? default(Scene) : new Scene { name = Engine.activeScene.name };
     }
 }

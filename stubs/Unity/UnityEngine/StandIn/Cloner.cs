@@ -15,8 +15,7 @@ namespace UnityEngine.StandIn
         internal static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source == null) return (T)(object)Activator.CreateInstance(original.GetType());
+            GameObject source = original as GameObject ?? (original as Component).gameObject;
             if (source.IsTemplate) Serializer.FillTree(source);
 
             var map = new Dictionary<object, object>();

@@ -49,9 +49,8 @@ namespace UnityEngine.StandIn
                         Host.RunFor(Parse(() => float.Parse(rest, CultureInfo.InvariantCulture)));
                         return "";
                     case "quit":
-                        Application.Quit();
                         Engine.Quit();
-                        return Host.QuitRequested ? "" : "quit cancelled\n";
+                        return "";
                 }
                 string answer = Host.RunHooks(line);
                 return answer == null ? "unknown command: " + line + "\n" : (answer.Length == 0 || answer.EndsWith("\n") ? answer : answer + "\n");
@@ -145,21 +144,13 @@ namespace UnityEngine.StandIn
         static string Click(GameObject g)
         {
             if (Blocked(g)) return "not clickable: " + g.name + "\n";
-            var data = new PointerEventData();
-            Handlers<IPointerDownHandler>(g).ForEach(h => h.OnPointerDown(data));
-            Handlers<IPointerUpHandler>(g).ForEach(h => h.OnPointerUp(data));
-            var targets = new List<Component>();
-            for (Transform t = g.transform; targets.Count == 0 && t != null; t = t.parent)
-                targets = t.gameObject.components.Where(c => (c is Selectable || c is IPointerClickHandler) && Enabled(c)).ToList();
+            Handlers<IPointerUpHandler>(g).ForEach(h => h.OnPointerUp(new PointerEventData()));
+            List<Selectable> targets = Handlers<Selectable>(g);
             if (targets.Count == 0) return "nothing to click on " + g.name + "\n";
-            foreach (Component c in targets)
+            foreach (Selectable s in targets)
             {
-                if (c is Selectable s)
-                {
-                    if (!s.IsInteractable()) return "not interactable: " + c.gameObject.name + "\n";
-                    s.Click();
-                }
-                (c as IPointerClickHandler)?.OnPointerClick(data);
+                if (!s.interactable) return "not interactable: " + s.gameObject.name + "\n";
+                s.Click();
             }
             return "";
         }
@@ -172,11 +163,9 @@ namespace UnityEngine.StandIn
             string value = rest.Substring(space + 1);
             Selectable s = Handlers<Selectable>(g).FirstOrDefault();
             if (s == null) return "nothing to set on " + g.name + "\n";
-            if (Blocked(g) || !s.IsInteractable()) return "not interactable: " + s.gameObject.name + "\n";
-            var data = new PointerEventData();
-            Handlers<IPointerDownHandler>(g).ForEach(h => h.OnPointerDown(data));
+            if (Blocked(g) || !s.interactable) return "not interactable: " + s.gameObject.name + "\n";
             Parse(() => { s.SetFromConsole(value); return 0; });
-            Handlers<IPointerUpHandler>(g).ForEach(h => h.OnPointerUp(data));
+            Handlers<IPointerUpHandler>(g).ForEach(h => h.OnPointerUp(new PointerEventData()));
             return "";
         }
 

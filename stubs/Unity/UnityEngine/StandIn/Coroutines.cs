@@ -30,12 +30,6 @@ namespace UnityEngine.StandIn
             if (c != null) c.done = true;
         }
 
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in running)
-                if (c.owner == (object)owner && c.routine == routine) c.done = true;
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (Coroutine c in running)

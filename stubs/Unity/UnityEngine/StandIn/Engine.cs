@@ -1,10 +1,8 @@
 // Part of the engine stand-in (stubs/Unity): the object registry, the message order, scenes, Destroy and the frame.
 using System;
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine.StandIn
 {
@@ -22,7 +20,6 @@ namespace UnityEngine.StandIn
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<SceneRecord> scenes = new List<SceneRecord>();
         internal static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
-        internal static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
         static readonly List<MonoBehaviour> enabledBehaviours = new List<MonoBehaviour>();
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly List<Action> sceneOperations = new List<Action>();
@@ -222,7 +219,6 @@ namespace UnityEngine.StandIn
             sceneOperations.Clear();
             enabledBehaviours.Clear();
             Coroutines.Clear();
-            while (posted.TryDequeue(out _)) { }
             focusSent = false;
             quitPending = false;
             quitDone = false;
@@ -232,18 +228,17 @@ namespace UnityEngine.StandIn
 
         internal static void QueueSceneOperation(Action operation) => sceneOperations.Add(operation);
 
-        internal static bool LoadScene(string name, LoadSceneMode mode)
+        internal static bool LoadScene(string name)
         {
             if (!builders.TryGetValue(name, out Action build))
             {
                 Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been registered.");
                 return false;
             }
-            if (mode == LoadSceneMode.Single)
-                foreach (SceneRecord s in scenes.ToArray()) Unload(s);
+            foreach (SceneRecord s in scenes.ToArray()) Unload(s);
             var record = new SceneRecord(name);
             scenes.Add(record);
-            if (mode == LoadSceneMode.Single || activeScene == null) activeScene = record;
+            activeScene = record;
             SceneRecord previous = building;
             building = record;
             try
@@ -298,10 +293,6 @@ namespace UnityEngine.StandIn
         internal static void Frame()
         {
             if (quitDone) return;
-            while (posted.TryDequeue(out Action action))
-            {
-                try { action(); } catch (Exception e) { Debug.LogException(e); }
-            }
             foreach (Action operation in sceneOperations.ToArray())
             {
                 sceneOperations.Remove(operation);
@@ -335,17 +326,6 @@ namespace UnityEngine.StandIn
         {
             quitPending = false;
             if (quitDone) return;
-            foreach (Func<bool> handler in Application.WantsToQuitHandlers())
-            {
-                try
-                {
-                    if (!handler()) return;
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
             Broadcast("OnApplicationQuit", false);
             PlayerPrefs.Save();
             foreach (SceneRecord s in scenes.ToArray()) Unload(s);

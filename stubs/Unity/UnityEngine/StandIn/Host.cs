@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine.StandIn
 {
@@ -25,8 +24,8 @@ namespace UnityEngine.StandIn
             return g;
         }
 
-        // Loads a scene now (Single mode).
-        public static void LoadScene(string name) => Engine.LoadScene(name, LoadSceneMode.Single);
+        // Loads a scene now, in place of the loaded ones.
+        public static void LoadScene(string name) => Engine.LoadScene(name);
 
         public static void RunFrame() => Engine.Frame();
 
@@ -137,8 +136,5 @@ namespace UnityEngine.StandIn
             string rooted = "/" + path.TrimStart('/');
             return Engine.Find(rooted, true) ?? Engine.Find(rooted, false);
         }
-
-        // Runs an action on the main thread before the next frame (any thread may call it).
-        public static void Post(Action action) => Engine.posted.Enqueue(action);
     }
 }

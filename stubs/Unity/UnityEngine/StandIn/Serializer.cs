@@ -34,9 +34,6 @@ namespace UnityEngine.StandIn
 
         internal static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
-        internal static bool IsPlainClass(Type t)
-            => !t.IsValueType && t != typeof(string) && !t.IsArray && !IsList(t) && !typeof(Object).IsAssignableFrom(t);
-
         internal static void FillTree(GameObject g)
         {
             foreach (Component c in g.components.ToArray()) FillComponent(c, new List<Type> { c.GetType() });
@@ -113,7 +110,6 @@ namespace UnityEngine.StandIn
                 if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
                     return null;
                 value = Activator.CreateInstance(type, true);
-                if (value == null) return null;
             }
             FillFields(value, host, chain, depth + 1);
             (value as ISerializationCallbackReceiver)?.OnAfterDeserialize();

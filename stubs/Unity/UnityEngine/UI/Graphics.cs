@@ -1,11 +1,10 @@
-// Part of the engine stand-in (stubs/Unity): the UI graphics (Graphic, Image, Text) and the layout groups.
+// Part of the engine stand-in (stubs/Unity): the UI graphics (Graphic, Image, Text) and the grid layout group.
 using System;
-using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 
 namespace UnityEngine.UI
 {
-    public abstract class Graphic : UIBehaviour
+    public abstract class Graphic : MonoBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
 
@@ -20,20 +19,14 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Image : MaskableGraphic, IDescribe
+    public class Image : Graphic, IDescribe
     {
         public Sprite sprite { get; set; } = new Sprite();
 
-        public float fillAmount { get; set; } = 1f;
-
-        public virtual string Describe() => "image " + Hex(color) + (fillAmount < 1f ? " fill " + fillAmount.ToString("0.##") : "");
+        public virtual string Describe() => "image " + Hex(color);
     }
 
-    public class Text : MaskableGraphic, IDescribe
+    public class Text : Graphic, IDescribe
     {
         string textValue = "";
 
@@ -46,11 +39,7 @@ namespace UnityEngine.UI
         public virtual string Describe() => "text \"" + text + "\"";
     }
 
-    public abstract class LayoutGroup : UIBehaviour
-    {
-    }
-
-    public class GridLayoutGroup : LayoutGroup
+    public class GridLayoutGroup : Behaviour
     {
         public int constraintCount { get; set; } = 2;
     }

@@ -2,26 +2,13 @@
 using System;
 using System.Globalization;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour, IDescribe
+    public class Selectable : MonoBehaviour, IDescribe
     {
         public bool interactable { get; set; } = true;
-
-        // As Unity: not interactable when a CanvasGroup above it says so.
-        public virtual bool IsInteractable()
-        {
-            if (!interactable) return false;
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                CanvasGroup g = t.gameObject.GetComponent<CanvasGroup>();
-                if (g != null && g.enabled && !g.interactable) return false;
-            }
-            return true;
-        }
 
         public virtual string Describe() => interactable ? null : "(not interactable)";
 
@@ -48,27 +35,7 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable
     {
-        [Serializable]
-        public class ToggleEvent : UnityEvent<bool> { }
-
-        bool isOnValue;
-
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-
-        public bool isOn
-        {
-            get { return isOnValue; }
-            set { Set(value, true); }
-        }
-
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-        void Set(bool value, bool notify)
-        {
-            if (isOnValue == value) return;
-            isOnValue = value;
-            if (notify) onValueChanged.Invoke(value);
-        }
+        public bool isOn { get; set; }
 
         internal override void Click() => isOn = !isOn;
 
@@ -82,8 +49,7 @@ namespace UnityEngine.UI
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
-        float minValueField, maxValueField = 1f, valueField;
-        bool wholeNumbersField;
+        float minValueField, valueField;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
@@ -93,36 +59,19 @@ namespace UnityEngine.UI
             set { if (minValueField != value) { minValueField = value; Set(valueField, true); } }
         }
 
-        public float maxValue
-        {
-            get { return maxValueField; }
-            set { if (maxValueField != value) { maxValueField = value; Set(valueField, true); } }
-        }
-
-        public bool wholeNumbers
-        {
-            get { return wholeNumbersField; }
-            set { if (wholeNumbersField != value) { wholeNumbersField = value; Set(valueField, true); } }
-        }
+        public float maxValue { get; } = 1f;
 
         public float value
         {
-            get { return wholeNumbersField ? Mathf.Round(valueField) : valueField; }
+            get { return valueField; }
             set { Set(value, true); }
-        }
-
-        public float normalizedValue
-        {
-            get { return maxValueField == minValueField ? 0f : (value - minValueField) / (maxValueField - minValueField); }
-            set { this.value = minValueField + (maxValueField - minValueField) * Mathf.Clamp01(value); }
         }
 
         public void SetValueWithoutNotify(float input) => Set(input, false);
 
         void Set(float input, bool notify)
         {
-            float v = Mathf.Clamp(input, Math.Min(minValueField, maxValueField), Math.Max(minValueField, maxValueField));
-            if (wholeNumbersField) v = Mathf.Round(v);
+            float v = Mathf.Clamp(input, Math.Min(minValueField, maxValue), Math.Max(minValueField, maxValue));
             if (valueField == v) return;
             valueField = v;
             if (notify) onValueChanged.Invoke(v);
@@ -139,32 +88,15 @@ namespace UnityEngine.UI
         [Serializable]
         public class SubmitEvent : UnityEvent<string> { }
 
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string> { }
-
         string textValue = "";
 
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-
         public string text
         {
             get { return textValue; }
-            set { Set(value, true); }
+            set { textValue = value ?? ""; }
         }
-
-        public void SetTextWithoutNotify(string input) => Set(input, false);
-
-        void Set(string input, bool notify)
-        {
-            input = input ?? "";
-            if (textValue == input) return;
-            textValue = input;
-            if (notify) onValueChanged.Invoke(input);
-        }
-
-        public void ActivateInputField() { }
 
         internal override void SetFromConsole(string value)
         {

@@ -1,18 +1,15 @@
 namespace Assets.Race_Hub_Scripts.MelteNo.Unity
 {
     using System;
-    using TMPro;
     using UnityEngine;
 
     /// <summary>
-    /// Shows the wheel's rotation for centre calibration: the wheel graphic turns and the text
-    /// gives the angle in degrees.
+    /// Shows the wheel's rotation for centre calibration: the wheel graphic turns.
     /// </summary>
     [Serializable]
     public class CenterCalibrationHandler
     {
         public Transform wheelGraphic;
-        public TMP_Text rotationText;
 
         /// <summary>
         /// The HID X axis is centred at 0x8000 and its ends are the ends of the rotation range, so
@@ -22,7 +19,6 @@ namespace Assets.Race_Hub_Scripts.MelteNo.Unity
         {
             float angle = (rotationInput - 0x8000) / (float)0x8000 * maxAngle / 2f;
             wheelGraphic.localEulerAngles = new Vector3(0f, 0f, -angle);
-            rotationText.text = Mathf.RoundToInt(angle) + "°";
         }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using static Assets.Race_Hub_Scripts.Services.SimData.TemporaryObjects;
 
 namespace Assets.Race_Hub_Scripts.Services.SimData
@@ -30,59 +32,49 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
 
         public static Dictionary<Sim_ID, Dictionary<KeyShort, availableNew>> GetDictionary()
         {
-            Dictionary<Sim_ID, Dictionary<KeyShort, availableNew>> dict = new Dictionary<Sim_ID, Dictionary<KeyShort, availableNew>>();
-            foreach (Sim_ID sim in F1Sims)
+            return ForF1Sims(() =>
             {
-                Dictionary<KeyShort, availableNew> keys = new Dictionary<KeyShort, availableNew>();
-                foreach (KeyShort key in F1Keys)
-                {
-                    keys.Add(key, availableNew.Yes);
-                }
+                Dictionary<KeyShort, availableNew> keys = F1Keys.ToDictionary(key => key, key => availableNew.Yes);
                 // Worked out from the RPM and the car's maximum RPM.
                 keys.Add(KeyShort.RPM_Bar, availableNew.Calculated);
-                dict.Add(sim, keys);
-            }
-            return dict;
+                return keys;
+            });
         }
 
         public static Dictionary<Sim_ID, Dictionary<LED_EventNew, availableNew>> GetLEDDictionary()
         {
-            Dictionary<Sim_ID, Dictionary<LED_EventNew, availableNew>> dict = new Dictionary<Sim_ID, Dictionary<LED_EventNew, availableNew>>();
-            foreach (Sim_ID sim in F1Sims)
+            return ForF1Sims(() => new Dictionary<LED_EventNew, availableNew>
             {
-                Dictionary<LED_EventNew, availableNew> events = new Dictionary<LED_EventNew, availableNew>
-                {
-                    { LED_EventNew.PitLimiter, availableNew.Yes },
-                    { LED_EventNew.DRS_NextZone, availableNew.Yes },
-                    { LED_EventNew.DRS_Allowed, availableNew.Yes },
-                    { LED_EventNew.DRS_Active, availableNew.Yes },
-                    { LED_EventNew.OSP, availableNew.Calculated }
-                };
-                dict.Add(sim, events);
-            }
-            return dict;
+                { LED_EventNew.PitLimiter, availableNew.Yes },
+                { LED_EventNew.DRS_NextZone, availableNew.Yes },
+                { LED_EventNew.DRS_Allowed, availableNew.Yes },
+                { LED_EventNew.DRS_Active, availableNew.Yes },
+                { LED_EventNew.OSP, availableNew.Calculated }
+            });
         }
 
         public static Dictionary<Sim_ID, Dictionary<FIA_Flags, availableNew>> GetFlagDictionary()
         {
-            Dictionary<Sim_ID, Dictionary<FIA_Flags, availableNew>> dict = new Dictionary<Sim_ID, Dictionary<FIA_Flags, availableNew>>();
-            foreach (Sim_ID sim in F1Sims)
+            return ForF1Sims(() => new Dictionary<FIA_Flags, availableNew>
             {
-                Dictionary<FIA_Flags, availableNew> flags = new Dictionary<FIA_Flags, availableNew>
-                {
-                    { FIA_Flags.GreenFlag, availableNew.Yes },
-                    { FIA_Flags.YellowFlag, availableNew.Yes },
-                    { FIA_Flags.DoubleYellow, availableNew.Yes },
-                    { FIA_Flags.BlueFlag, availableNew.Yes },
-                    { FIA_Flags.WhiteFlag, availableNew.Yes },
-                    { FIA_Flags.BlackFlag, availableNew.Yes },
-                    { FIA_Flags.ChequeredFlag, availableNew.Yes },
-                    { FIA_Flags.SafetyCar, availableNew.Yes },
-                    { FIA_Flags.VSC, availableNew.Yes }
-                };
-                dict.Add(sim, flags);
-            }
-            return dict;
+                { FIA_Flags.GreenFlag, availableNew.Yes },
+                { FIA_Flags.YellowFlag, availableNew.Yes },
+                { FIA_Flags.DoubleYellow, availableNew.Yes },
+                { FIA_Flags.BlueFlag, availableNew.Yes },
+                { FIA_Flags.WhiteFlag, availableNew.Yes },
+                { FIA_Flags.BlackFlag, availableNew.Yes },
+                { FIA_Flags.ChequeredFlag, availableNew.Yes },
+                { FIA_Flags.SafetyCar, availableNew.Yes },
+                { FIA_Flags.VSC, availableNew.Yes }
+            });
+        }
+
+        /// <summary>
+        /// A dictionary of its own for each F1 sim.
+        /// </summary>
+        private static Dictionary<Sim_ID, Dictionary<T, availableNew>> ForF1Sims<T>(Func<Dictionary<T, availableNew>> available)
+        {
+            return F1Sims.ToDictionary(sim => sim, sim => available());
         }
     }
 }

@@ -8,8 +8,6 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
         public int laps;
         public CustomTimes time;
 
-        public bool IsTimed => time != null;
-
         public RaceLength(int laps)
         {
             this.laps = laps;

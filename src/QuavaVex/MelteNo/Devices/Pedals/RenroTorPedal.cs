@@ -14,7 +14,6 @@ namespace QuavaVex.MelteNo.Devices.Pedals
     using QuavaVex.Services.SoftwareUpdate;
     using Race_Hub_Scripts.Events;
     using Race_Hub_Scripts.MelteNo.DataObjects;
-    using Race_Hub_Scripts.MelteNo.XML.Pedals;
 
     /// <summary>
     /// Base for the pedal models. It owns the transport and the analog, general and LED services,
@@ -144,50 +143,6 @@ namespace QuavaVex.MelteNo.Devices.Pedals
             }
         }
 
-        /// <summary>
-        /// Sends a loaded profile's deadzones, response curves, brake calibration maximum and LED
-        /// colour to the pedals and saves them there. An axis missing from the profile is skipped,
-        /// and so is a curve missing either row.
-        /// </summary>
-        public void ApplyProfile(RenroTorPedalProfileXML profileXML)
-        {
-            PedalAxisXML[] axes = { profileXML.throttle, profileXML.brake, profileXML.clutch };
-            for (int pin = 0; pin < axes.Length; pin++)
-            {
-                PedalAxisXML axis = axes[pin];
-                if (axis == null)
-                {
-                    continue;
-                }
-
-                AnalogPin analogPin = analogSettings.AnalogPins[pin];
-                ushort calibrationMax = pin == (int)PedalPin.Brake ? profileXML.brakeCalibrationMax : (ushort)analogPin.CalibrationMax;
-                ushort calibrationMin = (ushort)analogPin.CalibrationMin;
-                // The profile keeps the deadzones in percent of the calibrated range.
-                int calibratedRange = calibrationMax - calibrationMin;
-                ushort deadzoneMax = (ushort)Math.Round(axis.deadzoneMaximum * calibratedRange / 100.0);
-                ushort deadzoneMin = (ushort)Math.Round(axis.deadzoneMinimum * calibratedRange / 100.0);
-                analogService.SetCalibrationsAndDeadzones(pin, calibrationMax, calibrationMin, deadzoneMax, deadzoneMin, axis.responseCurveActive);
-
-                if (axis.responseCurveX == null || axis.responseCurveY == null)
-                {
-                    continue;
-                }
-
-                int points = Math.Min(axis.responseCurveX.Length, axis.responseCurveY.Length);
-                byte[,] responseCurve = new byte[2, points];
-                for (int i = 0; i < points; i++)
-                {
-                    responseCurve[0, i] = (byte)axis.responseCurveY[i];
-                    responseCurve[1, i] = (byte)axis.responseCurveX[i];
-                }
-                analogService.SetFullResponseCurve(pin, responseCurve);
-            }
-
-            LedService.SetRGB(System.Drawing.Color.FromArgb(profileXML.red, profileXML.green, profileXML.blue));
-            generalFunctionsService.SaveAllSettings();
-        }
-
         public void SetSerialNumber(string serial)
         {
             SerialNumber = serial;
@@ -214,7 +169,7 @@ namespace QuavaVex.MelteNo.Devices.Pedals
             OnPropertyChangedEvent(new DevicePropertyEventArgs(DevicePropertyEventType.ClutchConnection, 0, clutchConnected));
         }
 
-        public virtual void OnPropertyChangedEvent(DevicePropertyEventArgs e)
+        public void OnPropertyChangedEvent(DevicePropertyEventArgs e)
         {
             propertyChangedEvent?.Invoke(this, e);
         }

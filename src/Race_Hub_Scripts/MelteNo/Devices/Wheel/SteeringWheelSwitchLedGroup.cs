@@ -52,7 +52,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
             }
         }
 
-        public USB_SET_SWITCH_LEDS_STRUCT_TYPE ToStructType()
+        public override byte[] ToLedGroupUsbCommand(uint bufferSize)
         {
             return new USB_SET_SWITCH_LEDS_STRUCT_TYPE
             {
@@ -64,12 +64,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                 Active1 = ((SteeringWheelSwitchLed)_leds[1]).activeColor.ToStruct(),
                 Inactive0 = ((SteeringWheelSwitchLed)_leds[0]).inactiveColor.ToStruct(),
                 Inactive1 = ((SteeringWheelSwitchLed)_leds[1]).inactiveColor.ToStruct(),
-            };
-        }
-
-        public override byte[] ToLedGroupUsbCommand(uint bufferSize)
-        {
-            return ToStructType().Serialize(bufferSize);
+            }.Serialize(bufferSize);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Race_Hub_Scripts.MelteNo.XML.SteeringWheel
         [SerializeField]
         private RenroTorSteeringWheelProfileXML _profileXML;
 
-        public SteeringWheelDefaultProfileXmlContainer(RenroTorSteeringWheelIdentifier identifier, Guid guid, RenroTorSteeringWheelProfileXML profileXML)
+        private SteeringWheelDefaultProfileXmlContainer(RenroTorSteeringWheelIdentifier identifier, Guid guid, RenroTorSteeringWheelProfileXML profileXML)
         {
             _identifier = identifier;
             _guid = guid.ToString();

@@ -10,7 +10,6 @@ namespace UnityEngine.Localization.Components
 
         public LocalizedString StringReference
         {
-            get { return stringReference; }
             set
             {
                 stringReference = value;

@@ -11,12 +11,12 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Preset
         /// <summary>
         /// Limit of the first led
         /// </summary>
-        public float StartValue { get; }
+        private readonly float startValue;
 
         /// <summary>
         /// Limit of the last led
         /// </summary>
-        public float EndValue { get; }
+        private readonly float endValue;
 
         /// <summary>
         /// Limit at which the leds blink
@@ -25,28 +25,28 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Preset
 
         public ShiftLightPresetLinear(float startValue, float endValue, float blinkValue)
         {
-            StartValue = startValue;
-            EndValue = endValue;
+            this.startValue = startValue;
+            this.endValue = endValue;
             BlinkValue = blinkValue;
         }
 
         /// <summary>
-        /// Activation limits for ledCount leds, from StartValue for the first to EndValue for the
-        /// last. A single led gets EndValue.
+        /// Activation limits for ledCount leds, from startValue for the first to endValue for the
+        /// last. A single led gets endValue.
         /// </summary>
         public List<float> GetValues(int ledCount)
         {
             var values = new List<float>(ledCount);
             if (ledCount == 1)
             {
-                values.Add(EndValue);
+                values.Add(endValue);
                 return values;
             }
 
-            float step = (EndValue - StartValue) / (ledCount - 1);
+            float step = (endValue - startValue) / (ledCount - 1);
             for (int i = 0; i < ledCount; i++)
             {
-                values.Add(StartValue + step * i);
+                values.Add(startValue + step * i);
             }
 
             return values;

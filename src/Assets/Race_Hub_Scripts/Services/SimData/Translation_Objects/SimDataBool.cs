@@ -8,26 +8,25 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Translation_Objects
     /// </summary>
     public class SimDataBool<T> : SimDataObject<T> where T : Enum
     {
-        public SimDataBool(T identifier, bool value = false) : base(identifier)
-        {
-            Value = value;
-        }
+        private bool value;
 
-        public bool Value { get; private set; }
+        public SimDataBool(T identifier) : base(identifier)
+        {
+        }
 
         public override ushort GetSimDataBufferValue()
         {
-            return ConverterUtil.ToUshortWithPercent(Value ? 100f : 0f, true, false);
+            return ConverterUtil.ToUshortWithPercent(value ? 100f : 0f, true, false);
         }
 
         protected override void SetValue(object value)
         {
-            Value = Convert.ToBoolean(value);
+            this.value = Convert.ToBoolean(value);
         }
 
         protected override void ResetValue()
         {
-            Value = false;
+            value = false;
         }
     }
 }
