@@ -39,20 +39,11 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects
         }
 
         /// <summary>
-        /// Like the base, it requires the exact same runtime type.
+        /// The base checks null, the exact runtime type and the device fields.
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj == null)
-                return false;
-
-            if (ReferenceEquals(this, obj))
-                return true;
-
-            if (obj.GetType() != GetType())
-                return false;
-
-            return Equals((RenroTorSteeringWheelIdentifier)obj);
+            return base.Equals(obj) && Equals((RenroTorSteeringWheelIdentifier)obj);
         }
 
         public override int GetHashCode()
