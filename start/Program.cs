@@ -25,7 +25,8 @@ namespace RaceHub.Start
             return 0;
         }
 
-        // Every argument of the start is read here: --<device> plugs that simulated device in at start (--wheel).
+        // Every argument of the start is read here: --<device> plugs that simulated device in at start (--wheel);
+        // --development runs the player as a development build.
         static void ParseArguments(string[] args)
         {
             // The hardware stand-in takes its console lines (plug, unplug, wheel ...) from the start on.
@@ -33,7 +34,9 @@ namespace RaceHub.Start
             foreach (string arg in args)
             {
                 string device = arg.StartsWith("--") ? arg.Substring(2) : "";
-                if (HidStack.DeviceNames.Contains(device) && HidStack.Find(device)?.PluggedIn != true)
+                if (arg == "--development")
+                    Host.DevelopmentBuild = true;
+                else if (HidStack.DeviceNames.Contains(device) && HidStack.Find(device)?.PluggedIn != true)
                     HidStack.Plug(device);
                 else
                     Console.WriteLine("Ignoring unknown argument: " + arg);

@@ -101,4 +101,27 @@ public class ShellTests
             HidStack.Unplug("wheel");
         }
     }
+
+    [Fact]
+    public void ADevelopmentBuildLightsTheDeveloperAndDebugButtonsWhichOpenTheirPanels()
+    {
+        Host.DevelopmentBuild = true;
+        try
+        {
+            AppStart.StartApp();
+            foreach (string name in new[] { "DevPlayground", "Debug" })
+            {
+                Assert.True(Find<Button>("Canvas/LeftPanel/" + name).interactable, name);
+                Host.Execute("click Canvas/LeftPanel/" + name);
+                Assert.True(Host.FindPath("Canvas/ContentPanel/" + name).activeSelf, name);
+            }
+            Assert.True(Host.FindPath("Canvas/ContentPanel/Debug/Pages/Debug/ShowHide").activeInHierarchy);
+            foreach (string name in new[] { "Pedals", "Wheelbase", "SteeringWheel" })
+                Assert.False(Find<Button>("Canvas/LeftPanel/" + name).interactable, name);
+        }
+        finally
+        {
+            Host.DevelopmentBuild = false;
+        }
+    }
 }

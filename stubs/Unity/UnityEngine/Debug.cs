@@ -10,7 +10,8 @@ namespace UnityEngine
     {
         static readonly object consoleLock = new object();
 
-        public static bool isDebugBuild => false;
+        // A development build when the start says so (the player's build option).
+        public static bool isDebugBuild => StandIn.Host.DevelopmentBuild;
 
         internal static void Write(string text)
         {

@@ -130,6 +130,9 @@ namespace UnityEngine.StandIn
 
         public static bool QuitRequested => Engine.quitDone;
 
+        // Whether the player is a development build (Debug.isDebugBuild); the start sets it from its arguments.
+        public static bool DevelopmentBuild { get; set; }
+
         // Finds an object by names joined with '/', from a root; active objects first.
         public static GameObject FindPath(string path)
         {
