@@ -7,7 +7,7 @@ namespace RaceHub.Start.Scenes
 
         public static void Build()
         {
-            ShellObjects.Build();
+            var panels = ShellObjects.Build();
             DeviceObjects.Build();
         }
     }

@@ -10,7 +10,8 @@ namespace RaceHub.Start.Scenes
 {
     public static class ShellObjects
     {
-        public static void Build()
+        // Returns the content panels by type, for the areas' builders to fill their pages.
+        public static Dictionary<ContentPanelType, ContentPanel> Build()
         {
             DropDownMenu.CreateItemPrefab();
 
@@ -63,6 +64,7 @@ namespace RaceHub.Start.Scenes
             optimization.videoPlayer = video;
             optimization.inactiveFade = fade;
             optimization.mainCanvas = canvas;
+            return panels;
         }
 
         static void BuildDebugPage(GameObject page)
