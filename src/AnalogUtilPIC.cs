@@ -1,3 +1,4 @@
+using Assets.Race_Hub_Scripts.MelteNo.DataObjects;
 using QuavaVex.MelteNo.Devices.Wheel;
 
 /// <summary>
@@ -8,7 +9,8 @@ using QuavaVex.MelteNo.Devices.Wheel;
 /// sensitivity, analog mode and response curve active state 1 byte; calibration max/min and
 /// deadzone max/min a ushort each; calibration and deadzone values: calibration max, calibration
 /// min, deadzone max, deadzone min, then the response curve active byte; response curve values:
-/// the six outputs (row 0) then the six inputs (row 1).
+/// the six outputs (row 0) then the six inputs (row 1); analog inputs (read only): the pin's input raw,
+/// linearized, calibrated, after the deadzones and after the response curve, a ushort each.
 /// Command 32 asks for the peripheral state (reply byte 2: 1 when the clutch is connected);
 /// command 33 turns the pedals' gamepad data on (byte 2 = 1) or off (0).
 /// </summary>
@@ -75,6 +77,18 @@ public static class AnalogUtilPIC
             responseCurve[1, i] = reply[DataIndex + points + i];
         }
         return responseCurve;
+    }
+
+    public static PedalInputHolder ReadAnalogInputs(byte[] reply)
+    {
+        return new PedalInputHolder
+        {
+            raw = ReadUShort(reply, DataIndex),
+            linearized = ReadUShort(reply, DataIndex + 2),
+            calibrated = ReadUShort(reply, DataIndex + 4),
+            deadzone = ReadUShort(reply, DataIndex + 6),
+            responseCurve = ReadUShort(reply, DataIndex + 8),
+        };
     }
 
     public static byte[] GetPeripheralConnectionStateDataPackage()

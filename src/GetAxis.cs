@@ -132,11 +132,10 @@ public class GetAxis : MonoBehaviour
         anim[aniname].normalizedTime = floatnow;
 
 
-        // The two axes not named in the event arrive as 0, so their sliders reset to 0 on each
-        // event.
-        clutchS.value = newVal;
-        speederS.value = newVal3;
-        brakeS.value = newVal2;
+        // The two axes not named in the event arrive as 0, so the sliders take the stored values.
+        clutchS.value = myVar;
+        speederS.value = myVar3;
+        brakeS.value = myVar2;
 
     }
 
@@ -147,6 +146,7 @@ public class GetAxis : MonoBehaviour
 
     public void OnBrake(InputValue value)
     {
+        myVar2 = value.Get<float>();
     }
 
     public void OnClutch(InputValue value) 

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Colour picker for device LEDs. It keeps the picked colour as shown in the UI (colorRGB) and as
@@ -18,12 +19,27 @@ public class LEDColorPickerHSV : MonoBehaviour
     public float rawRangeMin = 0f;
     public float rawRangeMax = 1f;
 
+    /// <summary>
+    /// The picker's position: hue, saturation and value, each 0 to 1. Moving one is a change by the user.
+    /// </summary>
+    [SerializeField] private Slider hue;
+    [SerializeField] private Slider saturation;
+    [SerializeField] private Slider value;
+
     public Color colorRGB = Color.white;
     public Color colorRGBCompensated = Color.white;
 
     private Action<Color> _colorChangedActions;
     private Action<Color> _colorChangedActionsCompensated;
     private Action<Color> _colorChangedDragEndActionsCompensated;
+
+    private void Awake()
+    {
+        foreach (var slider in new[] { hue, saturation, value })
+        {
+            slider?.onValueChanged.AddListener(_ => SetColorAndPickerPositionFromHSV(new Color(hue.value, saturation.value, value.value), false));
+        }
+    }
 
     /// <summary>
     /// Called with the UI colour on every change
@@ -57,6 +73,9 @@ public class LEDColorPickerHSV : MonoBehaviour
     public void SetColorAndPickerPositionFromHSV(Color hsv, bool noUpdate)
     {
         colorRGB = Color.HSVToRGB(hsv.r, hsv.g, hsv.b);
+        hue?.SetValueWithoutNotify(hsv.r);
+        saturation?.SetValueWithoutNotify(hsv.g);
+        value?.SetValueWithoutNotify(hsv.b);
         colorRGBCompensated = colorRGB.GetLEDColor();
 
         if (noUpdate)

@@ -82,6 +82,7 @@ public class PedalDeviceHolder : MonoBehaviour
     {
         SingletonInstanceCheck();
         AwakeActions();
+        Application.wantsToQuit += WantsToQuit;
     }
 
     private void Start()
@@ -159,6 +160,7 @@ public class PedalDeviceHolder : MonoBehaviour
     /// </summary>
     private void OnPropertyChanged(object sender, DevicePropertyEventArgs args)
     {
+        PedalDebugHandler.DecipherEvent(args);
         if (args.property == DevicePropertyEventType.ClutchConnection)
         {
             clutchConnectionChanged = true;
@@ -295,7 +297,7 @@ public class PedalDeviceHolder : MonoBehaviour
         MenuHandling.DialogBoxes.DialogBoxHandler.instance.SpawnUserAskDialog(_instance.fileBrowserImportTitleText.GetLocalizedString(), _instance.userDialogAskWarningText.GetLocalizedString(),
         delegate
         {
-            Race_Hub_Scripts.MelteNo.XML.XMLImportExportService.ImportXML(SimDeviceType.Pedal, Race_Hub_Scripts.MelteNo.XML.XmlImportExportType.Profile);
+            (Race_Hub_Scripts.MelteNo.XML.XMLImportExportService.ImportXML(SimDeviceType.Pedal, Race_Hub_Scripts.MelteNo.XML.XmlImportExportType.Profile) as Race_Hub_Scripts.MelteNo.XML.Pedals.RenroTorPedalProfileXML)?.ApplyToPedal(_instance.selectedPedal);
         }, _instance.userDialogAskAcceptText, _instance.userDialogAskCancelText);
     }
 

@@ -28,8 +28,19 @@ namespace UnityEngine
         // As in a Windows player: the folder <product>_Data beside the executable.
         public static string dataPath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RaceHub_Data").Replace('\\', '/');
 
+        // Asked before the player quits (Application.Quit, the console's quit): a handler returning false cancels it.
+        public static event Func<bool> wantsToQuit;
+
+        internal static bool QuitAllowed()
+        {
+            foreach (Func<bool> handler in wantsToQuit?.GetInvocationList() ?? new Delegate[0])
+                if (!handler()) return false;
+            return true;
+        }
+
         internal static void Reset()
         {
+            wantsToQuit = null;
             isFocused = true;
             targetFrameRate = -1;
         }

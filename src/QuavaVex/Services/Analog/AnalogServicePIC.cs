@@ -236,6 +236,27 @@ namespace QuavaVex.Services.Analog
         }
 
         /// <summary>
+        /// Reads every pin's input at each processing stage and raises them as one AnalogInput event.
+        /// </summary>
+        public void GetAnalogInputs()
+        {
+            DAO.queue.Enqueue(delegate
+            {
+                var inputs = new PedalInputHolder[pedal.NUMBER_OF_ANALOG_PINS];
+                for (int pin = 0; pin < inputs.Length; pin++)
+                {
+                    byte[] reply = ReadFromDevice(GetAnalogOptionRequest_tag.Get_Analog_Inputs, pin);
+                    if (reply == null)
+                    {
+                        return;
+                    }
+                    inputs[pin] = AnalogUtilPIC.ReadAnalogInputs(reply);
+                }
+                pedal.OnPropertyChangedEvent(new DevicePropertyEventArgs(DevicePropertyEventType.AnalogInput, 0, inputs));
+            });
+        }
+
+        /// <summary>
         /// Asks whether the clutch is plugged in; a change is raised as a ClutchConnection event.
         /// </summary>
         public void GetPeripheralConnectionState()

@@ -120,18 +120,38 @@ namespace Race_Hub_Scripts.MelteNo.XML
         #region Import
 
         /// <summary>
-        /// Asks for a file and imports it into the device type's folder and profile manager
+        /// Asks for a file and imports it into the device type's folder and profile manager. A file
+        /// that holds no profile of that device type is refused with a notification.
         /// </summary>
-        public static void ImportXML(SimDeviceType deviceType, XmlImportExportType importType)
+        /// <returns>the loaded profile, or null</returns>
+        public static IRenroTorDeviceProfileXML ImportXML(SimDeviceType deviceType, XmlImportExportType importType)
         {
             var paths = StandaloneFileBrowser.OpenFilePanel("Import " + importType, GetDefaultDirectoryForDeviceType(deviceType), FileExtension, false);
             // No path means the dialog was cancelled.
             if (paths == null || paths.Length == 0 || string.IsNullOrEmpty(paths[0]))
             {
-                return;
+                return null;
             }
 
-            ImportFromPath(paths[0], true, true, false, importType);
+            if (!IsProfileFileOf(paths[0], deviceType))
+            {
+                MenuHandling.DialogBoxes.DialogBoxHandler.AddToNotificationQueue(Path.GetFileName(paths[0]) + " is not a " + deviceType + " " + importType.ToString().ToLowerInvariant(), 3f);
+                return null;
+            }
+
+            return ImportFromPath(paths[0], true, true, false, importType);
+        }
+
+        private static bool IsProfileFileOf(string path, SimDeviceType deviceType)
+        {
+            try
+            {
+                return GetProfileTypeOfFile(path) == ProfileTypes[deviceType];
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         /// <summary>
@@ -223,7 +243,7 @@ namespace Race_Hub_Scripts.MelteNo.XML
         }
 
         /// <summary>
-        /// Pedal profiles have no profile manager, so they are only loaded.
+        /// Pedal profiles have no profile manager: the caller applies them to the pedals.
         /// </summary>
         private static void AddProfileToManager(IRenroTorDeviceProfileXML profile, string path, bool triggerEvent)
         {

@@ -22,7 +22,7 @@ namespace UnityEngine.StandIn
             "focus true|false       the window gains or loses focus\n" +
             "axis <action> <value>  Input System message On<action>(InputValue)\n" +
             "wait <seconds>         run frames that long before the next line\n" +
-            "quit                   quit the application\n" +
+            "quit                   quit the application (unless a wantsToQuit handler refuses)\n" +
             "help                   this list";
 
         internal static string Execute(string line)
@@ -50,7 +50,7 @@ namespace UnityEngine.StandIn
                         return "";
                     case "quit":
                         Engine.Quit();
-                        return "";
+                        return Host.QuitRequested ? "" : "quit refused (Application.wantsToQuit); frames run on\n";
                 }
                 string answer = Host.RunHooks(line);
                 return answer == null ? "unknown command: " + line + "\n" : (answer.Length == 0 || answer.EndsWith("\n") ? answer : answer + "\n");

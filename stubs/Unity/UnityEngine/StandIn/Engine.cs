@@ -325,7 +325,7 @@ namespace UnityEngine.StandIn
         internal static void Quit()
         {
             quitPending = false;
-            if (quitDone) return;
+            if (quitDone || !Application.QuitAllowed()) return;
             Broadcast("OnApplicationQuit", false);
             PlayerPrefs.Save();
             foreach (SceneRecord s in scenes.ToArray()) Unload(s);

@@ -61,5 +61,32 @@ namespace Race_Hub_Scripts.MelteNo.XML.Pedals
                 this.responseCurveX[i] = curvePoints[i];
             }
         }
+    
+        /// <summary>
+        /// The curve as the pedals hold it: the outputs (Y) in row 0, the inputs (X) in row 1, each
+        /// clamped to 0-100 percent. Null when the file lacks a row or the rows differ in length.
+        /// </summary>
+        public byte[,] ToResponseCurve()
+        {
+            if (responseCurveX == null || responseCurveY == null || responseCurveX.Length != responseCurveY.Length)
+            {
+                return null;
+            }
+            var curve = new byte[2, responseCurveX.Length];
+            for (int i = 0; i < responseCurveX.Length; i++)
+            {
+                curve[0, i] = (byte)Math.Max(0, Math.Min(100, responseCurveY[i]));
+                curve[1, i] = (byte)Math.Max(0, Math.Min(100, responseCurveX[i]));
+            }
+            return curve;
+        }
+
+        /// <summary>
+        /// A deadzone in sensor counts from its percentage of the calibrated range.
+        /// </summary>
+        public static ushort PercentToCounts(int percent, int calibratedRange)
+        {
+            return (ushort)Math.Max(0, Math.Min(ushort.MaxValue, Math.Round(percent * calibratedRange / 100.0)));
+        }
     }
 }

@@ -99,6 +99,35 @@ namespace Race_Hub_Scripts.MelteNo.XML.Pedals
         }
 
         /// <summary>
+        /// Sends the profile's settings to the pedals and saves them: each pin's deadzones (kept in
+        /// percent of the pin's calibrated range), response curve and its active state, the brake's
+        /// calibration maximum and the LED colour. An axis the file lacks is left as it is.
+        /// </summary>
+        public void ApplyToPedal(RenroTorPedal pedals)
+        {
+            var axes = new[] { throttle, brake, clutch };
+            for (int pin = 0; pin < axes.Length; pin++)
+            {
+                var analogPin = pedals.analogSettings.AnalogPins[pin];
+                if (axes[pin] == null)
+                {
+                    continue;
+                }
+                var calibrationMax = pin == PedalPin.Brake.EnumToInt() ? brakeCalibrationMax : analogPin.CalibrationMax;
+                var range = calibrationMax - analogPin.CalibrationMin;
+                pedals.analogService.SetCalibrationsAndDeadzones(pin, (ushort)calibrationMax, (ushort)analogPin.CalibrationMin,
+                    PedalAxisXML.PercentToCounts(axes[pin].deadzoneMaximum, range), PedalAxisXML.PercentToCounts(axes[pin].deadzoneMinimum, range), axes[pin].responseCurveActive);
+                var curve = axes[pin].ToResponseCurve();
+                if (curve != null && curve.GetLength(1) == analogPin.ResponseCurve.GetLength(1))
+                {
+                    pedals.analogService.SetFullResponseCurve(pin, curve);
+                }
+            }
+            pedals.LedService.SetRGB(System.Drawing.Color.FromArgb(red, green, blue));
+            pedals.generalFunctionsService.SaveAllSettings();
+        }
+
+        /// <summary>
         /// Repairs a profile loaded without a guid: it gives it a new guid, a manufacturer and this
         /// app's version. It rewrites the file only when something changed and a path was given.
         /// </summary>
