@@ -52,7 +52,8 @@ public class PedalMapPresetController : MonoBehaviour
         if (propertyChanged)
         {
             propertyChanged = false;
-            this.SequenceEqualCheck(affectedPin);
+            // Every pin: several pins' curves may change in one frame (a profile import).
+            this.PresetPedalMaps();
         }
     }
     /// <summary>

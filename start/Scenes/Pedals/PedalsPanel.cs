@@ -109,10 +109,14 @@ namespace RaceHub.Start.Scenes.Pedals
                 var buttons = Ui.Object(Pins[pin], presetButtons).AddComponent<PedalMapsPresetButtonHolder>();
                 buttons.pedalMapsPresetButtons = Enumerable.Range(0, Presets.Length).Select(preset =>
                 {
-                    Button button = Ui.Button(buttons.transform, Presets[preset], Presets[preset], ColorStyleNames.SECONDARY);
+                    // Coloured by the holder alone: selected or normal.
+                    GameObject presetButton = Ui.Object(Presets[preset], buttons.gameObject);
+                    Image image = presetButton.AddComponent<Image>();
+                    Button button = presetButton.AddComponent<Button>();
+                    Ui.Label(presetButton.transform, "Label", Presets[preset], ColorStyleNames.TEXTHIGHLIGHT);
                     button.onClick.AddListener(() => presets.SetPresetPin(pin));
                     button.onClick.AddListener(() => presets.SetPreset(preset));
-                    return button.GetComponent<Image>();
+                    return image;
                 }).ToArray();
                 return buttons;
             }).ToArray();
@@ -134,6 +138,7 @@ namespace RaceHub.Start.Scenes.Pedals
             {
                 var edit = fields[i].gameObject.AddComponent<EditLinePointYaxis>();
                 (edit.a, edit.b, edit.c, edit.d, edit.e, edit.f) = (fields[0], fields[1], fields[2], fields[3], fields[4], fields[5]);
+                edit.LineChartObject = chartObject;
                 edit.LineChartObjectName = chartObject.name;
                 edit.xAxis = i;
             }
