@@ -134,7 +134,10 @@ public class WheelbaseTestScript : MonoBehaviour
                     break;
             }
             if(!deviceOpen)
+            {
+                SoftwareUpdateService.IsUpdatingFirmware = false;
                 return;
+            }
 
             SoftwareUpdateService.DownloadeFileToUsbDevice(usbDevice, rawMemory,
                 (o, args) =>

@@ -73,7 +73,7 @@ namespace Hardware.Hid
         }
 
         /// <summary>
-        /// False when no device of that name is plugged in.
+        /// False when no device of that name is plugged in (in HID or DFU mode).
         /// </summary>
         public static bool Unplug(string name)
         {
@@ -81,7 +81,7 @@ namespace Hardware.Hid
             {
                 var device = Find(name);
                 if (device?.PluggedIn != true)
-                    return false;
+                    return device?.LeaveDfuMode() == true;
 
                 device.Unplugged();
                 return true;
@@ -113,6 +113,17 @@ namespace Hardware.Hid
                         Plug(rebooted);
                 }
             });
+        }
+
+        /// <summary>
+        /// The devices in DFU mode, which the USB list shows under their DFU ids.
+        /// </summary>
+        internal static SimulatedHidDevice[] InDfuMode()
+        {
+            lock (devices)
+            {
+                return devices.Values.Where(device => device.DfuIds != null).ToArray();
+            }
         }
 
         internal static string[] PresentInterfacePaths()

@@ -2,19 +2,53 @@
 // top-level collections is a Windows HID interface with its own path; a handle opened on a path is an OS pipe to the
 // device: the program writes output reports into it, or reads the input reports the device sends on that collection.
 // Reports have the device's report length, byte 0 being the report id.
+// Its bootloader: the device's bootloader command calls EnterBootloader with the device's own DFU ids; the device
+// then leaves the HID list and, once re-enumerated, is in the USB list (LibUsbDotNet.UsbDevice.AllDevices) under
+// those ids. A DFU download (LibUsbDfu.Device) writes the image into its flash at the segment's address; manifesting
+// reboots it into HID mode under its own ids, running the image at FirmwareAddress and reporting its version.
 namespace Hardware.Hid
 {
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Threading;
+    using System.Threading.Tasks;
 
     using Microsoft.Win32.SafeHandles;
 
     public abstract class SimulatedHidDevice
     {
+        private const int ReenumerationMs = 500;
+
         private readonly Dictionary<int, List<InputReportPipe>> inputPipes = new Dictionary<int, List<InputReportPipe>>();
         private int commandWriters;
+        private (int Vid, int Pid)? dfuIds;
+
+        /// <summary>
+        /// Kept across reboots: a rebooted device takes it over.
+        /// </summary>
+        public FlashMemory Flash { get; private set; } = new FlashMemory();
+
+        /// <summary>
+        /// The USB ids the device shows in DFU mode, or null while it is not in DFU mode.
+        /// </summary>
+        public (int Vid, int Pid)? DfuIds { get { lock (this) return dfuIds; } }
+
+        /// <summary>
+        /// Where the device's firmware image starts in its flash.
+        /// </summary>
+        protected virtual ulong FirmwareAddress => 0;
+
+        /// <summary>
+        /// The version of the firmware the device runs: that of the image in its flash, or null while it runs the
+        /// firmware it left the factory with.
+        /// </summary>
+        protected string FlashedFirmwareVersion => Flash.ImageVersion(FirmwareAddress);
+
+        /// <summary>
+        /// For the state line: plugged in, in DFU mode (with its DFU ids) or unplugged.
+        /// </summary>
+        protected string Presence => PluggedIn ? "plugged in" : DfuIds is (int, int) ids ? $"in DFU mode as {ids.Vid:X4}:{ids.Pid:X4}" : "unplugged";
 
         /// <summary>
         /// The name the console and the start's arguments use ("wheel").
@@ -109,6 +143,67 @@ namespace Hardware.Hid
                 PluggedIn = false;
                 foreach (var pipes in inputPipes.Where(pair => pair.Key != CommandCollection || commandWriters == 0))
                     pipes.Value.ForEach(pipe => pipe.Close());
+            }
+        }
+
+        /// <summary>
+        /// The bootloader starts: the device leaves the HID list at once and is in DFU mode under the ids given once
+        /// it re-enumerated.
+        /// </summary>
+        protected void EnterBootloader(int vid, int pid)
+        {
+            Task.Run(() =>
+            {
+                HidStack.Unplug(Name);
+                Thread.Sleep(ReenumerationMs);
+                lock (this)
+                    dfuIds = (vid, pid);
+            });
+        }
+
+        /// <summary>
+        /// The end of a DFU download: by default the device reboots into HID mode (see Rebooted).
+        /// </summary>
+        protected virtual void OnManifest()
+        {
+            HidStack.Reenumerate(this, Rebooted(), ReenumerationMs);
+        }
+
+        /// <summary>
+        /// The device as it powers on again: a new one of its kind (public parameterless constructor) with this one's
+        /// flash.
+        /// </summary>
+        protected virtual SimulatedHidDevice Rebooted()
+        {
+            var device = (SimulatedHidDevice)System.Activator.CreateInstance(GetType());
+            device.Flash = Flash;
+            return device;
+        }
+
+        internal void WriteFlash(ulong address, byte[] data)
+        {
+            if (DfuIds == null)
+                throw new IOException(Name + " is not in DFU mode");
+            Flash.Write(address, data);
+        }
+
+        internal void Manifest()
+        {
+            if (DfuIds == null)
+                throw new IOException(Name + " is not in DFU mode");
+            OnManifest();
+        }
+
+        /// <summary>
+        /// Unplugged, or rebooted: false when it was not in DFU mode.
+        /// </summary>
+        internal bool LeaveDfuMode()
+        {
+            lock (this)
+            {
+                var wasInDfuMode = dfuIds != null;
+                dfuIds = null;
+                return wasInDfuMode;
             }
         }
 

@@ -8,7 +8,8 @@
 // (USB_SET_ROTARY_STATE_TYPE) and the LED state (USB_SET_LED_OVERALL_STATE_TYPE) as a whole command struct from the
 // byte after the report id, so those replies are the report id followed by the command with its data filled in.
 // The wheel powers on in the LED init state and takes the active state once it is given LED settings. Setting the HID
-// descriptor type reboots it with the new layout; the bootloader command makes it leave the HID list.
+// descriptor type reboots it with the new layout; the bootloader command starts its bootloader (DFU 2433:B200), which
+// takes the firmware image at 0x08008000 (see SimulatedHidDevice). It reports the version of the image it runs.
 // Console lines ("wheel" followed by):
 //   (nothing)                    the wheel's state
 //   press|release <0-19>         a button
@@ -33,7 +34,7 @@ namespace Hardware.Hid
         private const int PriorityLength = 15;
         private const byte NoSimData = 255;
 
-        private static readonly byte[] FirmwareVersion = { 1, 0, 0 };
+        private static readonly Version FactoryFirmwareVersion = new Version(1, 0, 0);
         private static readonly string[] LedStates = { "none", "init", "active", "standalone" };
         private static readonly string[] Connections = { "checking", "connected", "disconnected" };
         private static readonly string[] PaddleModes = { "combined", "split", "button" };
@@ -73,6 +74,21 @@ namespace Hardware.Hid
         protected override int CommandCollection => 2;
 
         protected override int ReportLength => 64;
+
+        protected override ulong FirmwareAddress => 0x08008000;
+
+        /// <summary>
+        /// The factory version, that of the flashed image, or 0.0.0 for an image without a version.
+        /// </summary>
+        public Version FirmwareVersion
+        {
+            get
+            {
+                if (FlashedFirmwareVersion == null)
+                    return FactoryFirmwareVersion;
+                return Version.TryParse(FlashedFirmwareVersion, out var version) ? new Version(version.Major, version.Minor, Math.Max(0, version.Build)) : new Version(0, 0, 0);
+            }
+        }
 
         public byte LedState { get { lock (this) return ledState; } }
 
@@ -181,10 +197,13 @@ namespace Hardware.Hid
             switch (report[1])
             {
                 case 0x10: // firmware version
-                    Array.Copy(FirmwareVersion, 0, report, 2, FirmwareVersion.Length);
+                    report[2] = (byte)FirmwareVersion.Major;
+                    report[3] = (byte)FirmwareVersion.Minor;
+                    report[4] = (byte)FirmwareVersion.Build;
                     break;
                 case 113: // set HID descriptor type: the wheel reboots with it, no reply
-                    var rebooted = new SimulatedSteeringWheel { descriptorType = report[2] };
+                    var rebooted = (SimulatedSteeringWheel)Rebooted();
+                    rebooted.descriptorType = report[2];
                     Task.Run(() => HidStack.Reenumerate(this, rebooted, 1000));
                     return;
                 case 114: // get HID descriptor type
@@ -208,8 +227,8 @@ namespace Hardware.Hid
                 case 0x54:
                     rpm = (ushort)(report[3] << 8 | report[4]);
                     break;
-                case 0x7F: // bootloader: the wheel leaves the HID list, no reply
-                    Task.Run(() => HidStack.Unplug(Name));
+                case 0x7F: // bootloader: the wheel leaves the HID list for DFU mode, no reply
+                    EnterBootloader(0x2433, 0xB200);
                     return;
             }
 
@@ -335,7 +354,7 @@ namespace Hardware.Hid
             lock (this)
             {
                 var text = new StringBuilder();
-                text.AppendLine($"wheel: {(PluggedIn ? "plugged in" : "unplugged")}, firmware {string.Join(".", FirmwareVersion)}, HID descriptor {(descriptorType == 1 ? "one gamepad" : "three gamepads")}");
+                text.AppendLine($"wheel: {Presence}, firmware {FirmwareVersion.ToString(3)}, HID descriptor {(descriptorType == 1 ? "one gamepad" : "three gamepads")}");
                 text.AppendLine($"LED state {Label(LedStates, ledState)}; standalone rainbow: value {rainbow[0]}, hue {U16(rainbow, 1)}-{U16(rainbow, 3)}, speed {(sbyte)rainbow[5]}");
                 text.AppendLine($"RPM {rpm}; shift light group: blink rate {U16(rpmGroup, 0)}, inactive {Color(rpmGroup, 2)}");
                 for (int i = 0; i < rpmLeds.Length; i++)
@@ -356,6 +375,16 @@ namespace Hardware.Hid
                 text.Append($"inputs: buttons pressed {string.Join(" ", Enumerable.Range(0, buttons.Length).Where(i => buttons[i]).DefaultIfEmpty(-1)).Replace("-1", "none")}, rotary positions {string.Join(" ", rotaryPositions)}, hat {HatDirections[hat]}, paddles {paddles[0]} {paddles[1]}");
                 return text.ToString();
             }
+        }
+
+        /// <summary>
+        /// The HID descriptor type is a setting kept in flash.
+        /// </summary>
+        protected override SimulatedHidDevice Rebooted()
+        {
+            var rebooted = (SimulatedSteeringWheel)base.Rebooted();
+            rebooted.descriptorType = descriptorType;
+            return rebooted;
         }
 
         private static byte[][] New(int count, int length)

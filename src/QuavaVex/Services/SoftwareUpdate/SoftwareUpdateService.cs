@@ -28,7 +28,7 @@ namespace QuavaVex.Services.SoftwareUpdate
     {
         #region Constants
 
-        public static readonly string DOWNLOAD_URL_BASE = Environment.GetEnvironmentVariable("RACEHUB_DOWNLOAD_URL") ?? "https://download.example/";
+        public static string DOWNLOAD_URL_BASE => Environment.GetEnvironmentVariable("RACEHUB_DOWNLOAD_URL") ?? "https://download.example/";
         public const string FIRMWARE_URL_BASE = "firmware/";
         public const string RACEHUB_URL_BASE = "racehub/";
         private const string FIRMWARE_NAME_BASE = "Calvelin RenroTor Firmware";
@@ -621,6 +621,8 @@ namespace QuavaVex.Services.SoftwareUpdate
 
                         if (secondBootloaderHolder == null)
                         {
+                            InputLockerManager.DisableInputLockerAsync();
+                            IsUpdatingFirmware = false;
                             return;
                         }
 
@@ -669,7 +671,18 @@ namespace QuavaVex.Services.SoftwareUpdate
 
                 DialogBoxHandler.AddToNotificationQueue("Completed update of " + device.GetDeviceName() + ".", 6);
                 IsUpdatingFirmware = false;
-            });
+            }).ContinueWith(OnFirmwareUpdateFailed, TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+        /// <summary>
+        /// An exception thrown on the way (the device gone, a write refused) ends the update as a failure.
+        /// </summary>
+        private static void OnFirmwareUpdateFailed(Task update)
+        {
+            ErrorInformer.AddException(update.Exception);
+            InputLockerManager.DisableInputLockerAsync();
+            DialogBoxHandler.AddToNotificationQueue("Update did not succeed. Please try again or contact support", 10);
+            IsUpdatingFirmware = false;
         }
 
         public static void DownloadeFileToUsbDevice(Device usbDevice, RawMemory rawMemory, Action<object, ProgressChangedEventArgs> downloadProgressChangedMethod)

@@ -1,5 +1,4 @@
-// Stands in for LibUsbDotNet.Main.UsbRegDeviceList: the list of present USB devices. Plugging DFU devices in
-// comes with the simulated devices.
+// Stands in for LibUsbDotNet.Main.UsbRegDeviceList: the list of present USB devices.
 namespace LibUsbDotNet.Main
 {
     using System.Collections.Generic;
