@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Assets.Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
+using Hardware.Hid;
+using MenuHandling.DialogBoxes;
+using QuavaVex.MelteNo;
+using QuavaVex.MelteNo.Devices.Wheel;
+using QuavaVex.MelteNo.Manager;
+using QuavaVex.Services.SoftwareUpdate;
+using UnityEngine.StandIn;
+using Xunit;
+
+// The version checks and the firmware update against the update server stand-in, with the simulated wheel plugged in
+// as the start plugs it. The wheel's panel (its update button) is not in the scene yet: the tests call the wheel's
+// UpdateFirmware, which is what that button runs once its question is answered.
+public class SoftwareUpdateTests : IDisposable
+{
+    const ulong WheelFirmwareAddress = 0x08008000;
+    const string WheelImage = "firmware/Calvelin RenroTor Firmware - SteeringWheel - 1.1.0.bin";
+
+    readonly UpdateServer server = new UpdateServer();
+
+    public SoftwareUpdateTests()
+    {
+        AppStart.StartApp();
+    }
+
+    public void Dispose()
+    {
+        HidStack.Unplug("wheel");
+        Assert.True(Host.RunUntil(() => GlobalDeviceManager.InitializingMelteNo.IsEmpty && GlobalDeviceManager.ConnectedMelteNo.IsEmpty, 10f));
+        server.Dispose();
+        // The notifications still queued would show in the next test.
+        var queue = (ConcurrentQueue<Tuple<string, float>>)typeof(DialogBoxHandler).GetField("notificationQueue", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        while (queue.TryDequeue(out _)) { }
+    }
+
+    static RenroTorSteeringWheel PlugWheel()
+    {
+        HidStack.Plug(new SimulatedSteeringWheel());
+        return WheelBack(null);
+    }
+
+    // The wheel connected and initialised, other than the one given.
+    static RenroTorSteeringWheel WheelBack(RenroTorSteeringWheel before)
+    {
+        RenroTorSteeringWheel wheel = null;
+        Assert.True(Host.RunUntil(() => (wheel = GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>().FirstOrDefault(w => w != before && w.initialized)) != null, 20f));
+        return wheel;
+    }
+
+    static bool Notified(string text) => Host.Execute("tree Canvas/Dialogs").Contains(text);
+
+    static bool OverlayOn => Host.FindPath("Canvas/InputLocker/Overlay").activeSelf;
+
+    [Fact]
+    public void TheHourlyCheckFindsTheWheelOutdatedAndSaysSo()
+    {
+        var wheel = PlugWheel();
+
+        UpdateServer.CheckForUpdates();
+
+        Assert.Equal(UpdateState.Official, SoftwareUpdateService.softwareUpdateState);
+        Assert.Equal(UpdateState.OutDated, wheel.FirmwareVersion.UpdateState);
+        Assert.True(Host.RunUntil(() => Notified("New Wheel update available."), 15f));
+    }
+
+    [Fact]
+    public void WithTheServerStoppedTheCheckReportsNothing()
+    {
+        server.Stop();
+        UpdateServer.CheckForUpdates();
+        var wheel = PlugWheel();
+
+        UpdateServer.CheckForUpdates();
+
+        Assert.Equal(UpdateState.Unknown, wheel.FirmwareVersion.UpdateState);
+        Host.RunFor(4f);
+        Assert.False(Notified("update available"));
+    }
+
+    [Fact]
+    public void UpdatingTheWheelFlashesTheImageAndBringsItBackWithTheNewVersion()
+    {
+        var wheel = PlugWheel();
+        UpdateServer.CheckForUpdates();
+        int percent = -1;
+        SoftwareUpdateService.IsUpdatingFirmware = false;
+
+        wheel.UpdateFirmware();
+
+        Assert.True(Host.RunUntil(() => OverlayOn, 2f));
+        Assert.True(Host.RunUntil(() => !SoftwareUpdateService.IsUpdatingFirmware, 20f));
+        var updated = WheelBack(wheel);
+        Assert.Equal(new Version(1, 1, 0), ((VersionBasedFirmwareVersion)updated.FirmwareVersion).Version);
+        Assert.Equal(UpdateState.Official, updated.FirmwareVersion.UpdateState);
+        var image = File.ReadAllBytes(server.PathOf(WheelImage));
+        Assert.Equal(image, HidStack.Find("wheel").Flash.Read(WheelFirmwareAddress, image.Length));
+        Assert.True(Host.RunUntil(() => Notified("Completed update of Forte Formula Wheel."), 20f));
+        Assert.False(OverlayOn);
+    }
+
+    [Fact]
+    public void AnImageMissingOnTheServerEndsTheUpdateWithAMessageAndLeavesTheWheelAsItWas()
+    {
+        var wheel = PlugWheel();
+        UpdateServer.CheckForUpdates();
+        File.Delete(server.PathOf(WheelImage));
+
+        wheel.UpdateFirmware();
+
+        Assert.True(Host.RunUntil(() => !SoftwareUpdateService.IsUpdatingFirmware, 10f));
+        Assert.True(Host.RunUntil(() => Notified("Failed to download"), 10f));
+        Host.RunFrames(2);
+        Assert.False(OverlayOn);
+        Assert.True(HidStack.Find("wheel").PluggedIn);
+        Assert.Same(wheel, GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>().Single());
+        Assert.Equal(new Version(1, 0, 0), ((VersionBasedFirmwareVersion)wheel.FirmwareVersion).Version);
+    }
+
+    [Fact]
+    public void AWheelGoneDuringTheDownloadEndsTheUpdateAndReleasesTheOverlay()
+    {
+        // An image that takes a while to write.
+        File.WriteAllText(server.PathOf(WheelImage), "1.1.0\n" + new string('x', 64 * 100));
+        var wheel = PlugWheel();
+        UpdateServer.CheckForUpdates();
+
+        wheel.UpdateFirmware();
+        Assert.True(Host.RunUntil(() => HidStack.Find("wheel").Flash.ImageVersion(WheelFirmwareAddress) != null, 15f));
+        HidStack.Unplug("wheel");
+
+        Assert.True(Host.RunUntil(() => !SoftwareUpdateService.IsUpdatingFirmware, 10f));
+        Assert.True(Host.RunUntil(() => Notified("Update did not succeed"), 10f));
+        Host.RunFrames(2);
+        Assert.False(OverlayOn);
+    }
+
+    [Fact]
+    public void TheVersionListsDecideTheUpdateStateAndTheirBadLinesAreSkipped()
+    {
+        File.WriteAllText(server.PathOf("firmware/requiredracehubversions.txt"), "SteeringWheel=1.0.0\n\nGearbox=1.0.0\nWheelbase=2.0.0\nPedal=one\r\nDisplay=0.9.0");
+        File.WriteAllText(server.PathOf("firmware/NewestFirmwareVersions.txt"), "SteeringWheel=1.1.0\r\nWheelbase=1.1.0\nPedal=1.1.0\nbroken");
+
+        UpdateServer.CheckForUpdates();
+
+        UpdateState StateOf(SimDeviceType type, string version) =>
+            SoftwareUpdateService.CheckFirmwareVersionVsOnline(type, new VersionBasedFirmwareVersion(Version.Parse(version)));
+        Assert.Equal(UpdateState.OutDated, StateOf(SimDeviceType.SteeringWheel, "1.0.9"));
+        Assert.Equal(UpdateState.Official, StateOf(SimDeviceType.SteeringWheel, "1.1.0"));
+        Assert.Equal(UpdateState.Beta, StateOf(SimDeviceType.SteeringWheel, "1.2.0"));
+        Assert.Equal(UpdateState.Unknown, StateOf(SimDeviceType.Wheelbase, "1.0.0")); // needs a newer app
+        Assert.Equal(UpdateState.Unknown, StateOf(SimDeviceType.Pedal, "1.0.0")); // its line does not parse
+        Assert.Equal(UpdateState.Unknown, StateOf(SimDeviceType.Display, "1.0.0")); // no newest version
+        Assert.Equal(UpdateState.OutDated, SoftwareUpdateService.GetRaceHubUpdateStateForFirmware(SimDeviceType.Wheelbase));
+    }
+}
