@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -87,13 +88,16 @@ public class SoftwareUpdateTests : IDisposable
     {
         var wheel = PlugWheel();
         UpdateServer.CheckForUpdates();
-        int percent = -1;
-        SoftwareUpdateService.IsUpdatingFirmware = false;
 
         wheel.UpdateFirmware();
 
         Assert.True(Host.RunUntil(() => OverlayOn, 2f));
-        Assert.True(Host.RunUntil(() => !SoftwareUpdateService.IsUpdatingFirmware, 20f));
+        var bar = Host.FindPath("Canvas/InputLocker/Overlay/LoadingBar/Fill").transform;
+        var progress = new List<float>();
+        Assert.True(Host.RunUntil(() => { progress.Add(bar.localScale.x); return !SoftwareUpdateService.IsUpdatingFirmware; }, 20f));
+        Host.RunFrames(2);
+        Assert.Contains(0f, progress);
+        Assert.Equal(1f, bar.localScale.x);
         var updated = WheelBack(wheel);
         Assert.Equal(new Version(1, 1, 0), ((VersionBasedFirmwareVersion)updated.FirmwareVersion).Version);
         Assert.Equal(UpdateState.Official, updated.FirmwareVersion.UpdateState);
