@@ -161,4 +161,17 @@ public class SoftwareUpdateTests : IDisposable
         Assert.Equal(UpdateState.Unknown, StateOf(SimDeviceType.Display, "1.0.0")); // no newest version
         Assert.Equal(UpdateState.OutDated, SoftwareUpdateService.GetRaceHubUpdateStateForFirmware(SimDeviceType.Wheelbase));
     }
+
+    [Fact]
+    public void DateBasedFirmwareIsComparedWithTheNextFirmwareDateByDay()
+    {
+        UpdateServer.CheckForUpdates(); // the server's next firmware date is 2026-01-10
+
+        UpdateState StateOf(string built) =>
+            SoftwareUpdateService.CheckFirmwareVersionSTM(DateBasedFirmwareVersion.FromSTMDateTimeMacro(built), SimDeviceType.Pedal);
+        Assert.Equal(UpdateState.OutDated, StateOf("Jan  9 202623:59:59"));
+        Assert.Equal(UpdateState.Official, StateOf("Jan 10 202608:00:00"));
+        Assert.Equal(UpdateState.Beta, StateOf("Feb  1 202600:00:00"));
+        Assert.Equal(UpdateState.Unknown, SoftwareUpdateService.CheckFirmwareVersionSTM(new DateBasedFirmwareVersion(DateTime.Today), SimDeviceType.Display)); // no RaceHub version required
+    }
 }

@@ -290,7 +290,7 @@ namespace QuavaVex.Services.SoftwareUpdate
                 Console.WriteLine("Software Download Complete");
                 return;
             };
-            web.DownloadFileAsync(new Uri("http://updates.example/lcd/UGTSetup.msi"), softwareSetupFile);
+            web.DownloadFileAsync(new Uri(DOWNLOAD_URL_BASE + "lcd/UGTSetup.msi"), softwareSetupFile);
         }
 
         public static UpdateState CheckFirmwareVersionSTM(DateBasedFirmwareVersion STMfirmwareVersion, SimDeviceType type)
@@ -374,12 +374,12 @@ namespace QuavaVex.Services.SoftwareUpdate
             string ret = "";
             string fwname = "RenroTor_" + fwType + ".hex";
             string fwFilePath = DownloadFolder + fwname;
-            string serverLoc = "http://updates.example/ice/";
+            string serverLoc = DOWNLOAD_URL_BASE + "ice/";
             if (deviceType == SimDeviceType.Display)
             {
                 fwname = "UGTLCDV2-" + fwType + ".hex";
                 fwFilePath = DownloadFolder + fwname;
-                serverLoc = "http://updates.example/lcd/";
+                serverLoc = DOWNLOAD_URL_BASE + "lcd/";
             }
 
             // Remove Old downloads
