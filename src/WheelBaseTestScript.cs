@@ -145,7 +145,7 @@ public class WheelbaseTestScript : MonoBehaviour
                 });
             
             SoftwareUpdateService.IsUpdatingFirmware = false;
-        });
+        }).ContinueWith(write => SoftwareUpdateService.IsUpdatingFirmware = false, TaskContinuationOptions.OnlyOnFaulted);
     }
 
     public void ExportProfileTest()
