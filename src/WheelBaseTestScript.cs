@@ -134,7 +134,10 @@ public class WheelbaseTestScript : MonoBehaviour
                     break;
             }
             if(!deviceOpen)
+            {
+                SoftwareUpdateService.IsUpdatingFirmware = false;
                 return;
+            }
 
             SoftwareUpdateService.DownloadeFileToUsbDevice(usbDevice, rawMemory,
                 (o, args) =>
@@ -142,7 +145,7 @@ public class WheelbaseTestScript : MonoBehaviour
                 });
             
             SoftwareUpdateService.IsUpdatingFirmware = false;
-        });
+        }).ContinueWith(write => SoftwareUpdateService.IsUpdatingFirmware = false, TaskContinuationOptions.OnlyOnFaulted);
     }
 
     public void ExportProfileTest()
