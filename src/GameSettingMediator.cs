@@ -10,6 +10,7 @@ using QuavaVex.MelteNo.Manager;
 using Assets.Race_Hub_Scripts.MelteNo;
 using Race_Hub_Scripts.MelteNo.DataObjects;
 using MenuHandling.DialogBoxes;
+using Assets.Race_Hub_Scripts.Services.Helpers;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.Services.SimData.Tools;
 using Assets.Race_Hub_Scripts.Services.SimData.UDP;
@@ -213,8 +214,8 @@ public class GameSettingMediator : MonoBehaviour
         if (playerChange)
         {
             // The change counts as failed when GlobalData returns no path, or returns a different
-            // path from the one entered.
-            if (string.IsNullOrEmpty(resultPath) || resultPath != itemHandler.game.GameSaveInfo.gamePath)
+            // path from the one entered (GlobalData returns it with the trailing slash it stores).
+            if (string.IsNullOrEmpty(resultPath) || resultPath != Misc.AddDirSlash(itemHandler.game.GameSaveInfo.gamePath))
             {
                 DialogBoxHandler.instance.SpawnConfirmationDialog(gameFolderChangeFailTitle.GetLocalizedString(), gameFolderChangeFailText.GetLocalizedString());
             }
@@ -319,6 +320,16 @@ public class GameSettingMediator : MonoBehaviour
         
         int inputPort = GlobalData.PortInputValidate(itemHandler.inputFieldPortIn.text);
 
+        var forwardings = GlobalData.GetUDPForwardingList(itemHandler.game.simID);
+
+        // All existing forwardings are removed before the new one is added, so a game keeps at
+        // most one forwarding from this screen. An empty or invalid output field simply clears
+        // them. They go before the in-port is set, so the in and out ports can swap.
+        foreach (UDPForwarding forwarding in forwardings)
+        {
+            GlobalData.RemoveUDPForwarding(itemHandler.game.simID, forwarding);
+        }
+
         if (inputPort > 0 && GlobalData.GetUDPinfo(itemHandler.game.simID) != null)
         {
             // For KartK the plugin is disabled before the receive port changes and enabled again
@@ -334,16 +345,6 @@ public class GameSettingMediator : MonoBehaviour
         }
         
         int outputPort = GlobalData.PortInputValidate(itemHandler.inputFieldPortOut.text);
-        
-        var forwardings = GlobalData.GetUDPForwardingList(itemHandler.game.simID);
-
-        // All existing forwardings are removed before the new one is added, so a game keeps at
-        // most one forwarding from this screen. An empty or invalid output field simply clears
-        // them.
-        foreach (UDPForwarding forwarding in forwardings)
-        {
-            GlobalData.RemoveUDPForwarding(itemHandler.game.simID, forwarding);
-        }
 
         if (outputPort > 0)
         {

@@ -9,6 +9,7 @@ namespace RaceHub.Start.Scenes
         {
             var panels = ShellObjects.Build();
             DeviceObjects.Build();
+            Games.GameSettings.Build(panels);
         }
     }
 }

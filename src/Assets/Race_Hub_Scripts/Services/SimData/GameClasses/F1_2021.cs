@@ -1134,7 +1134,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
                 else
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength(packetSessionDataNew.m_sessionDuration * 1000));
+                    GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes(packetSessionDataNew.m_sessionDuration * 1000, false)));
                 }
 
 

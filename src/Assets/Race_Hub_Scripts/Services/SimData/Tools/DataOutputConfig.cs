@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using QuavaVex.Services;
+using QuavaVex.Services.SoftwareUpdate;
 
 namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
 {
@@ -42,12 +44,13 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
                 case GameSettingType.PluginSetup:
                     if (enable)
                     {
-                        throw new NotImplementedException("Telemetry and games");
+                        CopyPlugins(sim);
                     }
-                    RemovePlugins(sim);
+                    else
+                    {
+                        RemovePlugins(sim);
+                    }
                     return CheckPlugins(sim);
-                case GameSettingType.PortSetup:
-                    throw new NotImplementedException("Telemetry and games");
                 default:
                     return CheckEnabledState(sim);
             }
@@ -72,6 +75,32 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
                 }
             }
             return is_enabled.Enabled;
+        }
+
+        /// <summary>
+        /// Copies each plugin file that the app ships in its common data folder (Plugins\) into
+        /// the game folder. Nothing is copied without a game folder; a file that cannot be copied
+        /// leaves the plugins not installed, which CheckPlugins then reports.
+        /// </summary>
+        private static void CopyPlugins(SupportedSim sim)
+        {
+            string installPath = sim.installationInfo?.Install_Path;
+            if (sim.plugInInfo == null || string.IsNullOrEmpty(installPath))
+            {
+                return;
+            }
+            foreach (KeyValuePair<string, string> dll in sim.plugInInfo.dllNames_SubDir)
+            {
+                try
+                {
+                    Directory.CreateDirectory(installPath + dll.Value);
+                    File.Copy(SoftwareUpdateService.GetCommonDataPath() + "Plugins\\" + dll.Key, installPath + dll.Value + dll.Key, true);
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                {
+                    ErrorInformer.AddMessageWithTrace("Plugin " + dll.Key + " not copied to " + installPath + dll.Value + ": " + e.Message, "");
+                }
+            }
         }
 
         private static void RemovePlugins(SupportedSim sim)

@@ -358,8 +358,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
             {
                 data[id.ToString()].AddKey("path", path);
                 parser.WriteFile(filedir, data);
-                // A new key returns the normalized path, while the update branches return the raw
-                // argument. The two can differ by the trailing slash.
+                // Every branch returns the normalized path, as it is stored.
                 return path;
             }
             else
@@ -368,9 +367,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
                 {
                     data[id.ToString()]["path"] = path;
                     parser.WriteFile(filedir, data);
-                    return installationPath;
+                    return path;
                 }
-                else return installationPath;
+                else return path;
             }
         }
 
