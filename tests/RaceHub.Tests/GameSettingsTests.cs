@@ -81,8 +81,10 @@ public class GameSettingsTests
         Assert.Equal("No game running.", Text(Games + "/WheelInfo"));
     }
 
-    [Fact]
-    public void TheWheelsRevsAndFlagLedsFollowTheGame()
+    [Theory]
+    [InlineData(Sim_ID.F1_2021, "F1_2021_dx12")]
+    [InlineData(Sim_ID.F1_2022, "F1_22")]
+    public void TheWheelsRevsAndFlagLedsFollowTheGame(Sim_ID sim, string process)
     {
         AppStart.StartApp();
         HidStack.Plug(new SimulatedSteeringWheel());
@@ -95,7 +97,7 @@ public class GameSettingsTests
             wheel.ledControlService.AddFlagLedGroupPriorityHandler(new SteeringWheelFlagLedGroupPriorityHandler<FIA_Flags>(FIA_Flags.YellowFlag, 0, 0,
                 new LedColor(new Color(1f, 1f, 0f)), false, Enumerable.Repeat(true, 6).ToArray(), 100, new LedColor()));
 
-            game = RunGame(Sim_ID.F1_2022, "F1_22", "--rpm", "11000", "--max-rpm", "12000", "--flag", "yellow");
+            game = RunGame(sim, process, "--rpm", "11000", "--max-rpm", "12000", "--flag", "yellow");
             Assert.True(Host.RunUntil(() => Regex.IsMatch(Host.Execute("wheel"), @"RPM [1-9]\d*;[^\n]*\n(.*\n)*flag group: flags 111111"), 20f));
         }
         finally

@@ -612,6 +612,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         {
             if (packetSessionDataNew == null) { return;  }
             if (packetLapDataNew == null) { return; }
+            if (packetParticipantDataNew == null) { return; }
             AddDriver();
             if ((packetMotionDataNew == null) ||
                 (packetCarTelemetryDataNew == null) ||
