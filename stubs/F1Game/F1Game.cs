@@ -1,7 +1,7 @@
 // Stand-in for the games F1 2021 (process F1_2021_dx12) and F1 22 (process F1_22): the exe's own name says which game
 // it is. It sends that game's UDP telemetry to 127.0.0.1 on the game's port at the game's rate, with the values given on
-// its command line, until it is stopped (Ctrl+C, kill). With --install it writes the
-// registry entry that the game's installer leaves (the installed program's name and folder) and nothing else.
+// its command line, until it is stopped (Ctrl+C, kill). With --install it writes the registry entry that the game's
+// installer leaves (the installed program's name and folder) and nothing else.
 // Arguments (all optional):
 //   --port <n>            UDP port (20777)            --rate <n>       datagram frames a second (20, the games' default)
 //   --rpm <n>             engine revs (9000)          --max-rpm <n>    rev limit (12000)

@@ -145,7 +145,6 @@ namespace F1Game
             car.m_engineRPM = (ushort)Rpm;
             car.m_drs = (byte)(Drs ? 1 : 0);
             car.m_revLightsPercent = (byte)RevLightsPercent;
-            packet.m_suggestedGear = 0;
             return Bytes(packet);
         }
 
@@ -187,7 +186,6 @@ namespace F1Game
             packet.m_header = Header(PacketType.Participants);
             packet.m_numActiveCars = 1;
             ref ParticipantData car = ref packet.m_participants[0];
-            car.m_teamId = 0;
             byte[] name = Encoding.UTF8.GetBytes("Player");
             Array.Copy(name, car.m_name, name.Length);
             return Bytes(packet);

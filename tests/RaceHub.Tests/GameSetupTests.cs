@@ -176,11 +176,15 @@ public class GameSetupTests : IDisposable
         {
             SimConnect.Start();
             Assert.True(Host.RunUntil(() => GlobalData.ConnectionInfo == ConnectionState.Waiting, 5f));
+            // Until the port is open a datagram is lost: it goes again until one has come in.
             using (var client = new UdpClient())
             {
-                client.Send(new byte[24], 24, "127.0.0.1", GlobalData.GetUDPinfo(Sim_ID.F1_2022).UDP_Port);
+                Assert.True(Host.RunUntil(() =>
+                {
+                    client.Send(new byte[24], 24, "127.0.0.1", GlobalData.GetUDPinfo(Sim_ID.F1_2022).UDP_Port);
+                    return GlobalData.ConnectionInfo == ConnectionState.Connected;
+                }, 5f));
             }
-            Assert.True(Host.RunUntil(() => GlobalData.ConnectionInfo == ConnectionState.Connected, 2f));
             Assert.True(Host.RunUntil(() => GlobalData.ConnectionInfo == ConnectionState.Paused, 2f));
             Assert.True(Host.RunUntil(() => GlobalData.ConnectionInfo == ConnectionState.Lost, 3f));
         }
