@@ -10,6 +10,7 @@ namespace RaceHub.Start.Scenes
             var panels = ShellObjects.Build();
             DeviceObjects.Build();
             Pedals.PedalsPanel.Build(panels);
+            Games.GameSettings.Build(panels);
         }
     }
 }

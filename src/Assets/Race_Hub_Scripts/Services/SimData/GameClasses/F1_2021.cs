@@ -612,6 +612,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         {
             if (packetSessionDataNew == null) { return;  }
             if (packetLapDataNew == null) { return; }
+            if (packetParticipantDataNew == null) { return; }
             AddDriver();
             if ((packetMotionDataNew == null) ||
                 (packetCarTelemetryDataNew == null) ||
@@ -1134,7 +1135,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
                 else
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength(packetSessionDataNew.m_sessionDuration * 1000));
+                    GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes(packetSessionDataNew.m_sessionDuration * 1000, false)));
                 }
 
 
