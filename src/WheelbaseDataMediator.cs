@@ -1024,7 +1024,7 @@ public class WheelbaseDataMediator : MonoBehaviour
        
             if (lastIndex != index) //the mediator now checks for changed selected profile and will update the dropdown, therefore we don't need to select a profile here
             {
-                renroTorWheelbase.communicationService.SetActiveProfileWithAction(lastIndex);   
+                renroTorWheelbase.communicationService.SetActiveProfileWithAction(lastIndex > index ? lastIndex - 1 : lastIndex);
             }
 
             CheckAddAllowedState();
@@ -1263,8 +1263,8 @@ public class WheelbaseDataMediator : MonoBehaviour
         }
         else
         {
-            torqueMax = renroTorWheelbase.MaxTorqueNm / torqueConstant;
-            ampsMax = (torqueMax * 1000f);
+            ampsMax = renroTorWheelbase.MaxTorqueNm / torqueConstant;
+            torqueMax = renroTorWheelbase.MaxTorqueNm;
         }
 
         // Minimum raw slider position, as a percentage of full current, rounded to one decimal.

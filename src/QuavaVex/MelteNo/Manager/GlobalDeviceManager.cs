@@ -61,6 +61,9 @@ namespace QuavaVex.MelteNo.Manager
         public static void MoveFromInitializingToConnected(RenroTorDevice device)
         {
             var path = device.GetDeviceUSBPath();
+            // A connected device initializes again after a reload from flash: it stays connected.
+            if (ConnectedMelteNo.TryGetValue(path, out var connected) && connected == device)
+                return;
             if (!InitializingMelteNo.TryRemove(path, out _))
                 throw new InvalidOperationException($"Device {device.GetDeviceName()} at {path} is not initializing.");
 

@@ -5,6 +5,8 @@ namespace Assets.Race_Hub_Scripts.MelteNo.Devices.Wheelbase
     /// </summary>
     public enum WheelbaseReportIDs
     {
-        joystick = 1
+        joystick = 1,
+        /// The commands and their replies (see WheelbaseCommandHeader).
+        command = 2
     }
 }
