@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Colour picker for device LEDs. It keeps the picked colour as shown in the UI (colorRGB) and as
@@ -18,12 +19,32 @@ public class LEDColorPickerHSV : MonoBehaviour
     public float rawRangeMin = 0f;
     public float rawRangeMax = 1f;
 
+    /// <summary>
+    /// The picker's position: hue, saturation and value, each 0 to 1. Moving one is a change by the user.
+    /// </summary>
+    public Slider hueSlider;
+    public Slider saturationSlider;
+    public Slider valueSlider;
+
     public Color colorRGB = Color.white;
     public Color colorRGBCompensated = Color.white;
 
     private Action<Color> _colorChangedActions;
     private Action<Color> _colorChangedActionsCompensated;
     private Action<Color> _colorChangedDragEndActionsCompensated;
+
+    private void Awake()
+    {
+        if (hueSlider == null || saturationSlider == null || valueSlider == null)
+        {
+            return;
+        }
+
+        foreach (var slider in new[] { hueSlider, saturationSlider, valueSlider })
+        {
+            slider.onValueChanged.AddListener(value => SetColorAndPickerPositionFromHSV(new Color(hueSlider.value, saturationSlider.value, valueSlider.value), false));
+        }
+    }
 
     /// <summary>
     /// Called with the UI colour on every change
@@ -58,6 +79,12 @@ public class LEDColorPickerHSV : MonoBehaviour
     {
         colorRGB = Color.HSVToRGB(hsv.r, hsv.g, hsv.b);
         colorRGBCompensated = colorRGB.GetLEDColor();
+        if (hueSlider != null && saturationSlider != null && valueSlider != null)
+        {
+            hueSlider.SetValueWithoutNotify(hsv.r);
+            saturationSlider.SetValueWithoutNotify(hsv.g);
+            valueSlider.SetValueWithoutNotify(hsv.b);
+        }
 
         if (noUpdate)
         {

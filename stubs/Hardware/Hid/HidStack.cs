@@ -1,8 +1,8 @@
 // Part of the hardware stand-in (stubs/Hardware): the Windows HID stack with the simulated devices plugged into it. It
 // lists the present HID interface paths (SetupApi), opens them (Kernel32.CreateFile), and plugs and unplugs devices:
 // from the start's arguments, from console lines and from tests. Console lines:
-//   plug <device>, unplug <device>     e.g. plug wheel
-//   <device> [...]                     the device's state, or a line for the device (see SimulatedSteeringWheel)
+//   plug <device>, unplug <device>     e.g. plug wheel, plug wheelbase
+//   <device> [...]                     the device's state, or a line for the device (see SimulatedSteeringWheel, SimulatedWheelbase)
 namespace Hardware.Hid
 {
     using System;
@@ -27,6 +27,7 @@ namespace Hardware.Hid
         private static readonly Dictionary<string, Func<SimulatedHidDevice>> kinds = new Dictionary<string, Func<SimulatedHidDevice>>
         {
             { "wheel", () => new SimulatedSteeringWheel() },
+            { "wheelbase", () => new SimulatedWheelbase() },
         };
 
         /// <summary>

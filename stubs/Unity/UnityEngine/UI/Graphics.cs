@@ -1,4 +1,5 @@
 // Part of the engine stand-in (stubs/Unity): the UI graphics (Graphic, Image, Text) and the grid layout group.
+using System.Globalization;
 using System;
 using UnityEngine.StandIn;
 
@@ -23,7 +24,8 @@ namespace UnityEngine.UI
     {
         public Sprite sprite { get; set; } = new Sprite();
 
-        public virtual string Describe() => "image " + Hex(color);
+        // A turned image (a wheel graphic) shows its angle too.
+        public virtual string Describe() => "image " + Hex(color) + (transform.localEulerAngles.z == 0 ? "" : string.Format(CultureInfo.InvariantCulture, " turned {0:0.#}°", transform.localEulerAngles.z));
     }
 
     public class Text : Graphic, IDescribe
