@@ -1530,6 +1530,7 @@ public class WheelbaseDataMediator : MonoBehaviour
         renroTorWheelbase?.communicationService?.SendProfileWithAction(renroTorWheelbase.CurrentProfile);
 
         CheckSliderValueDirtyState();
+        forceSliderUpdateOnGUI = true;
     }
     
     //Save button
@@ -1803,7 +1804,8 @@ public class WheelbaseDataMediator : MonoBehaviour
             return;
         }
         
-        LEDColorHandler.SetColorRGB(renroTorWheelbase.DefaultSolidColor.ConvertSystemColorToUnityColor(), false);
+        // The default is an LED colour, as the device's RGB is: the picker takes it uncompensated.
+        LEDColorHandler.SetColorRGB(ColorUnityColorToLEDConversionUtil.GetUncompensatedLEDColorFromLEDColor(renroTorWheelbase.DefaultSolidColor.ConvertSystemColorToUnityColor()), false);
     }
     
     private void OnWheelbaseProfileAdded(object sender, WheelbaseProfileXML profileXML)

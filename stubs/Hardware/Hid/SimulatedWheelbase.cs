@@ -180,6 +180,8 @@ namespace Hardware.Hid
                 case 0x15: // default profile
                     if (index >= settings.Profiles.Count)
                         return Refused;
+                    if (index == (command == 0x14 ? settings.Active : settings.Default))
+                        return Done;
                     if (command == 0x14)
                         settings.Active = index;
                     else

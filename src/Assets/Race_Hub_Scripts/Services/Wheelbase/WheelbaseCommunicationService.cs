@@ -171,7 +171,8 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
         }
 
         /// <summary>
-        /// The later profiles move down by one, on the device and here.
+        /// The later profiles move down by one, on the device and here. The profile list changed, so the
+        /// profile changed event is raised even when the active index stayed the same.
         /// </summary>
         public void DeleteProfileWithAction(int profileIndex)
         {
@@ -180,6 +181,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                 if (Send(WheelbaseCommand.DeleteProfile, new WheelbaseProfileIndexPacket { Index = (byte)profileIndex }, 0, out _) && profileIndex < _wheelbase.profiles.Count)
                     _wheelbase.profiles.RemoveAt(profileIndex);
                 RequestStatus(0);
+                _wheelbase.OnProfileChangedEvent(_wheelbase.CurrentProfile);
             });
         }
 
