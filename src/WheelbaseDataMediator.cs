@@ -359,7 +359,10 @@ public class WheelbaseDataMediator : MonoBehaviour
                 warningUIHandlerHighTorque.WarningDisable();
                 leftPanelStatusText.gameObject.SetActive(false);
             
+                // Looking for a wheelbase does not open the panel: imports stay with an open panel.
+                var panelEnabled = wheelbasePanelEnabled;
                 WheelbaseOnEnable(true);
+                wheelbasePanelEnabled = panelEnabled;
                 
                 continue;
             }

@@ -110,7 +110,8 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
 
         /// <summary>
         /// useReplacementQueue keeps only the newest of the pending colours. The LED setting sent is the
-        /// wheelbase's.
+        /// wheelbase's. As with the hardware settings, the reply is not read back into the wheelbase: a
+        /// change made while the command was on its way would be lost.
         /// </summary>
         public void SetAllLedsWithAction(UnityEngine.Color color, bool useReplacementQueue)
         {
@@ -123,8 +124,8 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                     Green = ToByte(color.g),
                     Blue = ToByte(color.b),
                 };
-                if (Send(WheelbaseCommand.SetLeds, packet, 0, out var reply))
-                    ParseLeds(reply);
+                if (Send(WheelbaseCommand.SetLeds, packet, 0, out _))
+                    _wheelbase.RGB = System.Drawing.Color.FromArgb(packet.Red, packet.Green, packet.Blue);
                 RequestStatus(0);
             });
         }
@@ -229,8 +230,7 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
                         packet.Values[(int)setting.Key] = setting.Value;
                 }
 
-                if (Send(WheelbaseCommand.SetHardwareSettings, packet, 0, out var reply))
-                    ParseHardwareSettings(reply);
+                Send(WheelbaseCommand.SetHardwareSettings, packet, 0, out _);
                 RequestStatus(0);
             });
         }
