@@ -1688,6 +1688,8 @@ public class WheelbaseDataMediator : MonoBehaviour
         RePopulateDropDownProfiles();
         ResetButtonState();
         forceSliderUpdateOnGUI = true;
+        // Revert goes back to what was saved.
+        CopyProfiles(renroTorWheelbase.profiles, currentProfilesCopy);
 
         currentlySaving = false;
         inputLocker.SetActive(false);

@@ -177,6 +177,8 @@ public class WheelbaseTests : IDisposable
         Assert.False(device.Unsaved);
         Assert.Contains("flash (same as the settings)", Host.Execute("wheelbase"));
         Assert.False(Host.FindPath(Panel + "/ProfileButtons/Save").GetComponent<UnityEngine.UI.Button>().interactable);
+        Run("set " + Damping + " 0.6", "wait 0.3", "click " + Panel + "/ProfileButtons/Revert", "wait 0.5");
+        Assert.Equal(30, device.ProfileSetting(2, (int)WheelbaseProfileSettings.addr_damping));
 
         Run("set " + Torque + "/Sliders/Advanced/Inertia 0.7", "wait 0.3", "click " + Panel + "/ProfileButtons/Reset", "wait 1");
         Assert.Equal(10, device.ProfileSetting(2, (int)WheelbaseProfileSettings.addr_inertia));
