@@ -547,6 +547,12 @@ public class DropDownMenuHandler : MonoBehaviour
         {
             index = dropDownMenuItemCurrent.buttonIndex;
         }
+        // As with a trash, only an editable item is renamed (F2 reaches the others too).
+        if (!dropDownMenuItems[index].canEdit)
+        {
+            Debug.Log("User attempted to rename an uneditable dropdown menu item. This should not be possible");
+            return;
+        }
         DialogBoxHandler.instance.SpawnTextEnterDialog(renameMessage.GetLocalizedString(), delegate (string newItemName) { MenuItemRename(index, newItemName); }, dropDownMenuItems[index].menuItemTextString);
     }
 

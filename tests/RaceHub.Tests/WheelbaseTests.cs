@@ -132,6 +132,8 @@ public class WheelbaseTests : IDisposable
         Run("key LeftShift+UpArrow", "wait 0.5", "click " + Panel + "/Menu/Torque");
         Assert.Contains("not interactable", Host.Execute("set " + Damping + " 0.9"));
         Assert.Contains("Mode change isn't possible with a read-only profile.", Logged(() => Run("click " + Torque + "/Advanced/Switch")));
+        Assert.Contains("rename an uneditable dropdown menu item", Logged(() => Run("key F2", "wait 0.3")));
+        Assert.Equal("GT3", Text(Panel + "/Profiles/Header/Current"));
         Assert.Equal(15, device.ProfileSetting(1, (int)WheelbaseProfileSettings.addr_damping));
     }
 
