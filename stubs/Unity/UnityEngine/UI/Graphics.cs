@@ -1,6 +1,6 @@
 // Part of the engine stand-in (stubs/Unity): the UI graphics (Graphic, Image, Text) and the grid layout group.
-using System.Globalization;
 using System;
+using System.Globalization;
 using UnityEngine.StandIn;
 
 namespace UnityEngine.UI
