@@ -359,7 +359,10 @@ public class WheelbaseDataMediator : MonoBehaviour
                 warningUIHandlerHighTorque.WarningDisable();
                 leftPanelStatusText.gameObject.SetActive(false);
             
+                // Looking for a wheelbase does not open the panel: imports stay with an open panel.
+                var panelEnabled = wheelbasePanelEnabled;
                 WheelbaseOnEnable(true);
+                wheelbasePanelEnabled = panelEnabled;
                 
                 continue;
             }
@@ -1024,7 +1027,7 @@ public class WheelbaseDataMediator : MonoBehaviour
        
             if (lastIndex != index) //the mediator now checks for changed selected profile and will update the dropdown, therefore we don't need to select a profile here
             {
-                renroTorWheelbase.communicationService.SetActiveProfileWithAction(lastIndex);   
+                renroTorWheelbase.communicationService.SetActiveProfileWithAction(lastIndex > index ? lastIndex - 1 : lastIndex);
             }
 
             CheckAddAllowedState();
@@ -1263,8 +1266,8 @@ public class WheelbaseDataMediator : MonoBehaviour
         }
         else
         {
-            torqueMax = renroTorWheelbase.MaxTorqueNm / torqueConstant;
-            ampsMax = (torqueMax * 1000f);
+            ampsMax = renroTorWheelbase.MaxTorqueNm / torqueConstant;
+            torqueMax = renroTorWheelbase.MaxTorqueNm;
         }
 
         // Minimum raw slider position, as a percentage of full current, rounded to one decimal.
@@ -1530,6 +1533,7 @@ public class WheelbaseDataMediator : MonoBehaviour
         renroTorWheelbase?.communicationService?.SendProfileWithAction(renroTorWheelbase.CurrentProfile);
 
         CheckSliderValueDirtyState();
+        forceSliderUpdateOnGUI = true;
     }
     
     //Save button
@@ -1684,6 +1688,8 @@ public class WheelbaseDataMediator : MonoBehaviour
         RePopulateDropDownProfiles();
         ResetButtonState();
         forceSliderUpdateOnGUI = true;
+        // Revert goes back to what was saved.
+        CopyProfiles(renroTorWheelbase.profiles, currentProfilesCopy);
 
         currentlySaving = false;
         inputLocker.SetActive(false);
@@ -1803,7 +1809,8 @@ public class WheelbaseDataMediator : MonoBehaviour
             return;
         }
         
-        LEDColorHandler.SetColorRGB(renroTorWheelbase.DefaultSolidColor.ConvertSystemColorToUnityColor(), false);
+        // The default is an LED colour, as the device's RGB is: the picker takes it uncompensated.
+        LEDColorHandler.SetColorRGB(ColorUnityColorToLEDConversionUtil.GetUncompensatedLEDColorFromLEDColor(renroTorWheelbase.DefaultSolidColor.ConvertSystemColorToUnityColor()), false);
     }
     
     private void OnWheelbaseProfileAdded(object sender, WheelbaseProfileXML profileXML)

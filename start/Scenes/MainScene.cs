@@ -11,6 +11,7 @@ namespace RaceHub.Start.Scenes
             DeviceObjects.Build();
             Pedals.PedalsPanel.Build(panels);
             Games.GameSettings.Build(panels);
+            Wheelbase.WheelbasePanel.Build(panels);
         }
     }
 }
