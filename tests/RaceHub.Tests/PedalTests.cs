@@ -146,16 +146,15 @@ public class PedalTests : IDisposable
         Run("set " + Tools + "/Method 1");
         Run("set " + Tools + "/CalibrationValue 60000");
         Run("set " + Tools + "/SerialInput AB12345678");
-        Run("click " + Tools + "/Bootloader");
         Run("set " + Tools + "/HardwareId 4");
         Run("click " + Tools + "/SetHardwareId");
 
         Assert.True(Host.RunUntil(() => State().Contains("hardware id 4"), 5f));
         Assert.Equal("AB12345678", pedals.Serial);
-        Assert.True(pedals.BootloaderRequested);
-        Assert.Contains("bootloader requested", State());
         // Factory defaults put the calibration back.
         Assert.Equal(ushort.MaxValue, pedals.CalibrationMax(1));
+        Run("click " + Tools + "/Bootloader");
+        Assert.True(Host.RunUntil(() => State().Contains("in DFU mode as 0483:DF11"), 5f));
     }
 
     [Fact]

@@ -8,19 +8,23 @@ using Assets.Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
 using Hardware.Hid;
 using MenuHandling.DialogBoxes;
 using QuavaVex.MelteNo;
+using QuavaVex.MelteNo.Devices.Pedals;
 using QuavaVex.MelteNo.Devices.Wheel;
 using QuavaVex.MelteNo.Manager;
 using QuavaVex.Services.SoftwareUpdate;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 
-// The version checks and the firmware update against the update server stand-in, with the simulated wheel plugged in
-// as the start plugs it. The wheel's panel (its update button) is not in the scene yet: the tests call the wheel's
-// UpdateFirmware, which is what that button runs once its question is answered.
+// The version checks and the firmware update against the update server stand-in, with the simulated wheel and pedals
+// plugged in as the start plugs them. The wheel's panel (its update button) is not in the scene yet: the tests call the
+// wheel's UpdateFirmware, which is what that button runs once its question is answered. The pedals' update runs from
+// their panel's firmware part.
 public class SoftwareUpdateTests : IDisposable
 {
     const ulong WheelFirmwareAddress = 0x08008000;
     const string WheelImage = "firmware/Calvelin RenroTor Firmware - SteeringWheel - 1.1.0.bin";
+    const string PedalFirmware = "Canvas/ContentPanel/Pedals/Firmware";
 
     readonly UpdateServer server = new UpdateServer();
 
@@ -32,6 +36,7 @@ public class SoftwareUpdateTests : IDisposable
     public void Dispose()
     {
         HidStack.Unplug("wheel");
+        HidStack.Unplug("pedals");
         Assert.True(Host.RunUntil(() => GlobalDeviceManager.InitializingMelteNo.IsEmpty && GlobalDeviceManager.ConnectedMelteNo.IsEmpty, 10f));
         server.Dispose();
         // The notifications still queued would show in the next test.
@@ -52,6 +57,19 @@ public class SoftwareUpdateTests : IDisposable
         Assert.True(Host.RunUntil(() => (wheel = GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>().FirstOrDefault(w => w != before && w.initialized)) != null, 20f));
         return wheel;
     }
+
+    // The pedals connected and initialised, other than the ones given, with their panel open.
+    static RenroTorPedal PedalsBackInTheirPanel(RenroTorPedal before)
+    {
+        RenroTorPedal pedals = null;
+        Assert.True(Host.RunUntil(() => (pedals = GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().FirstOrDefault(p => p != before && p.initialized)) != null
+            && Host.FindPath("Canvas/LeftPanel/Pedals").GetComponent<Button>().interactable, 20f));
+        Host.Execute("click Canvas/LeftPanel/Pedals");
+        Host.RunFrames(2);
+        return pedals;
+    }
+
+    static bool UpdateButtonLit => Host.FindPath(PedalFirmware + "/Update").GetComponent<Button>().interactable;
 
     static bool Notified(string text) => Host.Execute("tree Canvas/Dialogs").Contains(text);
 
@@ -173,5 +191,51 @@ public class SoftwareUpdateTests : IDisposable
         Assert.Equal(UpdateState.Official, StateOf("Jan 10 202608:00:00"));
         Assert.Equal(UpdateState.Beta, StateOf("Feb  1 202600:00:00"));
         Assert.Equal(UpdateState.Unknown, SoftwareUpdateService.CheckFirmwareVersionSTM(new DateBasedFirmwareVersion(DateTime.Today), SimDeviceType.Display)); // no RaceHub version required
+    }
+
+    [Fact]
+    public void OutdatedPedalsAreReportedAndTheirFirmwarePanelOffersTheUpdate()
+    {
+        UpdateServer.CheckForUpdates();
+        SimulatedPedals.EraseFlash();
+        HidStack.Plug(new SimulatedPedals());
+
+        PedalsBackInTheirPanel(null);
+
+        Assert.True(Host.RunUntil(() => Notified("New Pedals update available."), 15f));
+        string panel = Host.Execute("tree " + PedalFirmware);
+        Assert.Contains("25.08.2021", panel);
+        Assert.Contains("A firmware update is available for your pedals", panel);
+        Assert.True(UpdateButtonLit);
+    }
+
+    [Fact]
+    public void ThePedalsUpdateButtonFlashesBothStagesAndBringsThePedalsBackWithTheNewFirmware()
+    {
+        UpdateServer.CheckForUpdates();
+        SimulatedPedals.EraseFlash();
+        HidStack.Plug(new SimulatedPedals());
+        var pedals = PedalsBackInTheirPanel(null);
+
+        Host.Execute("click " + PedalFirmware + "/Update");
+        Host.RunFrames(2);
+        Host.Execute("click Canvas/Dialogs/UserAsk(Clone)/Box/Buttons/Yes");
+
+        Assert.True(Host.RunUntil(() => OverlayOn, 2f));
+        Assert.True(Host.RunUntil(() => !SoftwareUpdateService.IsUpdatingFirmware, 30f));
+        foreach (var (address, file) in new[] { (0x08008000UL, "stm32f103vbi_bl_2nd_stage_dfu.bin"), (0x08010000UL, "Calvelin RenroTor Firmware - Pedal.bin") })
+        {
+            var image = File.ReadAllBytes(server.PathOf("firmware/" + file));
+            Assert.Equal(image, HidStack.Find("pedals").Flash.Read(address, image.Length));
+        }
+        var updated = PedalsBackInTheirPanel(pedals);
+        Assert.Equal(new DateTime(2026, 1, 10, 12, 0, 0), ((DateBasedFirmwareVersion)updated.FirmwareVersion).Date);
+        Assert.Equal(UpdateState.Official, updated.FirmwareVersion.UpdateState);
+        Assert.True(Host.RunUntil(() => Notified("Completed update of Invicta Pedals."), 20f));
+        Assert.False(OverlayOn);
+        string panel = Host.Execute("tree " + PedalFirmware);
+        Assert.Contains("10.01.2026", panel);
+        Assert.Contains("Your pedals are up to date", panel);
+        Assert.False(UpdateButtonLit);
     }
 }

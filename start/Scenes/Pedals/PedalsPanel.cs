@@ -12,6 +12,7 @@ using QuavaVex.MelteNo.Services;
 using RaceHub.Start.Scenes.Shell;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Localization;
 using UnityEngine.UI;
 using static RaceHub.Start.Scenes.Pedals.PedalWidgets;
 
@@ -59,6 +60,14 @@ namespace RaceHub.Start.Scenes.Pedals
             firmwareScript.firmwareVersionLabelPro = Ui.Label(firmware.transform, "Version", "");
             firmwareScript.Set("panelMenuFirmwareVersionTitleText", Ui.Label(firmware.transform, "State", ""));
             firmwareScript.updateFirmwareButton = Ui.Button(firmware.transform, "Update", "Update firmware", ColorStyleNames.PRIMARY, firmwareScript.OnButtonYesClick);
+            firmwareScript.Set("updateWithArgs", new LocalizedString("A firmware update is available for your {0}"))
+                .Set("isUpToDateWithArgs", new LocalizedString("Your {0} are up to date"))
+                .Set("localizedStringPedal", new LocalizedString("pedals"))
+                .Set("localizedStringVersion", new LocalizedString("Version "))
+                .Set("firmwareUpdateTitle", new LocalizedString("Firmware update"))
+                .Set("firmwareUpdateDialogText", new LocalizedString("Update the {0} firmware now? Keep them plugged in until the update has completed."))
+                .Set("firmwareUpdateOkButtonText", new LocalizedString("Update"))
+                .Set("firmwareUpdateCancelButtonText", new LocalizedString("Cancel"));
             Ui.Button(root, "Export", "Export profile", ColorStyleNames.SECONDARY, PedalDeviceHolder.ExportCurrentPedalProfile);
             Ui.Button(root, "Import", "Import profile", ColorStyleNames.SECONDARY, PedalDeviceHolder.ImportProfileToCurrentPedals);
 

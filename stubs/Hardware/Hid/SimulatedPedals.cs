@@ -3,6 +3,9 @@
 // 64 bytes, byte 0 being the report id 2, byte 1 the command, 16-bit values big-endian, in the layout of the
 // program's packet builders (GeneralFunctionsUtilPIC, LEDUtilPIC, AnalogUtilPIC): a reply starts with the command's
 // own bytes. Factory defaults, save, bootloader, the per-LED colours and the pad-data switch are not answered.
+// The bootloader command starts the pedals' own (second-stage) bootloader, DFU 2433:B100, once one was flashed at
+// 0x08008000, else the STM ROM bootloader, DFU 0483:DF11, which starts the second stage when manifested with one
+// flashed. The firmware image goes to 0x08010000; the pedals report the build date and time it carries.
 // Three analog pins (throttle, brake, clutch) each keep calibration, deadzones (counted inwards from the calibrated
 // ends), a six-point response curve in percent (outputs, then inputs) and its active flag, and the input the console
 // sets; the analog inputs option answers each processing stage of that input. Saving writes the settings into the
@@ -24,7 +27,8 @@ namespace Hardware.Hid
     {
         private const byte ReportIdCommands = 2;
         private const int Points = 6;
-        private const string FirmwareDate = "Aug 25 202114:03:51";
+        private const string FactoryFirmwareDate = "Aug 25 202114:03:51";
+        private const ulong SecondStageBootloaderAddress = 0x08008000;
 
         private static readonly string[] Pins = { "throttle", "brake", "clutch" };
 
@@ -37,7 +41,6 @@ namespace Hardware.Hid
         private readonly ushort[] inputs = new ushort[3];
         private bool clutchConnected = true;
         private bool padData = true;
-        private bool bootloaderRequested;
         private string lastSave;
 
         public SimulatedPedals()
@@ -55,7 +58,12 @@ namespace Hardware.Hid
 
         protected override int ReportLength => 64;
 
-        public bool BootloaderRequested { get { lock (this) return bootloaderRequested; } }
+        /// <summary>
+        /// The build date and time of the firmware the pedals run, as they report it.
+        /// </summary>
+        public string Firmware => FlashedFirmwareVersion ?? FactoryFirmwareDate;
+
+        protected override ulong FirmwareAddress => 0x08010000;
 
         public string Serial { get { lock (this) return settings.Serial; } }
 
@@ -129,10 +137,10 @@ namespace Hardware.Hid
                     settings = new Settings { HardwareId = report[2], Serial = settings.Serial };
                     flash = settings.Copy();
                     if (report[3] == 1 && report[4] == 255)
-                        Task.Run(() => HidStack.Reenumerate(this, new SimulatedPedals(), 1000));
+                        Task.Run(() => HidStack.Reenumerate(this, Rebooted(), 1000));
                     return;
                 case 2: // firmware version: the build date as text
-                    Encoding.ASCII.GetBytes(FirmwareDate).CopyTo(report, 2);
+                    Encoding.ASCII.GetBytes(Firmware).CopyTo(report, 2);
                     break;
                 case 3: // save all settings
                 case 4: // save analog settings
@@ -146,8 +154,11 @@ namespace Hardware.Hid
                 case 6: // get serial
                     Encoding.ASCII.GetBytes(settings.Serial).CopyTo(report, 2);
                     break;
-                case 7: // bootloader request: recorded only
-                    bootloaderRequested = true;
+                case 7: // bootloader: the pedals leave the HID list for DFU mode, no reply
+                    if (Flash.ImageVersion(SecondStageBootloaderAddress) != null)
+                        EnterBootloader(0x2433, 0xB100);
+                    else
+                        EnterBootloader(0x0483, 0xDF11);
                     return;
                 case 10: // set RGB
                     Array.Copy(report, 2, settings.Rgb, 0, 3);
@@ -238,6 +249,28 @@ namespace Hardware.Hid
             }
         }
 
+        /// <summary>
+        /// The STM ROM bootloader, manifested with the second stage flashed, starts that one.
+        /// </summary>
+        protected override void OnManifest()
+        {
+            if (DfuIds == (0x0483, 0xDF11) && Flash.ImageVersion(SecondStageBootloaderAddress) != null)
+                EnterBootloader(0x2433, 0xB100);
+            else
+                base.OnManifest();
+        }
+
+        /// <summary>
+        /// The settings come back from flash; the pedals' inputs and the clutch pedal stay as they are.
+        /// </summary>
+        protected override SimulatedHidDevice Rebooted()
+        {
+            var rebooted = (SimulatedPedals)base.Rebooted();
+            rebooted.clutchConnected = clutchConnected;
+            inputs.CopyTo(rebooted.inputs, 0);
+            return rebooted;
+        }
+
         private ushort[] Stages(int pinIndex)
         {
             var pin = settings.Pins[pinIndex];
@@ -312,7 +345,7 @@ namespace Hardware.Hid
             lock (this)
             {
                 var text = new StringBuilder();
-                text.AppendLine($"pedals: {(PluggedIn ? "plugged in" : "unplugged")}, hardware id {settings.HardwareId}, serial \"{settings.Serial}\", firmware {FirmwareDate}, bootloader {(bootloaderRequested ? "requested" : "not requested")}");
+                text.AppendLine($"pedals: {Presence}, hardware id {settings.HardwareId}, serial \"{settings.Serial}\", firmware {Firmware}");
                 text.AppendLine($"clutch {(clutchConnected ? "connected" : "disconnected")}; pad data {(padData ? "on" : "off")}; sensitivity {settings.Sensitivity}; RGB #{settings.Rgb[0]:X2}{settings.Rgb[1]:X2}{settings.Rgb[2]:X2}; per-LED colours {Leds()}");
                 text.AppendLine("saved: " + (lastSave ?? "not since plugged in") + (flash != null && flash.SameAs(settings) ? ", settings as saved" : ", settings differ from the saved ones"));
                 for (int i = 0; i < Pins.Length; i++)

@@ -6,6 +6,7 @@ namespace QuavaVex.MelteNo.Devices.Pedals
     using System.Threading;
     using System.Threading.Tasks;
     using Assets.Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
+    using MenuHandling.DialogBoxes;
     using Microsoft.Win32.SafeHandles;
     using QuavaVex.MelteNo.DataObjects;
     using QuavaVex.MelteNo.Manager;
@@ -181,6 +182,11 @@ namespace QuavaVex.MelteNo.Devices.Pedals
 
             var oldState = FirmwareVersion.UpdateState;
             SoftwareUpdateService.CheckFirmwareVersionSTM((DateBasedFirmwareVersion)FirmwareVersion, GetSupportedDeviceType());
+
+            if (FirmwareVersion.UpdateState == UpdateState.OutDated)
+            {
+                DialogBoxHandler.AddToNotificationQueue("New Pedals update available.");
+            }
 
             if (oldState != FirmwareVersion.UpdateState)
             {
