@@ -46,6 +46,16 @@ namespace Hardware.Hid
         protected string FlashedFirmwareVersion => Flash.ImageVersion(FirmwareAddress);
 
         /// <summary>
+        /// The factory version given, that of the flashed image, or 0.0.0 for an image without a version.
+        /// </summary>
+        protected System.Version RunningFirmwareVersion(System.Version factoryVersion)
+        {
+            if (FlashedFirmwareVersion == null)
+                return factoryVersion;
+            return System.Version.TryParse(FlashedFirmwareVersion, out var version) ? new System.Version(version.Major, version.Minor, System.Math.Max(0, version.Build)) : new System.Version(0, 0, 0);
+        }
+
+        /// <summary>
         /// For the state line: plugged in, in DFU mode (with its DFU ids) or unplugged.
         /// </summary>
         protected string Presence => PluggedIn ? "plugged in" : DfuIds is (int, int) ids ? $"in DFU mode as {ids.Vid:X4}:{ids.Pid:X4}" : "unplugged";

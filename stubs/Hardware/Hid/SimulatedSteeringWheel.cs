@@ -77,18 +77,7 @@ namespace Hardware.Hid
 
         protected override ulong FirmwareAddress => 0x08008000;
 
-        /// <summary>
-        /// The factory version, that of the flashed image, or 0.0.0 for an image without a version.
-        /// </summary>
-        public Version FirmwareVersion
-        {
-            get
-            {
-                if (FlashedFirmwareVersion == null)
-                    return FactoryFirmwareVersion;
-                return Version.TryParse(FlashedFirmwareVersion, out var version) ? new Version(version.Major, version.Minor, Math.Max(0, version.Build)) : new Version(0, 0, 0);
-            }
-        }
+        public Version FirmwareVersion => RunningFirmwareVersion(FactoryFirmwareVersion);
 
         public byte LedState { get { lock (this) return ledState; } }
 

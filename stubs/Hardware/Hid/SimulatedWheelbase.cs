@@ -8,8 +8,13 @@
 // reload from flash reads it back, and any change sets the unsaved-settings bit until one of them. High torque mode
 // is unlocked with the challenge value 0x17B7. Faults are set from the console; the wheel's angle is turned there and
 // read back relative to the centre, which "set wheel center here" moves to where the wheel stands.
+// The bootloader command (0x7F, no reply) starts its bootloader, DFU 2433:B300, which takes the firmware image at
+// 0x90000000 and the serial number (ASCII) at 0x90100000 (see SimulatedHidDevice). It reports the version of the image
+// it runs and the serial written there; a reboot keeps the saved settings, the wheel's angle and the faults.
 // Console lines ("wheelbase" followed by):
-//   (nothing)                    the wheelbase's state: status, faults, angle, hardware settings, LED, profiles, flash
+//   (nothing)                    the wheelbase's state: plugged in, in DFU mode or unplugged, firmware, serial, status,
+//                                faults, angle, hardware settings, LED, profiles, flash
+//   bootloader                   starts the bootloader, as the wheelbase's own bootloader switch does
 //   angle <degrees>              turns the wheel to that angle (-1440 to 1440)
 //   fault <fault> on|off         standby, followerror, pstageoff, overtemp, overvoltage, undervoltage, smpovertemp
 namespace Hardware.Hid
@@ -24,7 +29,8 @@ namespace Hardware.Hid
     {
         private const byte ReportIdCommands = 2;
         private const int PayloadOffset = 3;
-        private const byte Done = 0, Refused = 1, UnknownCommand = 2;
+        private const byte Done = 0, Refused = 1, UnknownCommand = 2, NoReply = 0xFF;
+        private const int SerialLength = 10;
         private const int ReadOnlyProfiles = 2;
         private const int MaxProfiles = 25;
         private const ushort HighTorqueChallenge = 0x17B7;
@@ -34,8 +40,9 @@ namespace Hardware.Hid
         private const int SimpleOffset = 2, SettingsOffset = 10, NameOffset = 26, ExtraDataOffset = 42;
         private const byte FlagSimple = 1, FlagExtraData = 2;
 
-        private static readonly byte[] FirmwareVersion = { 1, 4, 0 };
-        private const string SerialNumber = "D26-000123";
+        private static readonly Version FactoryFirmwareVersion = new Version(1, 0, 0);
+        private const string FactorySerialNumber = "D26-000123";
+        private const ulong SerialNumberAddress = 0x90100000;
         private static readonly string[] SettingNames = { "main gain", "max angle", "slew rate", "damping", "friction", "inertia" };
         private static readonly string[] SimpleSettingNames = { "weight", "smoothness" };
         // Status bits, motor fault bits and SMP fault bits as in the program's WheelbaseSimucubeStatusBits,
@@ -62,6 +69,15 @@ namespace Hardware.Hid
         protected override int CommandCollection => 1;
 
         protected override int ReportLength => 61;
+
+        protected override ulong FirmwareAddress => 0x90000000;
+
+        public Version FirmwareVersion => RunningFirmwareVersion(FactoryFirmwareVersion);
+
+        /// <summary>
+        /// The factory serial number, or the one written at its address in flash.
+        /// </summary>
+        public string SerialNumber => Flash.ImageVersion(SerialNumberAddress) ?? FactorySerialNumber;
 
         public bool Unsaved { get { lock (this) return unsaved; } }
 
@@ -108,6 +124,11 @@ namespace Hardware.Hid
                 {
                     case "":
                         return State();
+                    case "bootloader":
+                        if (!PluggedIn)
+                            break;
+                        EnterBootloader(0x2433, 0xB300);
+                        return "";
                     case "angle":
                         var degrees = int.Parse(words[1], CultureInfo.InvariantCulture);
                         if (Math.Abs(degrees) > 1440)
@@ -125,7 +146,7 @@ namespace Hardware.Hid
             {
             }
 
-            return "usage: wheelbase [angle <degrees> | fault " + string.Join("|", Faults.Keys) + " on|off]";
+            return "usage: wheelbase [bootloader (plugged in) | angle <degrees> | fault " + string.Join("|", Faults.Keys) + " on|off]";
         }
 
         protected override void OnOutputReport(int collection, byte[] report)
@@ -136,7 +157,8 @@ namespace Hardware.Hid
             var reply = new byte[ReportLength];
             Array.Copy(report, reply, PayloadOffset);
             reply[2] = Command(report[1], report, reply);
-            SendInputReport(CommandCollection, reply);
+            if (reply[2] != NoReply)
+                SendInputReport(CommandCollection, reply);
         }
 
         private byte Command(byte command, byte[] report, byte[] reply)
@@ -148,8 +170,10 @@ namespace Hardware.Hid
                     Status(reply);
                     return Done;
                 case 0x02: // Calvelin status: firmware version, serial number
-                    Array.Copy(FirmwareVersion, 0, reply, PayloadOffset, 3);
-                    Encoding.ASCII.GetBytes(SerialNumber).CopyTo(reply, PayloadOffset + 3);
+                    reply[PayloadOffset] = (byte)FirmwareVersion.Major;
+                    reply[PayloadOffset + 1] = (byte)FirmwareVersion.Minor;
+                    reply[PayloadOffset + 2] = (byte)FirmwareVersion.Build;
+                    Encoding.ASCII.GetBytes(SerialNumber).Take(SerialLength).ToArray().CopyTo(reply, PayloadOffset + 3);
                     return Done;
                 case 0x10: // get profile
                     if (index >= settings.Profiles.Count)
@@ -231,6 +255,9 @@ namespace Hardware.Hid
                 case 0x61:
                     highTorque = false;
                     return Done;
+                case 0x7F: // bootloader: the wheelbase leaves the HID list for DFU mode, no reply
+                    EnterBootloader(0x2433, 0xB300);
+                    return NoReply;
             }
 
             return UnknownCommand;
@@ -281,7 +308,7 @@ namespace Hardware.Hid
             {
                 var text = new StringBuilder();
                 var options = settings.Hardware[0];
-                text.AppendLine($"wheelbase: {(PluggedIn ? "plugged in" : "unplugged")}, firmware {string.Join(".", FirmwareVersion)}, serial {SerialNumber}");
+                text.AppendLine($"wheelbase: {Presence}, firmware {FirmwareVersion.ToString(3)}, serial {SerialNumber}");
                 text.AppendLine($"active profile {settings.Active}, default profile {settings.Default}, unsaved settings {(unsaved ? "yes" : "no")}, high torque {(highTorque ? "on" : "off")}");
                 text.AppendLine($"faults: {string.Join(" ", Faults.Where(f => (faults[f.Value.field] & 1u << f.Value.bit) != 0).Select(f => f.Key).DefaultIfEmpty("none"))}");
                 text.AppendLine($"angle {angle}, centre {settings.Centre}, reported angle {angle - settings.Centre}");
@@ -292,6 +319,19 @@ namespace Hardware.Hid
                 text.Append($"flash ({(flash.SameAs(settings) ? "same as the settings" : "differs from the settings")}): active profile {flash.Active}, default profile {flash.Default}, centre {flash.Centre}, LED {(flash.Led[0] == 0 ? "on" : "off")} #{flash.Led[1]:X2}{flash.Led[2]:X2}{flash.Led[3]:X2}, profiles {string.Join(", ", flash.Profiles.Select(p => $"\"{NameOf(p)}\" (main gain {(short)U16(p, SettingsOffset)})"))}");
                 return text.ToString();
             }
+        }
+
+        /// <summary>
+        /// The settings come back from flash; the wheel's angle and the faults stay as they are.
+        /// </summary>
+        protected override SimulatedHidDevice Rebooted()
+        {
+            var rebooted = (SimulatedWheelbase)base.Rebooted();
+            rebooted.flash = flash.Copy();
+            rebooted.settings = flash.Copy();
+            rebooted.angle = angle;
+            faults.CopyTo(rebooted.faults, 0);
+            return rebooted;
         }
 
         private static string ProfileLine(byte[] profile, int index)

@@ -286,7 +286,7 @@ namespace Assets.Race_Hub_Scripts.MelteNo
                 // Display warning if outdated
                 if(FirmwareVersion != null)
                 {
-                    SoftwareUpdateService.CheckFirmwareVersionVsOnline(GetDeviceIdentifier().DeviceType, (VersionBasedFirmwareVersion)FirmwareVersion);
+                    CheckFirmwareVersionState();
                 }
                 
                 // We have already set the default profile via the inifile

@@ -257,11 +257,11 @@ namespace Assets.Race_Hub_Scripts.Services.Wheelbase
         }
 
         /// <summary>
-        /// Sent at once, not queued: the device then leaves and comes back as its DFU id.
+        /// Sent at once, not queued: the device then leaves and comes back as its DFU id. It does not answer.
         /// </summary>
         public void EnterBootloaderDirectly()
         {
-            throw new NotImplementedException("Software and firmware updates");
+            DAO.SendDataNoRead(new WheelbaseCommandHeader { ReportId = (byte)WheelbaseReportIDs.command, Command = WheelbaseCommand.EnterBootloader }.Serialize(DAO.BufferSize));
         }
 
         private void Queue(UniqueReplacementQueueCommand? replacementCommand, Action action)

@@ -39,6 +39,8 @@ namespace Assets.Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase
         /// WheelbaseHighTorquePacket holding RenroTorWheelbase.ActivateHighTorqueModeChallengeValue.
         ActivateHighTorque = 0x60,
         /// No payload.
-        DisableHighTorque = 0x61
+        DisableHighTorque = 0x61,
+        /// No payload and no reply: the device leaves for its bootloader (DFU mode under RenroTorWheelbase.BootloaderIds).
+        EnterBootloader = 0x7F
     }
 }
