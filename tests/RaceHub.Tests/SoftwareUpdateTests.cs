@@ -4,27 +4,34 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Assets.Race_Hub_Scripts.MelteNo;
 using Assets.Race_Hub_Scripts.MelteNo.DataObjects.FirmwareVersions;
 using Hardware.Hid;
 using MenuHandling.DialogBoxes;
 using QuavaVex.MelteNo;
+using QuavaVex.MelteNo.Devices;
 using QuavaVex.MelteNo.Devices.Pedals;
 using QuavaVex.MelteNo.Devices.Wheel;
 using QuavaVex.MelteNo.Manager;
 using QuavaVex.Services.SoftwareUpdate;
+using SFB;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
-// The version checks and the firmware update against the update server stand-in, with the simulated wheel and pedals
-// plugged in as the start plugs them. The wheel's panel (its update button) is not in the scene yet: the tests call the
-// wheel's UpdateFirmware, which is what that button runs once its question is answered. The pedals' update runs from
-// their panel's firmware part.
+// The version checks and the firmware update against the update server stand-in, with the simulated wheel, wheelbase
+// and pedals plugged in as the start plugs them. The wheel's panel (its update button) is not in the scene yet: the
+// tests call the wheel's UpdateFirmware, which is what that button runs once its question is answered. The wheelbase's
+// update runs from its panel's Debug page, the pedals' from their panel's firmware part; the developer page's tools
+// flash the wheelbase too.
 public class SoftwareUpdateTests : IDisposable
 {
     const ulong WheelFirmwareAddress = 0x08008000;
     const string WheelImage = "firmware/Calvelin RenroTor Firmware - SteeringWheel - 1.1.0.bin";
     const string PedalFirmware = "Canvas/ContentPanel/Pedals/Firmware";
+    const string WheelbaseImage = "firmware/Calvelin RenroTor Firmware - Wheelbase - 1.1.0.bin";
+    const string WheelbaseFirmware = "Canvas/ContentPanel/Wheelbase/Pages/Debug";
+    const string DeveloperTests = "Canvas/ContentPanel/DevPlayground/Pages/Tests";
 
     readonly UpdateServer server = new UpdateServer();
 
@@ -37,6 +44,8 @@ public class SoftwareUpdateTests : IDisposable
     {
         HidStack.Unplug("wheel");
         HidStack.Unplug("pedals");
+        HidStack.Unplug("wheelbase");
+        Host.DevelopmentBuild = false;
         Assert.True(Host.RunUntil(() => GlobalDeviceManager.InitializingMelteNo.IsEmpty && GlobalDeviceManager.ConnectedMelteNo.IsEmpty, 10f));
         server.Dispose();
         // The notifications still queued would show in the next test.
@@ -47,33 +56,52 @@ public class SoftwareUpdateTests : IDisposable
     static RenroTorSteeringWheel PlugWheel()
     {
         HidStack.Plug(new SimulatedSteeringWheel());
-        return WheelBack(null);
+        return Back<RenroTorSteeringWheel>(null);
     }
 
-    // The wheel connected and initialised, other than the one given.
-    static RenroTorSteeringWheel WheelBack(RenroTorSteeringWheel before)
+    // The device connected and initialised, other than the one given.
+    static T Back<T>(T before) where T : RenroTorDevice
     {
-        RenroTorSteeringWheel wheel = null;
-        Assert.True(Host.RunUntil(() => (wheel = GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>().FirstOrDefault(w => w != before && w.initialized)) != null, 20f));
-        return wheel;
+        T device = null;
+        Assert.True(Host.RunUntil(() => (device = GlobalDeviceManager.GetAllDevicesOfType<T>().FirstOrDefault(d => d != before && d.initialized)) != null, 20f));
+        return device;
     }
 
-    // The pedals connected and initialised, other than the ones given, with their panel open.
-    static RenroTorPedal PedalsBackInTheirPanel(RenroTorPedal before)
+    // The device connected and initialised, other than the one given, with its panel open (on the page given).
+    static T BackInItsPanel<T>(T before, string panel, string page = null) where T : RenroTorDevice
     {
-        RenroTorPedal pedals = null;
-        Assert.True(Host.RunUntil(() => (pedals = GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().FirstOrDefault(p => p != before && p.initialized)) != null
-            && Host.FindPath("Canvas/LeftPanel/Pedals").GetComponent<Button>().interactable, 20f));
-        Host.Execute("click Canvas/LeftPanel/Pedals");
+        var device = Back(before);
+        Assert.True(Host.RunUntil(() => Host.FindPath("Canvas/LeftPanel/" + panel).GetComponent<Button>().interactable, 20f));
+        Host.Execute("click Canvas/LeftPanel/" + panel);
         Host.RunFrames(2);
-        return pedals;
+        if (page != null)
+            Host.Execute($"click Canvas/ContentPanel/{panel}/Menu/{page}");
+        Host.RunFrames(2);
+        return device;
     }
+
+    static RenroTorPedal PedalsBackInTheirPanel(RenroTorPedal before) => BackInItsPanel(before, "Pedals");
+
+    static RenroTorWheelbase WheelbaseBackInItsPanel(RenroTorWheelbase before) => BackInItsPanel(before, "Wheelbase", "Debug");
 
     static bool UpdateButtonLit => Host.FindPath(PedalFirmware + "/Update").GetComponent<Button>().interactable;
+
+    static bool WheelbaseUpdateButtonLit => Host.FindPath(WheelbaseFirmware + "/UpdateFirmware").GetComponent<Button>().interactable;
 
     static bool Notified(string text) => Host.Execute("tree Canvas/Dialogs").Contains(text);
 
     static bool OverlayOn => Host.FindPath("Canvas/InputLocker/Overlay").activeSelf;
+
+    // Clicks the update button and answers its question; the overlay is on until the update ends.
+    static void UpdateFrom(string button)
+    {
+        Host.Execute("click " + button);
+        Host.RunFrames(2);
+        Host.Execute("click Canvas/Dialogs/UserAsk(Clone)/Box/Buttons/Yes");
+
+        Assert.True(Host.RunUntil(() => OverlayOn, 2f));
+        Assert.True(Host.RunUntil(() => !SoftwareUpdateService.IsUpdatingFirmware, 30f));
+    }
 
     [Fact]
     public void TheHourlyCheckFindsTheWheelOutdatedAndSaysSo()
@@ -116,7 +144,7 @@ public class SoftwareUpdateTests : IDisposable
         Host.RunFrames(2);
         Assert.Contains(0f, progress);
         Assert.Equal(1f, bar.localScale.x);
-        var updated = WheelBack(wheel);
+        var updated = Back(wheel);
         Assert.Equal(new Version(1, 1, 0), ((VersionBasedFirmwareVersion)updated.FirmwareVersion).Version);
         Assert.Equal(UpdateState.Official, updated.FirmwareVersion.UpdateState);
         var image = File.ReadAllBytes(server.PathOf(WheelImage));
@@ -217,12 +245,8 @@ public class SoftwareUpdateTests : IDisposable
         HidStack.Plug(new SimulatedPedals());
         var pedals = PedalsBackInTheirPanel(null);
 
-        Host.Execute("click " + PedalFirmware + "/Update");
-        Host.RunFrames(2);
-        Host.Execute("click Canvas/Dialogs/UserAsk(Clone)/Box/Buttons/Yes");
+        UpdateFrom(PedalFirmware + "/Update");
 
-        Assert.True(Host.RunUntil(() => OverlayOn, 2f));
-        Assert.True(Host.RunUntil(() => !SoftwareUpdateService.IsUpdatingFirmware, 30f));
         foreach (var (address, file) in new[] { (0x08008000UL, "stm32f103vbi_bl_2nd_stage_dfu.bin"), (0x08010000UL, "Calvelin RenroTor Firmware - Pedal.bin") })
         {
             var image = File.ReadAllBytes(server.PathOf("firmware/" + file));
@@ -237,5 +261,62 @@ public class SoftwareUpdateTests : IDisposable
         Assert.Contains("10.01.2026", panel);
         Assert.Contains("Your pedals are up to date", panel);
         Assert.False(UpdateButtonLit);
+    }
+
+    [Fact]
+    public void AnOutdatedWheelbaseIsReportedAndItsPanelOffersTheUpdate()
+    {
+        UpdateServer.CheckForUpdates();
+        HidStack.Plug(new SimulatedWheelbase());
+
+        WheelbaseBackInItsPanel(null);
+
+        Assert.True(Host.RunUntil(() => Notified("New Wheelbase update available."), 15f));
+        string page = Host.Execute("tree " + WheelbaseFirmware);
+        Assert.Contains("Wheelbase update available", page);
+        Assert.Contains("Version 1.0.0", page);
+        Assert.True(WheelbaseUpdateButtonLit);
+    }
+
+    [Fact]
+    public void TheWheelbasesUpdateButtonFlashesTheImageAndBringsTheWheelbaseBackWithTheNewVersion()
+    {
+        UpdateServer.CheckForUpdates();
+        HidStack.Plug(new SimulatedWheelbase());
+        var wheelbase = WheelbaseBackInItsPanel(null);
+
+        UpdateFrom(WheelbaseFirmware + "/UpdateFirmware");
+
+        var image = File.ReadAllBytes(server.PathOf(WheelbaseImage));
+        Assert.Equal(image, HidStack.Find("wheelbase").Flash.Read(0x90000000, image.Length));
+        var updated = WheelbaseBackInItsPanel(wheelbase);
+        Assert.Equal(new Version(1, 1, 0), ((VersionBasedFirmwareVersion)updated.FirmwareVersion).Version);
+        Assert.True(Host.RunUntil(() => Notified("Completed update of Invicta Wheelbase."), 20f));
+        Assert.False(OverlayOn);
+        Assert.Contains("Wheelbase is up to date", Host.Execute("tree " + WheelbaseFirmware));
+        Assert.False(WheelbaseUpdateButtonLit);
+    }
+
+    [Fact]
+    public void TheDeveloperPageChangesTheWheelbasesHardwareIdAndFlashesAChosenImageIntoIt()
+    {
+        Host.DevelopmentBuild = true;
+        AppStart.StartApp();
+        HidStack.Plug(new SimulatedWheelbase());
+        var wheelbase = BackInItsPanel<RenroTorWheelbase>(null, "DevPlayground");
+
+        Host.Execute($"set {DeveloperTests}/WheelbaseTest/HardwareId 1"); // Forte
+        Host.Execute($"click {DeveloperTests}/WheelbaseTest/SetHardwareId");
+        wheelbase = Back(wheelbase);
+        Assert.Equal("D27-000123", wheelbase.SerialNumber);
+        Assert.False(SoftwareUpdateService.IsUpdatingFirmware);
+
+        string chosen = server.PathOf("chosen.bin");
+        File.WriteAllText(chosen, "1.2.0\nAn image chosen by hand.");
+        Host.Execute("wheelbase bootloader");
+        Assert.True(Host.RunUntil(() => HidStack.Find("wheelbase").DfuIds != null, 5f));
+        StandaloneFileBrowser.QueueAnswer(chosen);
+        Host.Execute($"click {DeveloperTests}/LibUsbDfuTest/FlashBin");
+        Assert.Equal(new Version(1, 2, 0), ((VersionBasedFirmwareVersion)Back(wheelbase).FirmwareVersion).Version);
     }
 }

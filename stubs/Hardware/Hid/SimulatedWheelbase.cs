@@ -14,7 +14,7 @@
 // Console lines ("wheelbase" followed by):
 //   (nothing)                    the wheelbase's state: plugged in, in DFU mode or unplugged, firmware, serial, status,
 //                                faults, angle, hardware settings, LED, profiles, flash
-//   bootloader                   starts the bootloader, as the wheelbase's own bootloader switch does
+//   bootloader                   starts the bootloader, as the bootloader command does
 //   angle <degrees>              turns the wheel to that angle (-1440 to 1440)
 //   fault <fault> on|off         standby, followerror, pstageoff, overtemp, overvoltage, undervoltage, smpovertemp
 namespace Hardware.Hid
