@@ -15,6 +15,11 @@ public class CalibrationBarHandler : MonoBehaviour, IPointerUpHandler
     [SerializeField] private Slider slider;
     [SerializeField] private TextMeshProUGUI valueText;
     [SerializeField] private GameObject valueGraphics;
+    /// <summary>
+    /// Show how far each area reaches.
+    /// </summary>
+    [SerializeField] private Slider primaryAreaFill;
+    [SerializeField] private Slider secondaryAreaFill;
 
     private Vector2 primaryArea = Vector2.zero;
     private Vector2 secondaryArea = Vector2.zero;
@@ -60,11 +65,13 @@ public class CalibrationBarHandler : MonoBehaviour, IPointerUpHandler
     public void SetPrimaryArea(float from, float to)
     {
         primaryArea = new Vector2(Mathf.Clamp(from, 0, 1), Mathf.Clamp(to, 0, 1));
+        primaryAreaFill.SetValueWithoutNotify(primaryArea.y);
     }
 
     public void SetSecondaryArea(float from, float to)
     {
         secondaryArea = new Vector2(Mathf.Clamp(from, 0, 1), Mathf.Clamp(to, 0, 1));
+        secondaryAreaFill.SetValueWithoutNotify(secondaryArea.y);
     }
 
     public void ClearBothAreas()

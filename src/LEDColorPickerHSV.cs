@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Colour picker for device LEDs. It keeps the picked colour as shown in the UI (colorRGB) and as
@@ -21,9 +22,28 @@ public class LEDColorPickerHSV : MonoBehaviour
     public Color colorRGB = Color.white;
     public Color colorRGBCompensated = Color.white;
 
+    /// <summary>
+    /// The user picks hue, saturation and value (brightness) on these, each 0 to 1
+    /// </summary>
+    [SerializeField] private Slider hueSlider;
+    [SerializeField] private Slider saturationSlider;
+    [SerializeField] private Slider valueSlider;
+
     private Action<Color> _colorChangedActions;
     private Action<Color> _colorChangedActionsCompensated;
     private Action<Color> _colorChangedDragEndActionsCompensated;
+
+    private void Awake()
+    {
+        hueSlider.onValueChanged.AddListener(OnSliderValueChanged);
+        saturationSlider.onValueChanged.AddListener(OnSliderValueChanged);
+        valueSlider.onValueChanged.AddListener(OnSliderValueChanged);
+    }
+
+    private void OnSliderValueChanged(float value)
+    {
+        SetColorAndPickerPositionFromHSV(new Color(hueSlider.value, saturationSlider.value, valueSlider.value), false);
+    }
 
     /// <summary>
     /// Called with the UI colour on every change

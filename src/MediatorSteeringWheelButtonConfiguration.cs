@@ -303,11 +303,11 @@ public class MediatorSteeringWheelButtonConfiguration
         {
             var button = groupButtons[i];
 
-            // Brightness is applied again to the colours already stored, using the current slider
-            // value and never going below brightnessMinFactor.
-            button.activeColor.color = MediatorSteeringWheelMaster.ApplyBrightnessFactorToColor(
+            // The stored colours get the current slider value as their brightness, never going
+            // below brightnessMinFactor.
+            button.activeColor.color = MediatorSteeringWheelMaster.ApplyBrightnessFactorToSavedColor(
                 button.activeColor.color, sliderBrightness.sliderValue, brightnessMinFactor);
-            button.inactiveColor.color = MediatorSteeringWheelMaster.ApplyBrightnessFactorToColor(
+            button.inactiveColor.color = MediatorSteeringWheelMaster.ApplyBrightnessFactorToSavedColor(
                 button.inactiveColor.color, sliderBrightness.sliderValue, brightnessMinFactor);
         }
 
@@ -321,7 +321,7 @@ public class MediatorSteeringWheelButtonConfiguration
             // Only each group's first LED is read, and its active colour is written as both the
             // active and the inactive colour for the whole group.
             var newColor = ((SteeringWheelRotaryLed)group.Leds[0]).activeColor;
-            newColor.color = MediatorSteeringWheelMaster.ApplyBrightnessFactorToColor(
+            newColor.color = MediatorSteeringWheelMaster.ApplyBrightnessFactorToSavedColor(
                 newColor.color, sliderBrightness.sliderValue, brightnessMinFactor);
             group.SetAllLedsToColor(newColor, newColor);
         }
@@ -337,7 +337,7 @@ public class MediatorSteeringWheelButtonConfiguration
             var group = groupSwitches[i];
 
             var newColor = ((SteeringWheelSwitchLed)group.Leds[0]).activeColor;
-            newColor.color = MediatorSteeringWheelMaster.ApplyBrightnessFactorToColor(
+            newColor.color = MediatorSteeringWheelMaster.ApplyBrightnessFactorToSavedColor(
                 newColor.color, sliderBrightness.sliderValue, brightnessMinFactor);
             group.SetAllLedColors(newColor.color, newColor.color);
             allSwitchLeds.AddRange(group.Leds);

@@ -302,6 +302,8 @@ public class MediatorSteeringWheelMaster : MonoBehaviour, IDeviceMediator
         {
             UnsubscribeFromDevice();
             renroTorSteeringWheel = null;
+            // The sub-panels let go of the wheel too.
+            newSteeringWheelActions.ForEach(action => action());
             return;
         }
 
@@ -430,6 +432,17 @@ public class MediatorSteeringWheelMaster : MonoBehaviour, IDeviceMediator
         }
         return color;
 
+    }
+
+    /// <summary>
+    /// For a colour that already has a brightness applied (a stored LED colour): the brightness
+    /// replaces the old one instead of scaling it again. Black (an LED switched off) stays black.
+    /// </summary>
+    public static Color ApplyBrightnessFactorToSavedColor(Color savedColor, float sliderValue, float brightnessMinFactor)
+    {
+        bool off = savedColor.r == 0 && savedColor.g == 0 && savedColor.b == 0;
+        Color fullValue = off ? savedColor : ColorUnityColorToLEDConversionUtil.GetLEDColor(ColorUnityColorToLEDConversionUtil.GetUncompensatedLedColorWithFullValue(savedColor));
+        return ApplyBrightnessFactorToColor(fullValue, sliderValue, brightnessMinFactor);
     }
 
     private void UpdateFirmwareOnCurrentSteeringWheel()

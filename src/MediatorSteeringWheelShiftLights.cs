@@ -207,7 +207,7 @@ public class MediatorSteeringWheelShiftLights
         if (flashLightsEnabled)
         {
             float blinkLimit = rpmLeds[0].RpmBlinkLimit;
-            if (blinkLimit < maxActiveVal)
+            if (blinkLimit < NormalizationUtil.GetRawValue(maxActiveVal, minValue, maxValue))
             {
                 // Apply the default offset here
                 blinkLimit = blinkLimit + blinkLimitOffset;
@@ -361,8 +361,8 @@ public class MediatorSteeringWheelShiftLights
         for (int i = 0; i < currentLeds.Length; i++)
         {
             var led = currentLeds[i];
-            led.ActiveColor.color = MediatorSteeringWheelMaster.ApplyBrightnessFactorToColor(led.ActiveColor.color, ledBrightnessSlider.sliderValue, brightnessMinFactor);
-            led.BlinkActiveColor.color = MediatorSteeringWheelMaster.ApplyBrightnessFactorToColor(led.BlinkActiveColor.color, ledBrightnessSlider.sliderValue, brightnessMinFactor);
+            led.ActiveColor.color = MediatorSteeringWheelMaster.ApplyBrightnessFactorToSavedColor(led.ActiveColor.color, ledBrightnessSlider.sliderValue, brightnessMinFactor);
+            led.BlinkActiveColor.color = MediatorSteeringWheelMaster.ApplyBrightnessFactorToSavedColor(led.BlinkActiveColor.color, ledBrightnessSlider.sliderValue, brightnessMinFactor);
         }
 
         if (!manualRpmSetupToggle.GetButtonState())
@@ -661,10 +661,8 @@ public class MediatorSteeringWheelShiftLights
                 // Last check stops the RPM running on the Simhub menus and when the app itself isn't focused
                 if (wasRunningLastFrame && !masterMediator.SaveRoutineRunning || ((!Application.isFocused && GlobalData.SimRunning == Sim_ID.None) & wasRunningLastFrame))
                 {
-                    // steeringWheel is not null-checked on this branch. It is only safe because
-                    // wasRunningLastFrame can only be true after a frame on which the wheel was
-                    // non-null.
-                    steeringWheel.communicationService.SendRPMData(0, true);
+                    // The wheel may have been unplugged since the last frame.
+                    steeringWheel?.communicationService.SendRPMData(0, true);
                     wasRunningLastFrame = false;
                 }
                 yield return new WaitForEndOfFrame();

@@ -9,6 +9,7 @@ namespace RaceHub.Start.Scenes
         {
             var panels = ShellObjects.Build();
             DeviceObjects.Build();
+            SteeringWheel.SteeringWheelPanel.Build(panels);
         }
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine.StandIn
@@ -282,10 +283,18 @@ namespace UnityEngine.StandIn
                 if (g.destroyed || g.IsTemplate || (activeOnly && !g.activeInHierarchy)) continue;
                 Transform t = g.transform;
                 int i = parts.Length - 1;
-                for (; i >= 0 && t != null && t.gameObject.name == parts[i]; i--) t = t.parent;
+                for (; i >= 0 && t != null && Named(t, parts[i]); i--) t = t.parent;
                 if (i < 0 && (!fromRoot || t == null)) return g;
             }
             return null;
+        }
+
+        // A path part "name#n" is the n-th (from 0) of the children of one parent that share that name.
+        static bool Named(Transform t, string part)
+        {
+            int hash = part.LastIndexOf('#');
+            if (t.gameObject.name == part || hash < 0 || t.gameObject.name != part.Substring(0, hash) || t.parent == null) return t.gameObject.name == part;
+            return int.TryParse(part.Substring(hash + 1), out int n) && t.parent.children.Where(c => c.gameObject.name == t.gameObject.name).ElementAtOrDefault(n) == t;
         }
 
         // ---- the frame ----

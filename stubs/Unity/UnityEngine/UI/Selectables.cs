@@ -59,7 +59,7 @@ namespace UnityEngine.UI
             set { if (minValueField != value) { minValueField = value; Set(valueField, true); } }
         }
 
-        public float maxValue { get; } = 1f;
+        public float maxValue { get; set; } = 1f;
 
         public float value
         {

@@ -313,6 +313,11 @@ namespace QuavaVex.MelteNo.Devices.Wheel
             ledControlService.ClearAllPriorityHandlerLists();
             ledControlService.ClearAllPriorities();
             ledControlService.ClearAllSimDataBuffers();
+            // The profile's flag rules take the place of the cleared ones.
+            foreach (var flagXml in profileXML.flagLedGroupPriorityHandlersXml ?? new List<FlagLedGroupPriorityHandlerXML>())
+                if (LedPriorityHandlerXML.GetIdentifierTypeFromPresentableString(flagXml.identifierTypePresentable) == typeof(Assets.Race_Hub_Scripts.Services.SimData.FIA_Flags))
+                    ledControlService.AddFlagLedGroupPriorityHandler(new SteeringWheelFlagLedGroupPriorityHandler<Assets.Race_Hub_Scripts.Services.SimData.FIA_Flags>(
+                        (Assets.Race_Hub_Scripts.Services.SimData.FIA_Flags)Enum.Parse(typeof(Assets.Race_Hub_Scripts.Services.SimData.FIA_Flags), flagXml.identifierValue), flagXml));
 
             
             //this is needed since hardware encoders do not contain any memory, they just send signals.
