@@ -1,0 +1,213 @@
+using System;
+using System.IO;
+using System.Linq;
+using Assets.Race_Hub_Scripts.Services.SimData;
+using Hardware.Hid;
+using QuavaVex.MelteNo;
+using QuavaVex.MelteNo.Devices.Wheel;
+using QuavaVex.MelteNo.Manager;
+using Race_Hub_Scripts.MelteNo.XML;
+using SFB;
+using TMPro;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// The steering wheel panel as a user meets it from the start's console, with the simulated wheel plugged in: the
+// header, the Buttons, ShiftLights and FlagLights pages, the gamepad mode, profiles and the developer page's LED tests.
+public class SteeringWheelPanelTests : IDisposable
+{
+    const string Panel = "Canvas/ContentPanel/SteeringWheel";
+    const string Buttons = Panel + "/Pages/Buttons";
+    const string Selector = Buttons + "/Wheel/ForteFormula(Clone)";
+    const string ShiftLights = Panel + "/Pages/ShiftLights";
+    const string Dialog = "Canvas/Dialogs/UserAsk(Clone)/Box/Buttons/Yes";
+
+    readonly ProfileFiles files = new ProfileFiles();
+    SimulatedSteeringWheel simulatedWheel;
+
+    public void Dispose()
+    {
+        UnplugWheel();
+        GlobalData.SimRunning = Sim_ID.None;
+        GlobalData.SetConnectionState(ConnectionState.Off);
+        GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlueFlag, false);
+        Host.DevelopmentBuild = false;
+        files.Dispose();
+        // The next test's wheel starts from its model's default profile again.
+        string profiles = XMLImportExportService.GetDefaultBaseDirectoryForDeviceType(SimDeviceType.SteeringWheel);
+        if (Directory.Exists(profiles)) Directory.Delete(profiles, true);
+    }
+
+    void StartWithWheel(bool development = false)
+    {
+        Host.DevelopmentBuild = development;
+        AppStart.StartApp();
+        PlugWheel();
+    }
+
+    void PlugWheel()
+    {
+        simulatedWheel = HidStack.Plug(new SimulatedSteeringWheel());
+        Assert.True(Host.RunUntil(() => Host.FindPath("Canvas/LeftPanel/SteeringWheel").GetComponent<Button>().interactable, 20f));
+        Host.RunFrames(2);
+    }
+
+    static void UnplugWheel()
+    {
+        HidStack.Unplug("wheel");
+        Assert.True(Host.RunUntil(() => GlobalDeviceManager.InitializingMelteNo.IsEmpty && GlobalDeviceManager.ConnectedMelteNo.IsEmpty, 10f));
+    }
+
+    static void Run(string line) => Assert.Equal("", Host.Execute(line));
+
+    static void Open(string page)
+    {
+        Run("click Canvas/LeftPanel/SteeringWheel");
+        Run("click " + Panel + "/Menu/" + page);
+        Host.RunFrames(2);
+    }
+
+    static bool Shown(string path) => Host.FindPath(path)?.activeInHierarchy == true;
+
+    bool WheelShows(string text) => Host.RunUntil(() => simulatedWheel.Console(new string[0]).Contains(text), 5f);
+
+    [Fact]
+    public void OpeningThePanelShowsTheWheelAndMakesItsLedsActiveAndAnotherPanelHandsThemBack()
+    {
+        StartWithWheel();
+        Open("Buttons");
+
+        Assert.Equal("Forte Formula", Host.FindPath(Panel + "/Header/Name").GetComponent<Text>().text);
+        Assert.Equal("Version 1.0.0", Host.FindPath(Panel + "/Header/FirmwareVersion").GetComponent<TextMeshProUGUI>().text);
+        Assert.False(Host.FindPath(Panel + "/Header/Update").GetComponent<Button>().interactable);
+        Assert.True(WheelShows("LED state active"));
+
+        Run("click Canvas/LeftPanel/Settings");
+        Assert.True(WheelShows("LED state standalone"));
+    }
+
+    [Fact]
+    public void TheButtonsPageLightsLiveInputsAndSendsTheSelectedPartsColourAndTheBitePoint()
+    {
+        StartWithWheel();
+        Open("Buttons");
+
+        simulatedWheel.Press(3, true);
+        Assert.True(Host.RunUntil(() => Shown(Selector + "/Button3/Pressed/Lit"), 5f));
+        Run("click " + Selector + "/Button3");
+        Assert.True(Shown(Buttons + "/ButtonSettings"));
+        Run("click " + Buttons + "/ButtonSettings/Colors/LEDSelector(Clone)#0");
+        Assert.True(WheelShows("push-button led 3: active #FF0000/128, inactive #FF0000/128"));
+        // Brightness 0.5 gives the colour's value 0.3 + 0.5 * 0.7, however often the slider moved before.
+        Run("set " + Buttons + "/Brightness 0.4");
+        Run("set " + Buttons + "/Brightness 0.5");
+        Assert.True(WheelShows("push-button led 3: active #A60000/128, inactive #A60000/128"));
+
+        Run("click " + Selector + "/PaddleLeft");
+        Run("set " + Buttons + "/PaddleSettings/Calibration/Combined/BitePoint 0.3");
+        Assert.True(Host.RunUntil(() => simulatedWheel.ClutchBitePoint(0) == 30 && simulatedWheel.ClutchBitePoint(1) == 30, 5f));
+    }
+
+    [Fact]
+    public void ShiftLightsPreviewTheRevsAndInManualSetupSendThePresetsLimits()
+    {
+        StartWithWheel();
+        Open("ShiftLights");
+        Assert.True(Host.RunUntil(() => !simulatedWheel.Console(new string[0]).Contains("RPM 0;"), 5f));
+
+        Run("click " + ShiftLights + "/ManualSetup");
+        Run("click " + ShiftLights + "/Presets/Exponential");
+        // Gamma 2: light n of 15 at ((n + 1) / 15)^2 of the bar, in whole percent.
+        Assert.True(WheelShows("shift light 1: active #00FF00/128 from 200,"));
+        Assert.True(WheelShows("shift light 14: active #0000FF/128 from 10000,"));
+    }
+
+    [Fact]
+    public void AFlagsToggleAddsItsRuleWhichLightsTheWheelsFlagGroupWhileTheSimShowsTheFlag()
+    {
+        StartWithWheel();
+        Open("FlagLights");
+        var wheel = GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>().Single();
+
+        Run("click " + Panel + "/Pages/FlagLights/BlueFlag/Enabled");
+        Assert.Contains(wheel.ledControlService.GetFlagLedGroupPriorityHandlers(), h => FIA_Flags.BlueFlag.Equals(h.Identifier));
+
+        GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlueFlag, true);
+        GlobalData.SetConnectionState(ConnectionState.Connected);
+        GlobalData.SimRunning = Sim_ID.Test;
+        Assert.True(WheelShows("flag group: flags 111111, over priority 0, blink timeout 500, active #0000FF/127"));
+
+        Run("click " + Panel + "/Pages/FlagLights/BlueFlag/Enabled");
+        Assert.DoesNotContain(wheel.ledControlService.GetFlagLedGroupPriorityHandlers(), h => FIA_Flags.BlueFlag.Equals(h.Identifier));
+    }
+
+    [Fact]
+    public void TheGamepadToggleAsksAndThenRestartsTheWheelWithOneGamepad()
+    {
+        StartWithWheel();
+        Open("Buttons");
+
+        Run("click " + Panel + "/Header/ThreeGamepads");
+        Assert.True(Shown(Dialog));
+        Run("click " + Dialog);
+        Assert.True(Host.RunUntil(() => ((SimulatedSteeringWheel)HidStack.Find("wheel"))?.Console(new string[0]).Contains("HID descriptor one gamepad") == true, 10f));
+    }
+
+    [Fact]
+    public void ChangesAreSavedAndReappliedAfterARestartAndAnExportedProfileImportsBackWithItsFlags()
+    {
+        StartWithWheel();
+        Open("FlagLights");
+        Run("click " + Panel + "/Pages/FlagLights/YellowFlag/Enabled");
+        Open("Buttons");
+        Run("click " + Selector + "/PaddleLeft");
+        Run("set " + Buttons + "/PaddleSettings/Calibration/Combined/BitePoint 0.3");
+        StandaloneFileBrowser.QueueAnswer(files.PathOf("exported.xml"));
+        Run("click " + Panel + "/Header/Export");
+        Host.RunFor(1.5f);
+
+        UnplugWheel();
+        AppStart.StartApp();
+        PlugWheel();
+        Assert.True(Host.RunUntil(() => simulatedWheel.ClutchBitePoint(0) == 30, 5f));
+        Open("FlagLights");
+        Assert.True(Shown(Panel + "/Pages/FlagLights/YellowFlag/Enabled/On"));
+
+        Run("click " + Panel + "/Pages/FlagLights/YellowFlag/Enabled");
+        File.WriteAllText(files.PathOf("other.xml"), "<Other />");
+        foreach (string file in new[] { "other.xml", "exported.xml" })
+        {
+            StandaloneFileBrowser.QueueAnswer(files.PathOf(file));
+            Run("click " + Panel + "/Header/Import");
+            Run("click " + Dialog);
+            Host.RunFor(1f);
+            // The file that is no profile is refused: the flag stays off until the exported profile comes in.
+            Assert.Equal(file == "exported.xml", Shown(Panel + "/Pages/FlagLights/YellowFlag/Enabled/On"));
+        }
+    }
+
+    [Fact]
+    public void TheDevelopersLedTestsDriveTheRevsTheLedStateTheFlagGroupAndTheButtonAndRotaryLeds()
+    {
+        StartWithWheel(true);
+        const string Tests = "Canvas/ContentPanel/DevPlayground/Pages/Tests/WheelLedTests";
+        Run("click Canvas/LeftPanel/DevPlayground");
+
+        Run("set " + Tests + "/Rpm 50");
+        // The LED state is sent no sooner than 5 ms after the last RPM value.
+        Host.RunFor(0.1f);
+        Run("set " + Tests + "/Rpm/LedState 2");
+        Run("click " + Tests + "/Rpm/SetLedState");
+        foreach (string test in new[] { "FlagLeds", "PushButtonLeds", "RotaryLeds" })
+        {
+            Run("set " + Tests + "/" + test + "/Picker/Saturation 1");
+            Run("set " + Tests + "/" + test + "/Picker/Value 1");
+        }
+        Assert.True(WheelShows("RPM 5000;"));
+        Assert.True(WheelShows("LED state active"));
+        Assert.True(WheelShows("flag group: flags 111111, over priority 0, blink timeout 0, active #FF0000/127"));
+        Assert.True(WheelShows("switch 1 led 1: active #0000FF/127, inactive #FF0000/127"));
+        Assert.True(WheelShows("rotary 2: mode absolute, leds active #FF0000/128"));
+    }
+}
