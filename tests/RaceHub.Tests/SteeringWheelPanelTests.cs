@@ -175,16 +175,18 @@ public class SteeringWheelPanelTests : IDisposable
         Assert.True(Shown(Panel + "/Pages/FlagLights/YellowFlag/Enabled/On"));
 
         Run("click " + Panel + "/Pages/FlagLights/YellowFlag/Enabled");
-        File.WriteAllText(files.PathOf("other.xml"), "<Other />");
-        foreach (string file in new[] { "other.xml", "exported.xml" })
+        File.WriteAllText(files.PathOf("pedals.xml"), "<RaceHubPedalProfile />");
+        foreach (string file in new[] { "pedals.xml", "exported.xml" })
         {
             StandaloneFileBrowser.QueueAnswer(files.PathOf(file));
             Run("click " + Panel + "/Header/Import");
             Run("click " + Dialog);
             Host.RunFor(1f);
-            // The file that is no profile is refused: the flag stays off until the exported profile comes in.
+            // The pedals' profile is refused: the flag stays off until the exported profile comes in.
             Assert.Equal(file == "exported.xml", Shown(Panel + "/Pages/FlagLights/YellowFlag/Enabled/On"));
         }
+        // Its message comes after the wheel's "connected" one.
+        Assert.True(Host.RunUntil(() => Host.FindPath("Canvas/Dialogs/Notification(Clone)/Box/Text")?.GetComponent<Text>().text == "Not a SteeringWheel profile: pedals.xml", 10f));
     }
 
     [Fact]

@@ -15,7 +15,8 @@
 //   turn <0-5> +|-               one step of an incremental encoder
 //   rotary <0-2> <0-11>          an absolute encoder's position
 //   hat <direction>              switch 1's hat: center, up, upright, right, downright, down, downleft, left, upleft
-//   paddle left|right <0-100>    how far a clutch paddle is pulled, in percent
+//   paddle left|right <0-100>    how far a clutch paddle is pulled, in percent (in button mode, past the bite point
+//                                presses the paddle's button)
 namespace Hardware.Hid
 {
     using System;
@@ -305,6 +306,8 @@ namespace Hardware.Hid
             for (int i = 0; i < buttons.Length; i++)
                 buttons1 |= buttons[i] ? 1u << (i < 16 ? i : i + 12) : 0;
             buttons3 |= 1u << rotaryPositions[0] | 1u << (14 + rotaryPositions[1]);
+            for (int paddle = 0; paddle < 2; paddle++) // in button mode a paddle pulled past its bite point presses its button
+                buttons3 |= clutches[paddle][1] == 2 && paddles[paddle] > clutches[paddle][2] * 655.35 ? 1u << (28 + paddle) : 0;
             buttons4 |= 1u << rotaryPositions[2];
 
             var col1 = new List<byte> { 1 };

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
+using MenuHandling.DialogBoxes;
 using QuavaVex.MelteNo;
 using QuavaVex.Services.SoftwareUpdate;
 using Race_Hub_Scripts.MelteNo.XML.Pedals;
@@ -128,6 +129,22 @@ namespace Race_Hub_Scripts.MelteNo.XML
             // No path means the dialog was cancelled.
             if (paths == null || paths.Length == 0 || string.IsNullOrEmpty(paths[0]))
             {
+                return;
+            }
+
+            // Only a profile of the device type asked for is taken; anything else is refused with a message.
+            Type fileType = null;
+            try
+            {
+                fileType = GetProfileTypeOfFile(paths[0]);
+            }
+            catch (Exception e) when (e is XmlException || e is IOException)
+            {
+            }
+
+            if (fileType != ProfileTypes[deviceType])
+            {
+                DialogBoxHandler.AddToNotificationQueue("Not a " + deviceType + " profile: " + Path.GetFileName(paths[0]));
                 return;
             }
 
