@@ -457,8 +457,9 @@ namespace QuavaVex.Services.SteeringWheel
         /// </summary>
         public void StopWorkerThread()
         {
-            // signal service to stop
+            // signal service to stop, waking it if it waits for a sim
             _stopEvent.Set();
+            _pauseEvent.Set();
         }
         
         /// <summary>
@@ -1138,9 +1139,9 @@ namespace QuavaVex.Services.SteeringWheel
                     _communicationService.SetFlagLedGroupWithAction(new SteeringWheelFlagLedGroup());
 
 
-                    // Blocks with no timeout until a sim starts and sets the pause event. A stop
-                    // request made during this wait is seen only after the pause event is set.
+                    // Blocks with no timeout until a sim starts or a stop request sets the pause event.
                     _pauseEvent.WaitOne(-1);
+                    if (_stopEvent.WaitOne(0)) return;
                     //Functionally the same as how the service starts up
                     LedControlInitialization(!(GlobalData.SimRunning == Sim_ID.None));
                 }
