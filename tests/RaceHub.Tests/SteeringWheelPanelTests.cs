@@ -147,11 +147,14 @@ public class SteeringWheelPanelTests : IDisposable
     {
         StartWithWheel();
         Open("Buttons");
+        var wheel = GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>().Single();
 
         Run("click " + Panel + "/Header/ThreeGamepads");
         Assert.True(Shown(Dialog));
         Run("click " + Dialog);
         Assert.True(Host.RunUntil(() => ((SimulatedSteeringWheel)HidStack.Find("wheel"))?.Console(new string[0]).Contains("HID descriptor one gamepad") == true, 10f));
+        // The wheel as it was before the restart is gone, and so is its LED worker.
+        Assert.True(Host.RunUntil(() => !wheel.ledControlService.IsWorkerAlive(), 5f));
     }
 
     [Fact]
