@@ -1,12 +1,16 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Hardware.Hid;
 using QuavaVex.MelteNo;
 using QuavaVex.MelteNo.Devices.Wheel;
 using QuavaVex.MelteNo.Manager;
+using Race_Hub_Scripts.MelteNo.DataObjects;
+using Race_Hub_Scripts.MelteNo.Devices.Wheel;
 using Race_Hub_Scripts.MelteNo.XML;
+using Race_Hub_Scripts.MelteNo.XML.SteeringWheel;
 using SFB;
 using TMPro;
 using UnityEngine.StandIn;
@@ -190,6 +194,28 @@ public class SteeringWheelPanelTests : IDisposable
         }
         // Its message comes after the wheel's "connected" one.
         Assert.True(Host.RunUntil(() => Host.FindPath("Canvas/Dialogs/Notification(Clone)/Box/Text")?.GetComponent<Text>().text == "Not a SteeringWheel profile: pedals.xml", 10f));
+    }
+
+    [Fact]
+    public void AnAppliedProfileBringsBackItsFlagRulesInTheirOrderWithTheirLightsAndBlinkRate()
+    {
+        StartWithWheel();
+        var wheel = GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>().Single();
+        var identifier = new RenroTorSteeringWheelIdentifier(SimDeviceType.SteeringWheel, SimDeviceClass.Forte, SimDeviceManufacturer.Calvelin, SimDeviceWheelType.Formula);
+        var profile = SteeringWheelDefaultProfileXmlContainer.Create(identifier, Guid.NewGuid()).ProfileXML;
+        profile.flagLedGroupPriorityHandlersXml = new List<FlagLedGroupPriorityHandlerXML>
+        {
+            new FlagLedGroupPriorityHandlerXML { identifierTypePresentable = "Flag", identifierValue = "BlueFlag", priorityLevel = 4, blinkRateMs = 250, ledControlBits = new[] { true, false, false, false, false, true } },
+            new FlagLedGroupPriorityHandlerXML { identifierTypePresentable = "Flag", identifierValue = "YellowFlag", priorityLevel = 1 },
+        };
+
+        wheel.ApplyProfile(profile, false);
+
+        var rules = wheel.ledControlService.GetFlagLedGroupPriorityHandlers().Cast<SteeringWheelFlagLedGroupPriorityHandler<FIA_Flags>>().ToList();
+        Assert.Equal(new[] { FIA_Flags.YellowFlag, FIA_Flags.BlueFlag }, rules.Select(r => r.Identifier).ToArray());
+        Assert.Equal(new[] { 1, 4 }, rules.Select(r => r.PriorityLevel).ToArray());
+        Assert.Equal(250, rules[1].priority.blinkRateMs);
+        Assert.Equal(new[] { true, false, false, false, false, true }, rules[1].priority.ledControlBits);
     }
 
     [Fact]
