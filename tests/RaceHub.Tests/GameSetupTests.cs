@@ -5,16 +5,21 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Assets.Race_Hub_Scripts.MelteNo;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Assets.Race_Hub_Scripts.Services.SimData.Tools;
 using Assets.Race_Hub_Scripts.Services.SimData.UDP;
+using Hardware.Hid;
+using QuavaVex.MelteNo.Manager;
 using QuavaVex.Services.SoftwareUpdate;
 using SFB;
 using TMPro;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Setting a game up from the settings panel's Games page (ports, plugins, folders, guides), and the rules under it:
+// Setting a game up from the settings panel's Games page (ports, plugins, folders, the device list patch, guides), and the rules under it:
 // the connection state's time-outs, the INI files, the port checks and the plugin checks.
 public class GameSetupTests : IDisposable
 {
@@ -141,6 +146,46 @@ public class GameSetupTests : IDisposable
         finally
         {
             if (!shipped) Directory.Delete(plugins, true);
+        }
+    }
+
+    [Fact]
+    public void ACodemastersGamesDeviceListIsPatchedForTheWheelbaseAndKeptInABakCopy()
+    {
+        const string Dr2 = Games + "/Detected/GameSettingItem DiRT Rally 2.0";
+        string defines = Path.Combine(folder, "input", "devices", "device_defines.xml");
+        const string original = "<device_list>\n  <device id=\"{00001111-0000-0000-0000-504944564944}\" name=\"simucube2_pro\" type=\"wheel\" />\n</device_list>";
+        chosenFolders.Add(Sim_ID.DR2);
+        HidStack.Plug("wheelbase");
+        try
+        {
+            Assert.True(Host.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any(), 20f));
+            RenroTorWheelbase wheelbase = GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Single();
+            OpenGames();
+            StandaloneFileBrowser.QueueAnswer(folder);
+            Host.Execute($"click {Games}/NotDetected/GameSettingItem DiRT Rally 2.0/Add");
+            Host.RunFrames(2);
+            // With no device list in the game's folder the patch fails.
+            Host.Execute($"click {Dr2}/Patch");
+            Assert.Equal("Game not patched: The game's device list could not be patched.", Dialog());
+
+            Directory.CreateDirectory(Path.GetDirectoryName(defines));
+            File.WriteAllText(defines, original);
+            Host.Execute($"click {Dr2}/Patch");
+            Assert.Equal("Game patched: The game now knows the wheelbase.", Dialog());
+            Assert.Equal(original, File.ReadAllText(defines + ".bak"));
+            Match usb = Regex.Match(wheelbase.GetDeviceUSBPath(), "vid_(....)&pid_(....)");
+            string id = $"{{{usb.Groups[2].Value}{usb.Groups[1].Value}-0000-0000-0000-504944564944}}".ToUpper();
+            XElement added = XDocument.Load(defines).Root.Elements().Single(device => (string)device.Attribute("id") == id);
+            Assert.Equal("Calvelin " + wheelbase.GetDeviceName(), (string)added.Attribute("name"));
+            Assert.Equal("wheel", (string)added.Attribute("type"));
+            // Patched: the button goes.
+            Assert.False(Host.FindPath(Dr2 + "/Patch").activeInHierarchy);
+        }
+        finally
+        {
+            HidStack.Unplug("wheelbase");
+            Assert.True(Host.RunUntil(() => GlobalDeviceManager.ConnectedMelteNo.IsEmpty, 10f));
         }
     }
 
