@@ -1,3 +1,5 @@
+using System.Reflection;
+using Assets.Race_Hub_Scripts.Services.SimData;
 using RaceHub.Start;
 using RaceHub.Start.Scenes;
 using UnityEngine.SceneManagement;
@@ -9,6 +11,9 @@ public static class AppStart
 {
     public static void StartApp()
     {
+        // A new program: the handlers the last one's devices left on the telemetry's static events go with it.
+        foreach (string name in new[] { nameof(GlobalData.SimRunningChangedEvent), nameof(GlobalData.ConnectionStateChangedEvent) })
+            typeof(GlobalData).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         Host.Reset();
         Program.CreateRegistryKeys();
         Program.RegisterScenes();
