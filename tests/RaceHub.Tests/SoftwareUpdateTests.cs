@@ -135,7 +135,12 @@ public class SoftwareUpdateTests : IDisposable
         var wheel = PlugWheel();
         UpdateServer.CheckForUpdates();
 
-        wheel.UpdateFirmware();
+        Assert.True(Host.RunUntil(() => Host.FindPath("Canvas/LeftPanel/SteeringWheel").GetComponent<Button>().interactable, 10f));
+        Host.Execute("click Canvas/LeftPanel/SteeringWheel");
+        Host.RunFrames(2);
+        Host.Execute("click Canvas/ContentPanel/SteeringWheel/Header/Update");
+        Host.RunFrames(2);
+        Host.Execute("click Canvas/Dialogs/UserAsk(Clone)/Box/Buttons/Yes");
 
         Assert.True(Host.RunUntil(() => OverlayOn, 2f));
         var bar = Host.FindPath("Canvas/InputLocker/Overlay/LoadingBar/Fill").transform;
