@@ -11,11 +11,12 @@ public static class AppStart
 {
     public static void StartApp()
     {
+        // As the start does, before anything reads GlobalData (whose type initializer reads the installed programs).
+        Program.CreateRegistryKeys();
         // A new program: the handlers the last one's devices left on the telemetry's static events go with it.
         foreach (string name in new[] { nameof(GlobalData.SimRunningChangedEvent), nameof(GlobalData.ConnectionStateChangedEvent) })
             typeof(GlobalData).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         Host.Reset();
-        Program.CreateRegistryKeys();
         Program.RegisterScenes();
         Host.LoadScene(BootScene.Name);
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == MainScene.Name, 5f));

@@ -37,7 +37,16 @@ public class SoftwareUpdateTests : IDisposable
 
     public SoftwareUpdateTests()
     {
-        AppStart.StartApp();
+        try
+        {
+            AppStart.StartApp();
+        }
+        catch
+        {
+            // xunit disposes no test class whose constructor threw: its server must not outlive it.
+            server.Dispose();
+            throw;
+        }
     }
 
     public void Dispose()

@@ -48,8 +48,10 @@ public sealed class UpdateServer : IDisposable
         server.ErrorDataReceived += (sender, e) => { };
         server.BeginOutputReadLine();
         server.BeginErrorReadLine();
-        if (!serving.Wait(5000))
-            throw new InvalidOperationException($"The update server did not start (is port {Port} taken?)");
+        if (serving.Wait(5000))
+            return;
+        Stop();
+        throw new InvalidOperationException($"The update server did not start (is port {Port} taken?)");
     }
 
     public void Stop()
