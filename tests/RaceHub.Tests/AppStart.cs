@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using RaceHub.Start;
 using RaceHub.Start.Scenes;
@@ -9,14 +10,18 @@ using Xunit;
 // Starts the program as start/RaceHub.exe does, without its console: boot scene, then the main scene.
 public static class AppStart
 {
+    // The keys every Windows has, which the start creates before anything reads GlobalData: tests that use GlobalData
+    // without starting the program (rules, buffers, profiles) read them too, whichever test runs first.
+    [ModuleInitializer]
+    internal static void CreateRegistryKeys() => Program.CreateRegistryKeys();
+
     public static void StartApp()
     {
-        // As the start does, before anything reads GlobalData (whose type initializer reads the installed programs).
-        Program.CreateRegistryKeys();
         // A new program: the handlers the last one's devices left on the telemetry's static events go with it.
         foreach (string name in new[] { nameof(GlobalData.SimRunningChangedEvent), nameof(GlobalData.ConnectionStateChangedEvent) })
             typeof(GlobalData).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         Host.Reset();
+        Program.CreateRegistryKeys();
         Program.RegisterScenes();
         Host.LoadScene(BootScene.Name);
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == MainScene.Name, 5f));
