@@ -101,7 +101,8 @@ public class PedalLEDController : MonoBehaviour
 
     public void SetDefaultColor()
     {
-        Color.RGBToHSV(ConverterUtil.ConvertSystemColorToUnityColor(_pedalsInvicta.DefaultSolidColor), out float h, out float s, out float v);
+        // The default is an LED colour, as the pedals' RGB is: the picker takes it uncompensated.
+        Color.RGBToHSV(ColorUnityColorToLEDConversionUtil.GetUncompensatedLEDColorFromLEDColor(ConverterUtil.ConvertSystemColorToUnityColor(_pedalsInvicta.DefaultSolidColor)), out float h, out float s, out float v);
         colorPickerHSV.SetColorAndPickerPositionFromHSV(new Color(h,s,v), false);
     }
 

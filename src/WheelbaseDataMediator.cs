@@ -1842,6 +1842,7 @@ public class WheelbaseDataMediator : MonoBehaviour
         
         renroTorWheelbase.profiles[index] = profile;
         renroTorWheelbase.communicationService.SendProfileWithAction(index, true);
+        renroTorWheelbase.OnProfileChangedEvent(index);
         profileImportOverride = false;
     }
 

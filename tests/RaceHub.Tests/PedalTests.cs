@@ -93,6 +93,8 @@ public class PedalTests : IDisposable
         Assert.True(Host.RunUntil(() => pedals.Rgb.SequenceEqual(new byte[] { 0, 255, 255 }), 5f));
         Assert.Contains("settings differ from the saved ones", State());
         Assert.True(Host.RunUntil(() => State().Contains("saved: all settings, settings as saved"), 5f));
+        Run("click " + Panel + "/Pages/LED/Colour/DefaultColor");
+        Assert.True(Host.RunUntil(() => pedals.Rgb.SequenceEqual(new byte[] { 255, 57, 0 }), 5f));
 
         Run("click " + Panel + "/Pages/LED/OnOff");
         Assert.True(Host.RunUntil(() => pedals.Rgb.SequenceEqual(new byte[] { 0, 0, 0 }), 5f));
@@ -126,6 +128,7 @@ public class PedalTests : IDisposable
         Assert.True(Host.RunUntil(() => pedals.ResponseCurve(0)[0, 1] == 55, 5f));
 
         Run("click " + Panel + "/Import");
+        Assert.Equal("Import a profile", Find<Text>("Canvas/Dialogs/UserAsk(Clone)/Box/Title").text);
         StandaloneFileBrowser.QueueAnswer(profile);
         Run("click Canvas/Dialogs/UserAsk(Clone)/Box/Buttons/Yes");
         Assert.True(Host.RunUntil(() => pedals.ResponseCurve(0)[0, 1] == 20, 5f));

@@ -224,9 +224,12 @@ public class WheelbaseTests : IDisposable
         Assert.Equal("My profile", device.ProfileName(3));
         Assert.Equal(3, device.ActiveProfile);
 
-        File.WriteAllText(file, File.ReadAllText(file).Replace("<Val>10</Val>", "<Val>33</Val>"));
+        File.WriteAllText(file, File.ReadAllText(file).Replace("<Val>10</Val>", "<Val>33</Val>").Replace("My profile", "Rally"));
         Import(Panel + "/ProfileButtons/ImportOverCurrent", file);
         Assert.Equal(33, device.ProfileSetting(3, (int)WheelbaseProfileSettings.addr_damping));
+        Assert.StartsWith("Rally", Text(Panel + "/Profiles/Header/Current"));
+        Run("click " + Panel + "/Menu/Torque");
+        Assert.Equal("33", Text(Damping + "/Value"));
 
         File.WriteAllText(file, "<?xml version=\"1.0\"?><Something/>");
         Import(Panel + "/ProfileButtons/ImportAsNew", file);

@@ -29,6 +29,10 @@ namespace RaceHub.Start.Scenes.Pedals
             var holder = holderObject.AddComponent<PedalDeviceHolder>();
             holderObject.AddComponent<PedalDebugHandler>();
             holder.debugText = Ui.Text(panels[ContentPanelType.DEBUG].Pages["Debug"].transform, "PedalCurves", "");
+            holder.fileBrowserImportTitleText = new LocalizedString("Import a profile");
+            holder.userDialogAskWarningText = new LocalizedString("The imported profile replaces the pedals' current settings.");
+            holder.userDialogAskAcceptText = new LocalizedString("Continue");
+            holder.userDialogAskCancelText = new LocalizedString("Cancel");
 
             ContentPanel panel = panels[ContentPanelType.DEVICEPEDAL];
             Transform root = panel.Root.transform;
