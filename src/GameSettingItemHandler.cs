@@ -39,6 +39,7 @@ public class GameSettingItemHandler : MonoBehaviour
         set
         {
             pluginInstalled = value;
+            enabledStateChanged = true;
             // Exactly one of install and uninstall is visible at any time.
             buttonInstallPlugin.gameObject.SetActive(!pluginInstalled);
             buttonUninstallPlugin.gameObject.SetActive(pluginInstalled);

@@ -120,7 +120,7 @@ public class GameSetupTests : IDisposable
     }
 
     [Fact]
-    public void APluginGamesFolderIsChosenAndItsPluginInstalledAndUninstalled()
+    public void APluginGamesFolderIsChosenAndItsPluginInstalledAndUninstalledWithItsCheckIcon()
     {
         File.WriteAllText(Path.Combine(folder, "AMS.exe"), "");
         string plugins = Path.Combine(SoftwareUpdateService.GetCommonDataPath().Replace('\\', '/'), "Plugins");
@@ -139,14 +139,32 @@ public class GameSetupTests : IDisposable
             Host.Execute($"click {Games}/Detected/GameSettingItem Automobilista/PluginSetup/Install");
             Assert.Equal("Plugin installed: The plugin is installed", Dialog());
             Assert.True(File.Exists(installed));
+            Assert.True(Host.FindPath($"{Games}/Detected/GameSettingItem Automobilista/Check").activeInHierarchy);
             Host.Execute($"click {Games}/Detected/GameSettingItem Automobilista/PluginSetup/Uninstall");
             Assert.Equal("Plugin removed: The plugin is removed", Dialog());
             Assert.False(File.Exists(installed));
+            Assert.False(Host.FindPath($"{Games}/Detected/GameSettingItem Automobilista/Check").activeInHierarchy);
         }
         finally
         {
             if (!shipped) Directory.Delete(plugins, true);
         }
+    }
+
+    [Fact]
+    public void AGameWithoutPluginIsAddedByHandKeptOverARestartAndRemoved()
+    {
+        // Such a game's folder is the drive c:\, under Mono a folder of that name in the working directory, made as the README
+        // says (Mono cannot delete it again: it stays).
+        Directory.CreateDirectory("c:\\");
+        chosenFolders.Add(Sim_ID.AC);
+        OpenGames();
+        Host.Execute($"click {Games}/NotDetected/GameSettingItem Assetto Corsa/Add");
+        OpenGames();
+        Assert.True(Host.FindPath($"{Games}/Detected/GameSettingItem Assetto Corsa/Remove").activeInHierarchy);
+        Host.Execute($"click {Games}/Detected/GameSettingItem Assetto Corsa/Remove");
+        Host.RunFrames(2);
+        Assert.True(Host.FindPath($"{Games}/NotDetected/GameSettingItem Assetto Corsa/Add").activeInHierarchy);
     }
 
     [Fact]
