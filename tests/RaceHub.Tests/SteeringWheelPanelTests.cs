@@ -114,6 +114,17 @@ public class SteeringWheelPanelTests : IDisposable
     }
 
     [Fact]
+    public void AnEncoderStepLightsItsIndicatorForItsPulse()
+    {
+        StartWithWheel();
+        Open("Buttons");
+
+        Run("wheel turn 2 +");
+        Assert.True(Host.RunUntil(() => Shown(Selector + "/Encoder2/Plus/Lit"), 5f));
+        Assert.True(Host.RunUntil(() => !Shown(Selector + "/Encoder2/Plus/Lit"), 5f));
+    }
+
+    [Fact]
     public void ShiftLightsPreviewTheRevsAndInManualSetupSendThePresetsLimits()
     {
         StartWithWheel();

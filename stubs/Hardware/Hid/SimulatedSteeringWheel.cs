@@ -34,6 +34,7 @@ namespace Hardware.Hid
         private const byte LedActiveState = 2;
         private const int PriorityLength = 15;
         private const byte NoSimData = 255;
+        private const int EncoderPulseMs = 100;
 
         private static readonly Version FactoryFirmwareVersion = new Version(1, 0, 0);
         private static readonly string[] LedStates = { "none", "init", "active", "standalone" };
@@ -102,14 +103,15 @@ namespace Hardware.Hid
         }
 
         /// <summary>
-        /// One step: the encoder's plus or minus bit is set in one report and cleared in the next.
+        /// One step: the encoder's plus or minus bit is set in one report and cleared in a report a pulse later, as a
+        /// real encoder holds its step's button for a short pulse.
         /// </summary>
         public void Turn(int encoder, bool plus)
         {
             lock (this)
             {
                 SendGamepadReports(1u << (16 + 2 * encoder + (plus ? 1 : 0)));
-                SendGamepadReports(0);
+                Task.Delay(EncoderPulseMs).ContinueWith(_ => { lock (this) SendGamepadReports(0); });
             }
         }
 
