@@ -46,20 +46,24 @@ public class SliderGroupHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Mirrored rulesets make every slider take the value of its mirror image, the left half
-    /// giving the values.
+    /// The ruleset places the next preset's values and, when mirrored, links each slider to its
+    /// mirror image; the values stay as they are (see Update).
     /// </summary>
     public void SetNewRuleset(SliderGroupRuleset newRuleset, bool noUpdate = false)
     {
         ruleset = newRuleset;
-        if (ruleset.IsMirrored == false)
-        {
-            return;
-        }
+    }
 
-        for (int i = 0; i < sliders.Count / 2; i++)
+    /// <summary>
+    /// While the game sets the limits (the group greyed by its CanvasGroup), the sliders keep their
+    /// values in the ruleset's order, as the wheel has them, and report every value they move.
+    /// </summary>
+    private void Update()
+    {
+        CanvasGroup greyed = GetComponent<CanvasGroup>();
+        if (greyed != null && greyed.enabled)
         {
-            SetSliderValueWithIndex(ruleset.GetMirroredIndex(i, sliders.Count), sliders[i].sliderValue, noUpdate);
+            SetSliderValues(ruleset.ConvertValuesFromLeftToRightToRuleset(GetSliderValuesAsList().OrderBy(value => value).ToList()).ToArray());
         }
     }
 

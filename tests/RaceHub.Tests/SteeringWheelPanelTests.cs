@@ -138,6 +138,36 @@ public class SteeringWheelPanelTests : IDisposable
         Assert.True(WheelShows("shift light 14: active #0000FF/128 from 10000,"));
     }
 
+    // The rev limit sliders from the left, in whole percent as the wheel keeps them.
+    static double[] Limits() => Enumerable.Range(0, 15).Select(i => Math.Round(Host.FindPath(ShiftLights + "/RevLimits/Limit" + i).GetComponent<Slider>().value, 2)).ToArray();
+
+    [Fact]
+    public void APatternChosenInManualSetupLeavesTheLimitsAndTheGamesLimitsShowItOnTheSlidersAfterARestartToo()
+    {
+        StartWithWheel();
+        Open("ShiftLights");
+        var leftToRight = Enumerable.Range(1, 15).Select(n => Math.Round(n / 15.0, 2)).ToArray();
+        var centreFirst = Enumerable.Range(0, 15).Select(i => Math.Round((2 * Math.Abs(i - 7) + 1) / 15.0, 2)).ToArray();
+
+        Run("click " + ShiftLights + "/ManualSetup");
+        Run("click " + ShiftLights + "/Pattern/Header");
+        Run("click " + ShiftLights + "/Pattern/Selector/DropDownMenuItem(Clone)#1");
+        Host.RunFrames(2);
+        Assert.Equal(leftToRight, Limits());
+        Assert.True(WheelShows("shift light 14: active #0000FF/128 from 10000,"));
+
+        Run("click " + ShiftLights + "/ManualSetup");
+        Assert.True(WheelShows("shift light 7: active #FF0000/128 from 7500,"));
+        Assert.True(Host.RunUntil(() => Limits().SequenceEqual(centreFirst), 2f));
+        Host.RunFor(1f); // saved half a second after the change
+
+        UnplugWheel();
+        AppStart.StartApp();
+        PlugWheel();
+        Open("ShiftLights");
+        Assert.Equal(centreFirst, Limits());
+    }
+
     [Fact]
     public void AFlagsToggleAddsItsRuleWhichLightsTheWheelsFlagGroupWhileTheSimShowsTheFlag()
     {
