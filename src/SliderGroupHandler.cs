@@ -17,8 +17,12 @@ public class SliderGroupHandler : MonoBehaviour
     private List<Action<float, int>> sliderDragActions = new List<Action<float, int>>();
     private List<Action<float, int>> sliderDragEndActions = new List<Action<float, int>>();
 
+    // Enabled (greyed) while the game sets the limits.
+    private CanvasGroup greyed;
+
     private void Awake()
     {
+        greyed = GetComponent<CanvasGroup>();
         for (int i = 0; i < sliders.Count; i++)
         {
             int index = i;
@@ -60,7 +64,6 @@ public class SliderGroupHandler : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        CanvasGroup greyed = GetComponent<CanvasGroup>();
         if (greyed != null && greyed.enabled)
         {
             SetSliderValues(ruleset.ConvertValuesFromLeftToRightToRuleset(GetSliderValuesAsList().OrderBy(value => value).ToList()).ToArray());

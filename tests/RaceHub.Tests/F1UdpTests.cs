@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Assets.Race_Hub_Scripts.Services.SimData;
-using RaceHub.Start;
 using Xunit;
 using static F12021UDPFormat;
 
@@ -95,7 +94,6 @@ public class F1UdpTests : IDisposable
     // 12000 rpm in third gear, DRS open, a yellow flag, rev lights at 40 %.
     Action<byte[]> Race(Sim_ID sim, ushort format, Type session, Type lap)
     {
-        Program.CreateRegistryKeys();
         GlobalData.simProcessNames[ThisProcess] = sim;
         SimConnect.Start();
         int port = GlobalData.GetUDPinfo(sim).UDP_Port;
