@@ -99,10 +99,10 @@ public class ContentPanelHandler : MonoBehaviour
 
             foreach (ContentPanelActivatableObjectArray c in activateableObjects)
             {
-                if ((int)c.panelType == panelType)
+                if ((int)c.panelType == panelType && c.usePanelMenuHandlerForInitialMenuHandling && !c.disableMenuHandler)
                 {
-                    // Clicks the first menu button of every matching entry, so each handler for
-                    // this type must have at least one button.
+                    // Clicks the first menu button of every matching entry that opts in and keeps its
+                    // menu handler, so each such handler must have at least one button.
                     c.panelMenuHandler.panelMenuButtons[0].GetComponent<Button>().onClick.Invoke();
                 }
             }

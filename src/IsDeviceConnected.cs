@@ -41,8 +41,9 @@ public class IsDeviceConnected : MonoBehaviour
 
     void Start()
     {
-        // Start reruns from OnEnable, so this subscription is added again each time and events can
-        // be queued more than once.
+        // Start reruns from OnEnable, so the subscription is dropped first and each event is queued
+        // only once.
+        GlobalDeviceManager.DeviceChangedEvent -= OnDeviceAddedEvent;
         GlobalDeviceManager.DeviceChangedEvent += OnDeviceAddedEvent;
         foreach (QuavaVex.MelteNo.SimDeviceType type in Enum.GetValues(typeof(QuavaVex.MelteNo.SimDeviceType)))
         {

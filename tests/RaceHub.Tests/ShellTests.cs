@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using Hardware.Hid;
 using QuavaVex.MelteNo;
@@ -43,6 +44,28 @@ public class ShellTests
     }
 
     [Fact]
+    public void APanelOpensWithoutClickingItsFirstSubMenuWhenItsEntryOptsOutOfItOrHasNoMenuHandler()
+    {
+        AppStart.StartApp();
+        var content = Find<ContentPanelHandler>("Canvas/ContentPanel");
+        ContentPanelActivatableObjectArray settings = content.activateableObjects.First(e => e.panelType == ContentPanelType.SETTINGS);
+        int clicks = 0;
+        Find<Button>("Canvas/ContentPanel/Settings/Menu/Games").onClick.AddListener(() => clicks++);
+        settings.usePanelMenuHandlerForInitialMenuHandling = false;
+        Host.Execute("click Canvas/LeftPanel/Settings");
+        Assert.Equal(0, clicks);
+        Assert.True(Host.FindPath("Canvas/ContentPanel/Settings/Pages/Games").activeInHierarchy);
+
+        content.PanelDeactivateAll();
+        settings.usePanelMenuHandlerForInitialMenuHandling = true;
+        settings.disableMenuHandler = true;
+        settings.panelMenuHandler = null;
+        Host.Execute("click Canvas/LeftPanel/Settings");
+        Assert.Equal((int)ContentPanelType.SETTINGS, content.CurrentPanel);
+        Assert.False(Find<VideoPlayer>("Canvas/HomeVideo").isPlaying);
+    }
+
+    [Fact]
     public void ADeviceLightsOnlyItsButtonWhosePanelIsSelectedAndReopensOnItsFirstSubMenu()
     {
         AppStart.StartApp();
@@ -75,11 +98,13 @@ public class ShellTests
     }
 
     [Fact]
-    public void AWheelPluggedInAfterStartLightsItsButtonWithANotificationAndUnpluggingItClosesItsPanel()
+    public void AWheelPluggedInAfterStartLightsItsButtonWithOneNotificationAfterTheLeftPanelWasHiddenAndUnpluggingItClosesItsPanel()
     {
         // A wheel another test unplugged is gone from the device lists first.
         Assert.True(SpinWait.SpinUntil(() => GlobalDeviceManager.GetAllDevicesOfType(SimDeviceType.SteeringWheel).Count == 0, 5000));
         AppStart.StartApp();
+        Host.FindPath("Canvas/LeftPanel").SetActive(false);
+        Host.FindPath("Canvas/LeftPanel").SetActive(true);
         var button = Find<Button>("Canvas/LeftPanel/SteeringWheel");
         HidStack.Plug("wheel");
         try
@@ -87,6 +112,9 @@ public class ShellTests
             Assert.True(Host.RunUntil(() => button.interactable, 5f));
             Host.RunFrame();
             Assert.Equal("Forte Formula Wheel connected", Find<Text>("Canvas/Dialogs/Notification(Clone)/Box/Text").text);
+            Object.Destroy(Host.FindPath("Canvas/Dialogs/Notification(Clone)"));
+            Host.RunFrames(2);
+            Assert.Null(Host.FindPath("Canvas/Dialogs/Notification(Clone)"));
 
             Host.Execute("click Canvas/LeftPanel/SteeringWheel");
             Assert.True(Host.FindPath("Canvas/ContentPanel/SteeringWheel").activeSelf);
