@@ -226,9 +226,9 @@ public class DropDownMenuHandler : MonoBehaviour
 
     public bool AddDropDownMenuItems(List<string> itemText, List<bool> editable, bool sortItems = true)
     {
-        // With max 5 and 2 existing items, adding 3 is refused because 2 + 3 reaches the limit, so
-        // a batch can never fill the list completely.
-        if (dropDownMenuItems.Count + itemText.Count >= maxMenuItems && maxMenuItems > 0)
+        // With max 5 and 2 existing items, adding 3 is allowed because 2 + 3 only reaches the limit;
+        // adding 4 is refused.
+        if (dropDownMenuItems.Count + itemText.Count > maxMenuItems && maxMenuItems > 0)
         {
             Debug.LogWarning("Attempted to add DropDownMenuItems, but total amount of items exceeded maxMenuItems. This is not allowed.");
             return false;
@@ -467,13 +467,17 @@ public class DropDownMenuHandler : MonoBehaviour
         dropDownMenuItems.Clear();
     }
     /// <summary>
-    /// Only removes and destroys the item; indices of later items stay stale until
-    /// SortDropDownMenuItems renumbers them.
+    /// Removes and destroys the item and clears the selection if it was selected; indices of later
+    /// items stay stale until SortDropDownMenuItems renumbers them.
     /// </summary>
     public void TrashDropDownMenuItem(DropDownMenuItem item)
     {
         if (dropDownMenuItems.Contains(item))
         {
+            if (dropDownMenuItemCurrent == item)
+            {
+                dropDownMenuItemCurrent = null;
+            }
             dropDownMenuItems.Remove(item);
             Destroy(item.gameObject);
         }

@@ -94,6 +94,10 @@ public class DropDownTests
         Host.Execute("key LeftShift+DownArrow");
         Host.RunFrame();
         Assert.Equal(7, menu.GetSelectedIndex());
+
+        // Trashing the selected item clears the selection at once, not only once the item is destroyed at the frame's end.
+        menu.MenuItemTrash();
+        Assert.Equal(-1, menu.GetSelectedIndex());
     }
 
     [Fact]
@@ -113,5 +117,10 @@ public class DropDownTests
         Host.RunFrame();
         Assert.Null(Host.FindPath("Canvas/Dialogs/EnterText(Clone)"));
         Assert.Equal("Too many items", Host.FindPath("Canvas/Dialogs/Confirmation(Clone)/Box/Title").GetComponent<UnityEngine.UI.Text>().text);
+
+        // A batch may fill the list up to its limit, as single adds do.
+        menu.maxMenuItems = 12;
+        Assert.True(menu.AddDropDownMenuItems(new List<string> { "Editable 6", "Editable 7" }, new List<bool> { true, true }));
+        Assert.Equal(12, Items().Count);
     }
 }
