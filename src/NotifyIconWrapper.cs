@@ -25,8 +25,8 @@ public static class NotifyIconWrapper
     public static void SetNotifyIconIcon(string iconPath)
     {
         Debug.LogError("Set Notify Icon");
-        // The icon is created on the first call, so AddNotifyClickEventAction and the setters need
-        // this to have run first.
+        // The icon is created on the first call (and the first after a dispose), so
+        // AddNotifyClickEventAction and the setters need this to have run first.
         if (notifyIcon == null)
         {
             Debug.LogError("No Notify Icon");
@@ -102,8 +102,10 @@ public static class NotifyIconWrapper
         {
             return;
         }
-        // The reference is kept after Dispose, so a later SetNotifyIconIcon will not create a new
-        // icon.
+        // The reference is cleared after Dispose, so a later SetNotifyIconIcon creates a new icon
+        // and the click handler is attached to it again.
         notifyIcon.Dispose();
+        notifyIcon = null;
+        clickActionsAdded = false;
     }
 }
