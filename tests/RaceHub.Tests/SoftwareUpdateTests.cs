@@ -204,6 +204,17 @@ public class SoftwareUpdateTests : IDisposable
     }
 
     [Fact]
+    public void AnUnreadableAppVersionIsSkippedAndTheDevicesAreStillChecked()
+    {
+        File.WriteAllText(server.PathOf("racehub/currentswversion.txt"), "1.0.");
+        var wheel = PlugWheel();
+
+        UpdateServer.CheckForUpdates();
+
+        Assert.Equal(UpdateState.OutDated, wheel.FirmwareVersion.UpdateState);
+    }
+
+    [Fact]
     public void TheVersionListsDecideTheUpdateStateAndTheirBadLinesAreSkipped()
     {
         File.WriteAllText(server.PathOf("firmware/requiredracehubversions.txt"), "SteeringWheel=1.0.0\n\nGearbox=1.0.0\nWheelbase=2.0.0\nPedal=one\r\nDisplay=0.9.0");

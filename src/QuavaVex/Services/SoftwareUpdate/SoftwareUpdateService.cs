@@ -239,7 +239,7 @@ namespace QuavaVex.Services.SoftwareUpdate
             {
                 ErrorInformer.AddErrorMessage("Error while parsing online SW version: " + serverCheckResponse);
                 ErrorInformer.AddErrorMessage(e.Message);
-                throw;
+                return;
             }
 
             if (CurrentVersion < onlineVersion)
@@ -622,6 +622,7 @@ namespace QuavaVex.Services.SoftwareUpdate
                         if (secondBootloaderHolder == null)
                         {
                             InputLockerManager.DisableInputLockerAsync();
+                            DialogBoxHandler.AddToNotificationQueue("Failed to detect the device in update mode. Please try again, or contact support.", 10);
                             IsUpdatingFirmware = false;
                             return;
                         }
