@@ -22,13 +22,14 @@ public class LibUsbDfuTest : MonoBehaviour
         if (doTest)
         {
             doTest = false;
-            // The flag is cleared before starting so a single request runs one test; the DFU work
-            // runs off Unity's main thread.
-            Task.Run(DfuTest);
+            // The flag is cleared before starting so a single request runs one test; the file is
+            // chosen on Unity's main thread, the DFU work runs off it and reports its failure.
+            var paths = StandaloneFileBrowser.OpenFilePanel("Select FW", defaultPath, "bin", false);
+            Task.Run(() => DfuTest(paths)).ContinueWith(t => ErrorInformer.AddException(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
     }
 
-    void DfuTest()
+    void DfuTest(string[] paths)
     {
         Device device;
         try
@@ -41,8 +42,6 @@ public class LibUsbDfuTest : MonoBehaviour
             ErrorInformer.AddException(e);
             return;
         }
-        
-        var paths = StandaloneFileBrowser.OpenFilePanel("Select FW", defaultPath, "bin", false);
 
         if (paths == null || paths.Length == 0)
         {
