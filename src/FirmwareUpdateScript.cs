@@ -75,7 +75,7 @@ public class FirmWareUpdateScript : MonoBehaviour
     {
         // Start calls this as well, so this null check covers the case where OnEnable returned
         // early.
-        RenroTorPedal pedal = PedalDeviceHolder.instance.selectedPedal;
+        RenroTorPedal pedal = PedalDeviceHolder.instance?.selectedPedal;
         if(pedal == null) return;
         
          if(pedal.FirmwareVersion?.UpdateState == UpdateState.OutDated)
