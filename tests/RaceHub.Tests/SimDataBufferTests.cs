@@ -90,6 +90,22 @@ public class SimDataBufferTests
         Assert.False(full.GetIndexForSimData(fullRev, 20));
         Assert.Equal(255, fullRevRule.Priority.gameDataBufferIndex);
 
+        // The first request of more important data gets its slot, passing over data that holds none.
+        var first = new SteeringWheelSimDataBuffer(2, SteeringWheelLedGroupType.RPM);
+        var firstRev = Data(KeyShort.OrigRevPercent);
+        var firstDrsAllowed = Data(KeyShort.DrsAllowed);
+        var firstDrs = Data(KeyShort.DRS);
+        var firstRevRule = Rule(first, firstRev, KeyShort.OrigRevPercent, 20);
+        Rule(first, firstDrsAllowed, KeyShort.DrsAllowed, 10);
+        first.GetIndexForSimData(firstRev, 20);
+        first.GetIndexForSimData(firstDrsAllowed, 10);
+        Rule(first, Data(KeyShort.Gear), KeyShort.Gear, 30);
+        var firstDrsRule = Rule(first, firstDrs, KeyShort.DRS, 1);
+
+        Assert.True(first.GetIndexForSimData(firstDrs, 1));
+        Assert.Equal(0, firstDrsRule.Priority.gameDataBufferIndex);
+        Assert.Equal(255, firstRevRule.Priority.gameDataBufferIndex);
+
         // Cleared slots are sent as zeros and the next build writes the values back.
         var flag = new SteeringWheelSimDataBuffer(18, SteeringWheelLedGroupType.Flag);
         var flagDrs = Data(KeyShort.DRS);

@@ -325,19 +325,20 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                 return false;
             }
 
-            // Returns the current slot if the entry already has one. Otherwise it takes a free
-            // slot or evicts another entry. Null means no slot was found.
-            byte? newIndex = GetNewBufferIndex(_simDataObjectsData[simDataObject]);
-            // The assignment notifies every registered handler with the new slot or null.
-            _simDataObjectsData[simDataObject].SimDataBufferIndex = newIndex;
-            
-            // Use the highest priority for the indexes when used by multiple
+            // Use the highest priority for the indexes when used by multiple. It is set before a
+            // slot is sought, so an eviction weighs the requested level.
             if (priorityLevel < _simDataObjectsData[simDataObject].priorityLevel)
             {
                 // The lower number wins. A stored 5 with a request of 2 becomes 2, while a request
                 // of 7 leaves 5.
                 _simDataObjectsData[simDataObject].priorityLevel = priorityLevel;
             }
+
+            // Returns the current slot if the entry already has one. Otherwise it takes a free
+            // slot or evicts another entry. Null means no slot was found.
+            byte? newIndex = GetNewBufferIndex(_simDataObjectsData[simDataObject]);
+            // The assignment notifies every registered handler with the new slot or null.
+            _simDataObjectsData[simDataObject].SimDataBufferIndex = newIndex;
             
             return newIndex.HasValue;
         }
@@ -361,14 +362,14 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                 return false;
             }
 
-            byte? newIndex = GetNewBufferIndex(_simDataObjectsFlag[simDataObject]);
-            _simDataObjectsFlag[simDataObject].SimDataBufferIndex = newIndex;
-            
             // Use the highest priority for the indexes when used by multiple
             if (priorityLevel < _simDataObjectsFlag[simDataObject].priorityLevel)
             {
                 _simDataObjectsFlag[simDataObject].priorityLevel = priorityLevel;
             }
+
+            byte? newIndex = GetNewBufferIndex(_simDataObjectsFlag[simDataObject]);
+            _simDataObjectsFlag[simDataObject].SimDataBufferIndex = newIndex;
             
             return newIndex.HasValue;
         }
@@ -443,9 +444,9 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
             {
                 var priority = valuePair.Value.priorityLevel;
 
-                // Only entries with a strictly larger number, meaning lower priority, are
-                // candidates. Equal levels are never evicted.
-                if (priority > indexAndPriorityLevel.priorityLevel)
+                // Only entries holding a slot with a strictly larger number, meaning lower
+                // priority, are candidates. Equal levels are never evicted.
+                if (valuePair.Value.SimDataBufferIndex.HasValue && priority > indexAndPriorityLevel.priorityLevel)
                 {
                     // Keeps the largest level seen. With a requester at 2 and short entries at 3
                     // and 5, the entry at 5 is chosen.
@@ -464,7 +465,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                 
                 // A flag entry replaces the candidate only with a strictly larger level. On a tie
                 // with a short entry, the short entry is evicted.
-                if (priority > indexAndPriorityLevel.priorityLevel &&  maxPriority < priority)
+                if (valuePair.Value.SimDataBufferIndex.HasValue && priority > indexAndPriorityLevel.priorityLevel &&  maxPriority < priority)
                 {
                     lowestPriorityFlag = valuePair.Key;
                     maxPriority = priority;
