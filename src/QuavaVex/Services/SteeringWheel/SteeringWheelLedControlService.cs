@@ -397,17 +397,17 @@ namespace QuavaVex.Services.SteeringWheel
         {
             foreach (var flag in _ledPriorityHandlersFlag)
             {
-                flag.Clear();
+                lock (flag) flag.Clear();
             }
             foreach (var push in _ledPriorityHandlersPush)
             {
-                push.Clear();
+                lock (push) push.Clear();
             }
             foreach (var rpm in _ledPriorityHandlersRpm)
             {
-                rpm.Clear();
+                lock (rpm) rpm.Clear();
             }
-            _flagLedGroupPriorityHandlers.Clear();
+            lock (_flagLedGroupPriorityHandlers) _flagLedGroupPriorityHandlers.Clear();
         }
         
         /// <summary>
@@ -885,10 +885,13 @@ namespace QuavaVex.Services.SteeringWheel
             
             // ledIndex must be between 0 and the group's LED count minus 1. Otherwise the array
             // access throws.
-            relevantHandlers[ledIndex].Add(priorityHandler);
+            lock (relevantHandlers[ledIndex])
+            {
+                relevantHandlers[ledIndex].Add(priorityHandler);
             
-            //Sort by Priority Level each time a new handler is added
-            SortByPriorityLevel(relevantHandlers[ledIndex]);
+                //Sort by Priority Level each time a new handler is added
+                SortByPriorityLevel(relevantHandlers[ledIndex]);
+            }
             
             //Register new priority handler with the sim data buffer. Must first have the handler check its SimDataSubscription for the correct type of LED logic check
             ISimData simData = CheckSimDataSubscriptionsForKey(priorityHandler);
@@ -1449,7 +1452,8 @@ namespace QuavaVex.Services.SteeringWheel
                 //Priority Handlers are sorted at time added to list
                 int prioritiesUsed = 0;
 
-                IdentifyRelevantPriorities(ledPriorityHandlers[i], priorityCountPerLed, i, identifiedPrioritiesForFw, ref prioritiesUsed);
+                lock (ledPriorityHandlers[i])
+                    IdentifyRelevantPriorities(ledPriorityHandlers[i], priorityCountPerLed, i, identifiedPrioritiesForFw, ref prioritiesUsed);
 
                 bool changedPriorityForLed = false;
 
