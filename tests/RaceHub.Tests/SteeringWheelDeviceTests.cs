@@ -11,6 +11,7 @@ using Race_Hub_Scripts.MelteNo.DataObjects;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
 using Race_Hub_Scripts.MelteNo.XML.SteeringWheel;
 using ServicesAndManagers.ProfileManagers;
+using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -117,5 +118,18 @@ public class SteeringWheelDeviceTests : IDisposable
         Assert.Equal(AbsoluteEncoder.AbsoluteEncoderMode.Incremental, wheel.InputHolder.GetAbsoluteEncoders()[1].mode);
         Assert.Equal(50, simulatedWheel.ClutchBitePoint(0));
         Assert.Equal(70, simulatedWheel.ClutchBitePoint(1));
+    }
+
+    [Fact]
+    public void AProfileBuiltFromTheWheelKeepsItsEncoderLedsInactiveColour()
+    {
+        PlugWheel();
+        var active = new LedColor(new Color(1f, 0f, 0f), 128);
+        var inactive = new LedColor(new Color(0f, 0f, 1f), 128);
+        wheel.ledControlService.SetAbsoluteEncoderLedsColor(1, active, inactive);
+
+        var profile = new RenroTorSteeringWheelProfileXML(wheel);
+
+        Assert.Equal(inactive, profile.rotaryLeds1[0].inactiveColor);
     }
 }

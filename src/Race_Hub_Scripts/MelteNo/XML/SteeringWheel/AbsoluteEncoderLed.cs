@@ -24,7 +24,7 @@ namespace Race_Hub_Scripts.MelteNo.XML.SteeringWheel
         public AbsoluteEncoderLed(SteeringWheelRotaryLed led)
         {
             this.activeColor = led.activeColor;
-            this.inactiveColor = led.activeColor;
+            this.inactiveColor = led.inactiveColor;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Race_Hub_Scripts.MelteNo.XML.SteeringWheel
         public SwitchButtonLedXML(SteeringWheelSwitchLed led)
         {
             this.activeColor = led.activeColor;
-            this.inactiveColor = led.activeColor;
+            this.inactiveColor = led.inactiveColor;
         }
     }
 }
