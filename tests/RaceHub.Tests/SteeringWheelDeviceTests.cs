@@ -132,4 +132,16 @@ public class SteeringWheelDeviceTests : IDisposable
 
         Assert.Equal(inactive, profile.rotaryLeds1[0].inactiveColor);
     }
+
+    [Fact]
+    public void DeviceIdentifiersOfOneModelAreOneKey()
+    {
+        var keys = new HashSet<RenroTorDeviceIdentifier>
+        {
+            new RenroTorDeviceIdentifier(SimDeviceType.Pedal, SimDeviceClass.Invicta, SimDeviceManufacturer.Calvelin),
+            new RenroTorDeviceIdentifier(SimDeviceType.Pedal, SimDeviceClass.Invicta, SimDeviceManufacturer.Calvelin)
+        };
+
+        Assert.Single(keys);
+    }
 }

@@ -67,5 +67,10 @@ namespace Race_Hub_Scripts.MelteNo.DataObjects
 
             return Equals((RenroTorDeviceIdentifier)obj);
         }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(deviceType, deviceClass, deviceManufacturer);
+        }
     }
 }
