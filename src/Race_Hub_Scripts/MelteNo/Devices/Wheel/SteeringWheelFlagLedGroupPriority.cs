@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
 {
@@ -51,10 +52,10 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                 return true;
             }
 
-            var ledControlBitsEqual = true;
+            var ledControlBitsEqual = ledControlBits?.Length == other.ledControlBits?.Length;
             // The control bits are compared element by element, so two separate arrays holding the
-            // same bits count as equal.
-            for (var i = 0; i < ledControlBits.Length; i++)
+            // same bits count as equal; arrays of different lengths never do.
+            for (var i = 0; ledControlBitsEqual && i < ledControlBits?.Length; i++)
             {
                 if (ledControlBits[i] != other.ledControlBits[i])
                 {
@@ -92,7 +93,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                                     inactiveGroupColor,
                                     blinkRateMs,
                                     groupPriorityOverride,
-                                    ledControlBits);
+                                    ledControlBits?.Aggregate(0, (bits, bit) => bits * 2 + (bit ? 1 : 0)));
         }
     }
 }
