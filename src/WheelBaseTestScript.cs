@@ -95,9 +95,9 @@ public class WheelbaseTestScript : MonoBehaviour
             case RenroTorDeviceHardwareId.TonyKanaan:
                 replacingString = "D39";
                 break;
-            // Pagani leaves the replacement empty, so Replace deletes the prefix text.
+            // No serial prefix is known for Pagani, so the serial is left as it is.
             case RenroTorDeviceHardwareId.Pagani:
-                break;
+                return;
             default:
                 replacingString = "D26";
                 break;

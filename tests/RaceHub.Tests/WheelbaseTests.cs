@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Assets.Race_Hub_Scripts.MelteNo;
 using Assets.Race_Hub_Scripts.MelteNo.DataObjects.Wheelbase;
 using Assets.Race_Hub_Scripts.MelteNo.Devices.Wheelbase;
@@ -9,6 +10,7 @@ using Assets.Race_Hub_Scripts.Util;
 using Hardware.Hid;
 using QuavaVex.MelteNo.Devices.Wheel;
 using QuavaVex.MelteNo.Manager;
+using QuavaVex.Services.SoftwareUpdate;
 using SFB;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -238,7 +240,7 @@ public class WheelbaseTests : IDisposable
     }
 
     [Fact]
-    public void TheTestScriptShowsTheInputAndExportsAndImportsAProfile()
+    public void TheTestScriptShowsTheInputExportsAndImportsAProfileAndKeepsASerialWhosePrefixItDoesNotKnow()
     {
         Host.DevelopmentBuild = true;
         AppStart.StartApp();
@@ -251,6 +253,9 @@ public class WheelbaseTests : IDisposable
         Assert.Contains("<Name>Default</Name>", ExportAndImport(Test + "/ExportProfile", Test + "/ImportProfile", file));
         Assert.Equal(3, wheelbase.profiles.Count); // the wheelbase panel, closed, takes no import
         Assert.True(File.Exists(Path.Combine(Race_Hub_Scripts.MelteNo.XML.XMLImportExportService.GetDefaultDirectoryForDeviceType(QuavaVex.MelteNo.SimDeviceType.Wheelbase), Path.GetFileName(file))));
+
+        Run($"set {Test}/HardwareId 6", $"click {Test}/SetHardwareId", "wait 3"); // Pagani
+        Assert.Contains("plugged in, firmware 1.0.0, serial D26-000123", Host.Execute("wheelbase"));
     }
 
     [Fact]
@@ -265,6 +270,24 @@ public class WheelbaseTests : IDisposable
         Assert.True(Host.RunUntil(() => Host.FindPath("Canvas/LeftPanel/Wheelbase").GetComponent<UnityEngine.UI.Button>().interactable, 20f));
         Run("click Canvas/LeftPanel/Wheelbase", "wait 0.5");
         Assert.Equal("Default", Text(Panel + "/Profiles/Header/Current"));
+    }
+
+    [Fact]
+    public void AWheelbasePluggedInDuringAFirmwareUpdateIsInitializedOnlyAfterIt()
+    {
+        SoftwareUpdateService.IsUpdatingFirmware = true;
+        try
+        {
+            device = HidStack.Plug(new SimulatedWheelbase());
+            Assert.True(Host.RunUntil(() => !GlobalDeviceManager.InitializingMelteNo.IsEmpty, 20f));
+            Host.RunFor(1f);
+            Assert.True(GlobalDeviceManager.ConnectedMelteNo.IsEmpty);
+        }
+        finally
+        {
+            SoftwareUpdateService.IsUpdatingFirmware = false;
+        }
+        Assert.True(Host.RunUntil(() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>().Any(), 10f));
     }
 
     // The rules the jobs rest on.
@@ -348,5 +371,28 @@ public class WheelbaseTests : IDisposable
         });
         Assert.Contains("Wheelbase SetProfile - the wheelbase answered Refused", log);
         Assert.Equal(10, device.ProfileSetting(0, (int)WheelbaseProfileSettings.addr_damping));
+    }
+
+    [Fact]
+    public void ASaveStillQueuedWhenTheWheelbaseGoesSendsItsEditedProfilesAgain()
+    {
+        Plug();
+        wheelbase.SetProfileSetting(2, WheelbaseProfileSettings.addr_inertia, 20);
+        Assert.True(Host.RunUntil(() => wheelbase[WheelbaseSimucubeStatusBits.UNSAVED_SETTINGS_BIT].Status, 5f));
+        var queue = wheelbase.SafeFileHandleDAO.queue;
+        var gate = new ManualResetEventSlim();
+        queue.Enqueue(gate.Wait); // holds the queue's worker
+        Assert.True(SpinWait.SpinUntil(() => queue.IsEmpty, 2000));
+
+        wheelbase.profiles[2].SetSetting(WheelbaseProfileSettings.addr_damping, 33);
+        for (int i = 0; i < 4; i++)
+            wheelbase.communicationService.GetHardwareSettingsWithAction();
+        wheelbase.SaveSettings();
+        wheelbase.PrepareForDispose();
+        Assert.True(SpinWait.SpinUntil(() => queue.Count <= 2, 2000)); // the queue cleared and the save queued again
+        gate.Set();
+
+        Assert.True(Host.RunUntil(() => wheelbase.ReadyToDispose, 5f));
+        Assert.Equal((33, 20, false), (device.ProfileSetting(2, (int)WheelbaseProfileSettings.addr_damping), device.ProfileSetting(2, (int)WheelbaseProfileSettings.addr_inertia), device.Unsaved));
     }
 }

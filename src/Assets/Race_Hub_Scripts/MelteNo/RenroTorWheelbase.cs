@@ -272,9 +272,8 @@ namespace Assets.Race_Hub_Scripts.MelteNo
 
             Task.Run(delegate
             {
-                if (SoftwareUpdateService.IsUpdatingFirmware) {
-                    // This waits a single 5 ms and then continues whether or not the firmware
-                    // update has finished.
+                while (SoftwareUpdateService.IsUpdatingFirmware) {
+                    // Nothing is sent until the firmware update has finished.
                     Thread.Sleep(5);
                 }
                 communicationService.RequestStatusUpdateWithAction(5, false);
@@ -623,6 +622,10 @@ namespace Assets.Race_Hub_Scripts.MelteNo
                 if (SaveCommandInQueue && safeFileHandleDAO.queue.Count > 5)
                 {
                     safeFileHandleDAO.queue.Clear();
+                    // The cleared queue may have held profile sends whose dirty flags SaveSettings
+                    // already cleared, so the editable profiles are all sent again.
+                    for (int i = (int)ReadOnlyProfilesCount; i < profiles.Count; i++)
+                        profiles[i].Dirty = true;
                     // This must be cleared before SaveSettings. Its guard returns at once while
                     // SaveCommandInQueue is true, and then nothing would be requeued.
                     SaveCommandInQueue = false;
