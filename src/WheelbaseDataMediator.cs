@@ -403,7 +403,6 @@ public class WheelbaseDataMediator : MonoBehaviour
                 else
                 {
                     ResetButtonState();
-                    buttonCopy.gameObject.SetActive(true);
                 }
 
                 CheckAndUpdateWarningStates();
