@@ -403,6 +403,7 @@ public class WheelbaseDataMediator : MonoBehaviour
                 else
                 {
                     ResetButtonState();
+                    buttonCopy.gameObject.SetActive(true);
                 }
 
                 CheckAndUpdateWarningStates();
