@@ -91,8 +91,9 @@ public class F1UdpTests : IDisposable
     }
 
     // The game running, after the datagrams of one frame of a race: the player's car at 9000 of
-    // 12000 rpm in third gear, DRS open, a yellow flag, rev lights at 40 %.
-    Action<byte[]> Race(Sim_ID sim, ushort format, Type session, Type lap)
+    // 12000 rpm in third gear, DRS open, a yellow flag, rev lights at 40 %; the participants
+    // datagram ahead of them unless told otherwise.
+    Action<byte[]> Race(Sim_ID sim, ushort format, Type session, Type lap, bool participants = true)
     {
         GlobalData.simProcessNames[ThisProcess] = sim;
         SimConnect.Start();
@@ -106,7 +107,10 @@ public class F1UdpTests : IDisposable
             send(Session(session, format, 0));
             return GlobalData.ConnectionInfo == ConnectionState.Connected;
         }));
-        send(Packet(typeof(PacketParticipantData), PacketType.Participants, format, "m_numActiveCars", (byte)1, "m_participants[0].m_teamId", (byte)1));
+        if (participants)
+        {
+            send(Packet(typeof(PacketParticipantData), PacketType.Participants, format, "m_numActiveCars", (byte)1, "m_participants[0].m_teamId", (byte)1));
+        }
         send(Packet(typeof(PacketMotionData), PacketType.Motion, format));
         send(Packet(lap, PacketType.Lap_Data, format, "m_lapData[0].m_currentLapNum", (byte)1, "m_lapData[0].m_resultStatus", (byte)ResultStatus.Active,
             "m_lapData[0].m_lapDistance", 100f));
@@ -117,9 +121,9 @@ public class F1UdpTests : IDisposable
         return send;
     }
 
-    static byte[] Session(Type session, ushort format, sbyte airTemperature)
+    static byte[] Session(Type session, ushort format, sbyte airTemperature, SessionType type = SessionType.Race)
     {
-        return Packet(session, PacketType.Session, format, "m_sessionType", (byte)SessionType.Race, "m_trackLength", (ushort)5301, "m_totalLaps", (byte)5,
+        return Packet(session, PacketType.Session, format, "m_sessionType", (byte)type, "m_trackLength", (ushort)5301, "m_totalLaps", (byte)5,
             "m_airTemperature", airTemperature);
     }
 
@@ -174,5 +178,21 @@ public class F1UdpTests : IDisposable
         Decoded(send, session, format, 4);
         Assert.False(GlobalSimData.GetValue_LedDictionary(LED_EventNew.OSP));
         Assert.Equal(0.0, RevPercent());
+    }
+
+    // After a new session the participants datagram comes only every few seconds: the frames before it are published all
+    // the same. A new session type within the same session (here qualifying after the race) is set up again.
+    [Theory]
+    [MemberData(nameof(Games))]
+    public void FramesBeforeTheParticipantsArePublishedAndANewSessionTypeIsSetUpAgain(Sim_ID sim, ushort format, Type session, Type lap)
+    {
+        Action<byte[]> send = Race(sim, format, session, lap, participants: false);
+
+        Assert.Equal("3", GlobalSimData.GetValue_DataDictionary(KeyShort.Gear));
+        Assert.Equal(0.75, ((CustomDouble)GlobalSimData.GetValue_DataDictionary(KeyShort.RPM_Bar)).val, 3);
+        Assert.Equal("Race", GlobalSimData.GetValue_DataDictionary(KeyShort.Session));
+
+        send(Session(session, format, 2, SessionType.Q1));
+        Assert.True(WaitFor(() => "Qualy".Equals(GlobalSimData.GetValue_DataDictionary(KeyShort.Session))));
     }
 }

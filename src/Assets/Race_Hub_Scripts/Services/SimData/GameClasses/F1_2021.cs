@@ -583,7 +583,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             if (header.m_playerCarIndex >= packetCarStatusDataNew.m_carStatusData.Length) { return; }
 
             // A change of session type, track or formula within the same session UID resets the
-            // derived state but keeps the cached packets.
+            // derived state but keeps the cached packets, and sets the new session up again.
             if (lastPacketSessionDataNew != null)
             {
                 //either CarClass or Track changed then clear all
@@ -594,6 +594,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     flashbackTime = 0;
                     flashback = false;
                     Reset_All_Data(false);
+                    lastPacketSessionDataNew = null;
+                    ProcessPacketSessionDataNew();
                 }
             }
 
@@ -612,7 +614,6 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         {
             if (packetSessionDataNew == null) { return;  }
             if (packetLapDataNew == null) { return; }
-            if (packetParticipantDataNew == null) { return; }
             AddDriver();
             if ((packetMotionDataNew == null) ||
                 (packetCarTelemetryDataNew == null) ||
@@ -856,10 +857,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     }
                 }
 
-                // Positions and gaps are rebuilt when fewer positions exist than active cars, or
-                // when any lap, sector or current-lap update changed something. Races order by
-                // progress and other sessions by best time.
-                if ((GlobalSimData.GetPosCount() < packetParticipantDataNew.m_numActiveCars) || UpdatePosList == true)
+                // Positions and gaps are rebuilt when fewer positions exist than active cars (once a
+                // participants packet has given their count), or when any lap, sector or
+                // current-lap update changed something. Races order by progress and other sessions
+                // by best time.
+                if ((packetParticipantDataNew != null && GlobalSimData.GetPosCount() < packetParticipantDataNew.m_numActiveCars) || UpdatePosList == true)
                 {
                     if (packetSessionDataNew.m_sessionType == SessionType.Race || packetSessionDataNew.m_sessionType == SessionType.Race_2)
                     {
@@ -1110,7 +1112,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
         /// <summary>
         /// The car class, session, track and race length are set up from the first session packet
-        /// only. Temperatures and time left are refreshed on every session packet.
+        /// only, which is kept as the last one until the session type, track or formula changes.
+        /// Temperatures and time left are refreshed on every session packet.
         /// </summary>
         void ProcessPacketSessionDataNew()
         {
@@ -1146,8 +1149,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // The game's track id is used directly as an index into TrackList21, which holds
                 // 30 entries (ids 0 to 29).
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Track, TrackList21[packetSessionDataNew.m_trackId].Name);
+                lastPacketSessionDataNew = packetSessionDataNew;
             }
-            lastPacketSessionDataNew = packetSessionDataNew;
 
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.AirTemp, new CustomInt(packetSessionDataNew.m_airTemperature, false));
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TrackTemp, new CustomInt(packetSessionDataNew.m_trackTemperature, false));

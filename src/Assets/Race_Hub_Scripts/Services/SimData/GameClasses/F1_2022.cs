@@ -915,9 +915,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 if (header.m_playerCarIndex >= packetCarStatusDataNew.m_carStatusData.Length) { return; }
 
                 // Changing session type, track or formula within the same session UID resets
-                // derived state and the shared data flags. The cached packets are kept
-                // (clearPacketdata false), so processing can carry on straight away with the
-                // packets already held.
+                // derived state and the shared data flags, and sets the new session up again. The
+                // cached packets are kept (clearPacketdata false), so processing can carry on
+                // straight away with the packets already held.
                 if (lastPacketSessionDataNew != null && (packetSessionDataNew.sessionData2021.m_sessionType != lastPacketSessionDataNew.sessionData2021.m_sessionType ||
                     packetSessionDataNew.sessionData2021.m_trackId != lastPacketSessionDataNew.sessionData2021.m_trackId ||
                     packetSessionDataNew.sessionData2021.m_formula != lastPacketSessionDataNew.sessionData2021.m_formula))
@@ -927,6 +927,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     flashbackTime = 0;
                     flashback = false;
                     Reset_All_Data(false);
+                    lastPacketSessionDataNew = null;
+                    ProcessPacketSessionDataNew();
                 }
 
                 // refreshLCD is set only at the end of a complete, frame-aligned
@@ -1248,10 +1250,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
             }
 
-            // Positions are rebuilt when fewer are known than the active car count, or when any
-            // driver changed in this frame. Race sessions order by race progress and all other
-            // sessions by best times.
-            if (GlobalSimData.GetPosCount() < packetParticipantDataNew.m_numActiveCars || DriverAdded)
+            // Positions are rebuilt when fewer are known than the active car count (once a
+            // participants packet has given it), or when any driver changed in this frame. Race
+            // sessions order by race progress and all other sessions by best times.
+            if ((packetParticipantDataNew != null && GlobalSimData.GetPosCount() < packetParticipantDataNew.m_numActiveCars) || DriverAdded)
             {
                 if (packetSessionDataNew.sessionData2021.m_sessionType >= F12021UDPFormat.SessionType.R &&
                     packetSessionDataNew.sessionData2021.m_sessionType <= F12021UDPFormat.SessionType.R3)
@@ -1486,7 +1488,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
         /// <summary>
         /// Publishes session-wide values. The one-off setup runs only while no earlier session
-        /// packet has been stored.
+        /// packet has been stored; the packet it was made from is kept until the session type,
+        /// track or formula changes.
         /// </summary>
         private void ProcessPacketSessionDataNew()
         {
@@ -1522,8 +1525,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Session, session);
                 // The track ID indexes the 31-entry TrackList22 directly.
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.Track, TrackList22[packetSessionDataNew.sessionData2021.m_trackId].Name);
+                lastPacketSessionDataNew = packetSessionDataNew;
             }
-            lastPacketSessionDataNew = packetSessionDataNew;
 
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.AirTemp, new CustomInt(packetSessionDataNew.sessionData2021.m_airTemperature, false));
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TrackTemp, new CustomInt(packetSessionDataNew.sessionData2021.m_trackTemperature, false));
