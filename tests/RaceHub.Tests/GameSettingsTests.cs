@@ -1,14 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Assets.Race_Hub_Scripts.Services.SimData;
+using Assets.Race_Hub_Scripts.Services.SimData.Tools;
 using Hardware.Hid;
 using Microsoft.Win32;
 using QuavaVex.MelteNo.Devices.Wheel;
 using QuavaVex.MelteNo.Manager;
 using Race_Hub_Scripts.MelteNo.Devices.Wheel;
+using RaceHub.Start;
 using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -130,5 +133,30 @@ public class GameSettingsTests
         Assert.All(notDetected, sim => Assert.False(GlobalData.IsInstalled(sim)));
         Assert.DoesNotContain(new[] { "Check", "CheckGray", "Unknown", "Info" }, icon => Shown(Games + "/NotDetected/GameSettingItem Assetto Corsa Competizione/" + icon));
         Assert.True(Shown(Games + "/NotDetected/GameSettingItem Assetto Corsa Competizione/Add"));
+    }
+
+    // Forza Motorsport 7 from the store is found in the store apps' activation data, however many of its entries name the
+    // game; a Windows without that data (the start's empty key here) is searched all the same.
+    [Fact]
+    public void TheStoreAppsActivationDataFindsForzaOnceAndItsAbsenceStopsNoSearch()
+    {
+        const string ActivationKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\AppModel\StateRepository\Cache\Activation\Data";
+        Func<Dictionary<Sim_ID, InstallationInfo>> find = () => InstallationCheck.FindGames(new Dictionary<Sim_ID, string> { { Sim_ID.FMS_7, "Forza Motorsport 7" } });
+        try
+        {
+            foreach (string entry in new[] { "App1", "App2" })
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(ActivationKey + "\\" + entry)) key.SetValue("Executable", "ForzaMotorsport7.exe");
+            }
+            Assert.True(find()[Sim_ID.FMS_7].isInstalled);
+
+            Registry.LocalMachine.DeleteSubKeyTree(ActivationKey);
+            Assert.False(find().ContainsKey(Sim_ID.FMS_7));
+        }
+        finally
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(ActivationKey, false);
+            Program.CreateRegistryKeys();
+        }
     }
 }

@@ -116,7 +116,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
             }
 
             // FMS_7 is looked up by its executable name in the app activation cache, only when
-            // neither registry view found it. No Install_Path is set here.
+            // neither registry view found it and the cache exists. No Install_Path is set here.
             if (installInfoDict.ContainsKey(Sim_ID.FMS_7))
             {
                 uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\AppModel\StateRepository\Cache\Activation\Data";
@@ -124,7 +124,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
                 {
                     using (var key = basekey.OpenSubKey(uninstall))
                     {
-                        foreach (var subkeyName in key.GetSubKeyNames())
+                        foreach (var subkeyName in key?.GetSubKeyNames() ?? new string[0])
                         {
                             using (RegistryKey subkey = key.OpenSubKey(subkeyName))
                             {
@@ -135,11 +135,12 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
                                     {
                                         InstallationInfo newEntry = new InstallationInfo();
                                         newEntry.isInstalled = true;
-                                        // If more than one cache entry names the same executable,
-                                        // the second Add throws a duplicate-key exception.
+                                        // The first cache entry naming the executable is enough;
+                                        // others naming it too are not read.
                                         foundGamesDict.Add(Sim_ID.FMS_7, newEntry);
 
                                         installInfoDict.Remove(Sim_ID.FMS_7);
+                                        break;
                                     }
                                 }
                             }
