@@ -243,10 +243,12 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
                                 break;
                             }
                         }
+                    subKey.Dispose();
                 }
 
             }
-
+            steamAppKey?.Dispose();
+            steamRootKey?.Dispose();
         }
 
         /// <summary>
