@@ -108,8 +108,10 @@ public class GameSettingItemHandler : MonoBehaviour
     private void SaveButtonStateCheck()
     {
         bool inputPortsOut = false;
+        // A game without UDP info matches an empty in field, as a game without forwarding matches
+        // an empty out field.
         bool inputPortsIn =
-            GlobalData.GetUDPinfo(game.simID).UDP_Port ==
+            (GlobalData.GetUDPinfo(game.simID)?.UDP_Port ?? -1) ==
             GlobalData.PortInputValidate(inputFieldPortIn.text);
 
         List<UDPForwarding>
