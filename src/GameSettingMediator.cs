@@ -80,13 +80,14 @@ public class GameSettingMediator : MonoBehaviour
         {Sim_ID.Dirt4, new CodemastersDeviceConfig(Path.Combine("input", "devices", "device_defines.xml"), "tm_tx")}
     };
 
-    private void Start()
+    private IEnumerator Start()
     {
-        // This loop runs on the main thread and does not yield, so it spins and logs every pass
-        // until GlobalData reports ready. Everything below needs GlobalData.
+        // Waits frame by frame, logging each one, until GlobalData reports ready. Everything below
+        // needs GlobalData.
         while (!GlobalData.IsInitialized())
         {
             Debug.Log("Global Data not initialized!!");
+            yield return new WaitForEndOfFrame();
         }
 
         // The save-port action is registered once here, not in RebuildGameSettingItems, so it must
