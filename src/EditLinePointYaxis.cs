@@ -44,8 +44,9 @@ public class EditLinePointYaxis : MonoBehaviour
     void LockInput(InputField input)
     {
 
-        //float support for the inputfield
-        float f1 = input.text.Length > 0 ? float.Parse(input.text) : 0f;
+        //float support for the inputfield; text that is no number (a lone "-") counts as empty
+        if (!float.TryParse(input.text, out float f1))
+            input.text = "";
         set = TheLine.GetChartData().DataSets[0];
 
         // Values are snapshotted before any edit so every comparison below uses the curve as it
@@ -83,7 +84,7 @@ public class EditLinePointYaxis : MonoBehaviour
                     c.text = f1.ToString();
                     set.GetEntryAt(2).Value = f1;
 
-                    if (preVal[2] > preVal[3])
+                    if (f1 > preVal[3])
                     {
                         d.text = f1.ToString();
                         set.GetEntryAt(3).Value = f1;
@@ -108,7 +109,7 @@ public class EditLinePointYaxis : MonoBehaviour
                     d.text = f1.ToString();
                     set.GetEntryAt(3).Value = f1;
 
-                    if (preVal[3] > preVal[4])
+                    if (f1 > preVal[4])
                     {
                         e.text = f1.ToString();
                         set.GetEntryAt(4).Value = f1;
@@ -130,7 +131,7 @@ public class EditLinePointYaxis : MonoBehaviour
                     e.text = f1.ToString();
                     set.GetEntryAt(4).Value = f1;
 
-                    if(preVal[4] > preVal[5])
+                    if(f1 > preVal[5])
                     {
                         f.text = f1.ToString();
                         set.GetEntryAt(5).Value = f1;
@@ -146,12 +147,13 @@ public class EditLinePointYaxis : MonoBehaviour
 
             if (xAxis == 4)
             {
-                // Text above 100 is clamped back to "100", while the chart entry still receives
-                // the unclamped value.
+                // Text above 100 is clamped back to "100", and the last entry and its field
+                // take the same 100.
                 if (f1 > preVal[5] && f1 > 100)
                 {
                     input.text = "100";
-                    set.GetEntryAt(5).Value = f1;
+                    f.text = "100";
+                    set.GetEntryAt(5).Value = 100;
                 }
                 else if (f1 > preVal[5] && f1 <= 100)
                 {
@@ -176,7 +178,7 @@ public class EditLinePointYaxis : MonoBehaviour
                 {
                     e.text = f1.ToString();
                     set.GetEntryAt(4).Value = f1;
-                    if(preVal[4] < preVal[3])
+                    if(f1 < preVal[3])
                         set.GetEntryAt(3).Value = f1;
                 }
 

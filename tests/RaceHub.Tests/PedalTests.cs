@@ -49,6 +49,16 @@ public class PedalTests : IDisposable
 
     static string State() => Host.Execute("pedals");
 
+    static RenroTorPedal Pedal() => GlobalDeviceManager.GetAllDevicesOfType<RenroTorPedal>().Single();
+
+    // A value typed into a point's field, then the throttle curve the app takes back from the pedals.
+    static void Point(int point, string value, params byte[] curve)
+    {
+        Run($"set {Curves}/Points/P{point} {value}");
+        Assert.True(Host.RunUntil(() => Row(Pedal().analogSettings.AnalogPins[0].ResponseCurve, 0).SequenceEqual(curve), 5f));
+        Host.RunFrames(2);
+    }
+
     // Notifications show one after another, those of earlier tests' devices first.
     static bool Notified(string text) => Host.RunUntil(() => Host.FindPath("Canvas/Dialogs/Notification(Clone)/Box/Text")?.GetComponent<Text>().text == text, 10f);
 
@@ -114,6 +124,23 @@ public class PedalTests : IDisposable
 
         Run("set " + Curves + "/Points/P2 70");
         Assert.True(Host.RunUntil(() => Row(pedals.ResponseCurve(0), 0).SequenceEqual(new byte[] { 0, 20, 70, 70, 80, 100 }), 5f));
+    }
+
+    [Fact]
+    public void APointRaisedOrLoweredPastItsNeighboursTakesThemAlongWithin100AndTextThatIsNoNumberIsWrittenBackAsZero()
+    {
+        Run("click " + Panel + "/Menu/ResponseCurves");
+        Point(1, "70", 0, 70, 70, 70, 80, 100);
+        Point(2, "90", 0, 70, 90, 90, 90, 100);
+        Point(5, "95", 0, 70, 90, 90, 90, 95);
+        Point(3, "98", 0, 70, 90, 98, 98, 98);
+        Point(5, "95", 0, 70, 90, 95, 95, 95);
+        Run($"set {Curves}/Points/P2 -");
+        Assert.Equal("0", Find<InputField>(Curves + "/Points/P2").text);
+
+        Host.Execute($"set {Curves}/Points/P4 150");
+        Assert.Equal("100", Find<InputField>(Curves + "/Points/P5").text);
+        Assert.Contains("60:95 80:100 100:100]", Host.Execute("tree " + Curves + "/ResponseCurveChart"));
     }
 
     [Fact]
