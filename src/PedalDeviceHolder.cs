@@ -98,6 +98,13 @@ public class PedalDeviceHolder : MonoBehaviour
 
     private void OnEnable()
     {
+        // A save still waiting for its delay when the object was switched off lost its coroutine
+        // with it: it starts again.
+        if (IsSaving)
+        {
+            IsSaving = false;
+            StartSaveCoroutine();
+        }
         RefreshOnEnable();
 
         if (this.selectedPedal == null)

@@ -188,6 +188,21 @@ public class PedalTests : IDisposable
     }
 
     [Fact]
+    public void AColourSetJustBeforeTheToolsSwitchThePedalHolderOffAndOnIsSavedAndSoIsTheNext()
+    {
+        Run("click " + Panel + "/Menu/LED");
+        Run("set " + Panel + "/Pages/LED/Colour/Picker/Handles/Hue 0.5");
+        Run("click Canvas/LeftPanel/DevPlayground");
+        Assert.True(Host.RunUntil(() => State().Contains("saved: all settings, settings as saved"), 5f));
+
+        Run("click Canvas/LeftPanel/Pedals");
+        Run("click " + Panel + "/Menu/LED");
+        Run("set " + Panel + "/Pages/LED/Colour/Picker/Handles/Hue 0.3");
+        Assert.True(Host.RunUntil(() => State().Contains("settings differ from the saved ones"), 5f));
+        Assert.True(Host.RunUntil(() => State().Contains("settings as saved"), 5f));
+    }
+
+    [Fact]
     public void TheDebugTextShowsThePedalsPropertyEventsAndCurves()
     {
         Run("click " + Panel + "/Menu/ResponseCurves");
