@@ -47,7 +47,7 @@ public class FactoryDefaultTest : MonoBehaviour
 
     public void OnSetBlMode()
     {
-        if(PedalDeviceHolder.instance == null) return; 
+        if(PedalDeviceHolder.instance == null || PedalDeviceHolder.instance.selectedPedal == null) return; 
         PedalDeviceHolder.instance.selectedPedal.analogService.SetBootLoaderMode();
     }
     

@@ -203,6 +203,23 @@ public class PedalTests : IDisposable
     }
 
     [Fact]
+    public void WithNoPedalsTheToolsBootloaderModeDoesNothing()
+    {
+        HidStack.Unplug("pedals");
+        Assert.True(Host.RunUntil(() => GlobalDeviceManager.ConnectedMelteNo.IsEmpty, 10f));
+        AppStart.StartApp();
+        Run("click Canvas/LeftPanel/DevPlayground");
+
+        // What a click's listeners throw is logged.
+        var log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
+        Run("click " + Tools + "/BootloaderMode");
+        Console.SetOut(console);
+        Assert.DoesNotContain("Exception", log.ToString());
+    }
+
+    [Fact]
     public void TheDebugTextShowsThePedalsPropertyEventsAndCurves()
     {
         Run("click " + Panel + "/Menu/ResponseCurves");
