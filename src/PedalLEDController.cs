@@ -75,7 +75,7 @@ public class PedalLEDController : MonoBehaviour
         if (color != Color.black)
         {
             Color.RGBToHSV(color, out float h, out float s, out float v);
-            NormalizationUtil.GetNormalizedValue(v, colorPickerHSV.rawRangeMin, colorPickerHSV.rawRangeMax);
+            v = NormalizationUtil.GetNormalizedValue(v, colorPickerHSV.rawRangeMin, colorPickerHSV.rawRangeMax);
             // HSV values are packed into the r, g and b channels here, not RGB.
             colorPickerHSV.SetColorAndPickerPositionFromHSV(new Color(h, s, v), true);
             return;
