@@ -72,9 +72,10 @@ public class GeneralFunctionsServicePIC : IGeneralFunctionsServicePIC
 			else if (DAO.SendDataWithReturn(GeneralFunctionsUtilPIC.SetProductSerial(bytes))[0] != 2)
 			{
 				ErrorInformer.AddMessageWithTrace("Error while sending serial number", Environment.StackTrace);
+				return;
 			}
-			// Reached even when the reply's first byte is not 2, so the local serial is updated
-			// after a reported send error.
+			// Reached only when the reply's first byte is 2, so the local serial stays the
+			// device's after a reported send error.
 			pedal.SetSerialNumber(serial);
 			});
 	}

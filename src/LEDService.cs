@@ -20,9 +20,10 @@ public class LEDService
 		Action action = delegate
 		{
 			byte[] buffer = DAO.SendDataWithReturn(LEDUtilPIC.CreateSetRGBDataPackage(color));
-			// The comparison result is discarded, so device.RGB is set to the requested colour
-			// whatever the reply holds.
-			color.Equals(Color.FromArgb(buffer[2], buffer[3], buffer[4]));
+			// The reply holds the colour the device took: where it differs from the requested one,
+			// device.RGB takes the reply's.
+			if (!color.Equals(Color.FromArgb(buffer[2], buffer[3], buffer[4])))
+				color = Color.FromArgb(buffer[2], buffer[3], buffer[4]);
 			device.RGB = color;
 		};
 		DAO.queue.Enqueue(action);

@@ -81,6 +81,8 @@ public class PedalDeviceHolder : MonoBehaviour
     private void Awake()
     {
         SingletonInstanceCheck();
+        // A second instance is destroyed at the end of the frame and takes no part till then.
+        if (_instance != this) return;
         AwakeActions();
         Application.wantsToQuit += WantsToQuit;
     }
@@ -98,6 +100,7 @@ public class PedalDeviceHolder : MonoBehaviour
 
     private void OnEnable()
     {
+        if (_instance != this) return;
         // A save still waiting for its delay when the object was switched off lost its coroutine
         // with it: it starts again.
         if (IsSaving)
