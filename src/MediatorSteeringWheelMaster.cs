@@ -538,13 +538,14 @@ public class MediatorSteeringWheelMaster : MonoBehaviour, IDeviceMediator
         yield return new WaitForSeconds(0.5f);
 
         // Waits until every queued file/device task has finished, so the profile stores values the
-        // wheel has actually applied.
-        while (renroTorSteeringWheel.SafeFileHandleDAO.IsQueueEmptyAndTasksDone() == false)
+        // wheel has actually applied. A wheel unplugged meanwhile is not saved.
+        while (renroTorSteeringWheel != null && renroTorSteeringWheel.SafeFileHandleDAO.IsQueueEmptyAndTasksDone() == false)
         {
             yield return new WaitForEndOfFrame();
         }
         
-        SteeringWheelProfileManager.SetSettingsToProfileAndSave(SteeringWheelProfileManager.GetGuidForDefaultProfile(renroTorSteeringWheel), renroTorSteeringWheel);
+        if (renroTorSteeringWheel != null)
+            SteeringWheelProfileManager.SetSettingsToProfileAndSave(SteeringWheelProfileManager.GetGuidForDefaultProfile(renroTorSteeringWheel), renroTorSteeringWheel);
 
         saveRoutineRunning = false;
     }
@@ -589,17 +590,18 @@ public class MediatorSteeringWheelMaster : MonoBehaviour, IDeviceMediator
 
         renroTorSteeringWheel.ApplyProfile(profileXML, true);
 
-        while (renroTorSteeringWheel.SafeFileHandleDAO.IsQueueEmptyAndTasksDone() == false)
+        while (renroTorSteeringWheel != null && renroTorSteeringWheel.SafeFileHandleDAO.IsQueueEmptyAndTasksDone() == false)
         {
             yield return new WaitForEndOfFrame();
         }
 
         saveRoutineRunning = false;
         // OnPanelEnable reloads the panel from the new values. The save runs afterwards because
-        // OnPanelEnable sets readyToSave to true.
+        // OnPanelEnable sets readyToSave to true; a wheel unplugged meanwhile is not saved.
         OnPanelEnable();
 
-        StartSaveRoutine(renroTorSteeringWheel.currentProfileGuid);
+        if (renroTorSteeringWheel != null)
+            StartSaveRoutine(renroTorSteeringWheel.currentProfileGuid);
 
     }
 

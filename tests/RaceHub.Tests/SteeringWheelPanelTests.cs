@@ -114,6 +114,27 @@ public class SteeringWheelPanelTests : IDisposable
     }
 
     [Fact]
+    public void AChangeWhoseWheelIsUnpluggedBeforeItsSaveLeavesTheNextWheelsChangesSaved()
+    {
+        StartWithWheel();
+        Open("Buttons");
+        Run("click " + Selector + "/PaddleLeft");
+        Run("set " + Buttons + "/PaddleSettings/Calibration/Combined/BitePoint 0.3");
+        UnplugWheel(); // within the half second before the save
+        Host.RunFor(1f);
+        PlugWheel();
+        Open("Buttons");
+        Run("click " + Selector + "/PaddleLeft");
+        Run("set " + Buttons + "/PaddleSettings/Calibration/Combined/BitePoint 0.4");
+        Host.RunFor(1f);
+
+        UnplugWheel();
+        AppStart.StartApp();
+        PlugWheel();
+        Assert.True(Host.RunUntil(() => simulatedWheel.ClutchBitePoint(0) == 40, 5f));
+    }
+
+    [Fact]
     public void AnEncoderStepLightsItsIndicatorForItsPulse()
     {
         StartWithWheel();
