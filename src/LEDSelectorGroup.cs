@@ -19,6 +19,7 @@ public class LEDSelectorGroup : MonoBehaviour
     private int numberOfSelectorsCurrent = 0;
     private int numberOfSelectorsPerLineCurrent = 100;
     private List<LEDSelectorHandler> ledSelectors = new List<LEDSelectorHandler>();
+    private List<Action<Color>> offSelectorActions = new List<Action<Color>>();
 
     [SerializeField] private LEDSelectorHandler offSelector;
     [SerializeField] private GameObject selectorHandlerPrefab;
@@ -83,9 +84,11 @@ public class LEDSelectorGroup : MonoBehaviour
     public void RebuildSelectors()
     {
         DestroyChildren();
-        // Every action registered through the group belonged to the destroyed selectors and has to
-        // be added again after a rebuild.
+        // Every action registered through the group belonged to the destroyed selectors or was
+        // taken off the off selector here, and has to be added again after a rebuild.
         ledSelectors.Clear();
+        offSelectorActions.ForEach(action => offSelector.RemoveSelectorClickAction(action));
+        offSelectorActions.Clear();
         CreateSelectors();
     }
     
@@ -191,10 +194,12 @@ public class LEDSelectorGroup : MonoBehaviour
 
         if (offSelector != null)
         {
-            offSelector.AddSelectorClickAction(delegate(Color color)
+            Action<Color> offAction = delegate(Color color)
             {
                 action.Invoke(color, -1);
-            });
+            };
+            offSelectorActions.Add(offAction);
+            offSelector.AddSelectorClickAction(offAction);
         }
     }
 

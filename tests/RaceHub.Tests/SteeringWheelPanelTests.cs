@@ -114,6 +114,24 @@ public class SteeringWheelPanelTests : IDisposable
     }
 
     [Fact]
+    public void APaletteRebuiltAndGivenItsActionAgainRunsItOncePerClickOnItsOffCell()
+    {
+        StartWithWheel();
+        Open("Buttons");
+        Run("click " + Selector + "/Button3");
+        var colors = Host.FindPath(Buttons + "/ButtonSettings/Colors").GetComponent<LEDSelectorGroup>();
+        int offClicks = 0;
+        for (int i = 0; i < 2; i++)
+        {
+            colors.RebuildSelectors();
+            colors.AddSelectorActionToGroup((color, index) => offClicks += index == -1 ? 1 : 0);
+        }
+
+        Run("click " + Buttons + "/ButtonSettings/ColorsOff");
+        Assert.Equal(1, offClicks);
+    }
+
+    [Fact]
     public void AChangeWhoseWheelIsUnpluggedBeforeItsSaveLeavesTheNextWheelsChangesSaved()
     {
         StartWithWheel();
