@@ -65,6 +65,7 @@ public class rpmTestScript : MonoBehaviour
 
     void Awake()
     {
+        rpmDelta = autoRpmChangePerFrame;
     }
 
     void OnEnable()
@@ -117,13 +118,10 @@ public class rpmTestScript : MonoBehaviour
                 skippedFrames = 0;
             }
 
-            // rpmDelta starts at 0, so until the first bound is reached the value does not move;
-            // with the defaults (80 start, 99.5 limit) auto mode would stand still unless
-            // rpmActiveMin is at least 80.
+            // rpmDelta starts upward, so the sweep moves from the 80 start before either bound.
             rpmVal += rpmDelta;
-            // Not null-guarded: enabling autoRpm without a connected wheel throws here every
-            // frame.
-            _steeringWheel.communicationService.SendRPMData(ConverterUtil.ToUshortWithPercent(rpmVal, true, false), true);
+            // Without a connected wheel the sweep runs on and nothing is sent.
+            _steeringWheel?.communicationService.SendRPMData(ConverterUtil.ToUshortWithPercent(rpmVal, true, false), true);
         }
     }
 

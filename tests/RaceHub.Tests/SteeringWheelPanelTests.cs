@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Hardware.Hid;
 using QuavaVex.MelteNo;
@@ -320,5 +321,26 @@ public class SteeringWheelPanelTests : IDisposable
         Assert.True(WheelShows("flag group: flags 111111, over priority 0, blink timeout 0, active #FF0000/127"));
         Assert.True(WheelShows("switch 1 led 1: active #0000FF/127, inactive #FF0000/127"));
         Assert.True(WheelShows("rotary 2: mode absolute, leds active #FF0000/128"));
+    }
+
+    [Fact]
+    public void TheRpmTestsAutoSweepRunsWithoutAWheelAndMovesAPluggedInWheelsRevs()
+    {
+        Host.DevelopmentBuild = true;
+        AppStart.StartApp();
+        Run("click Canvas/LeftPanel/DevPlayground");
+        Host.FindPath("Canvas/ContentPanel/DevPlayground/Pages/Tests/WheelLedTests/Rpm").GetComponent<rpmTestScript>().autoRpm = true;
+        var log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
+        Host.RunFrames(3);
+        Console.SetOut(console);
+        Assert.DoesNotContain("Exception", log.ToString());
+
+        PlugWheel();
+        Run("click Canvas/LeftPanel/Settings");
+        Run("click Canvas/LeftPanel/DevPlayground");
+        // The sweep starts at 80 % and climbs.
+        Assert.True(Host.RunUntil(() => int.Parse(Regex.Match(simulatedWheel.Console(new string[0]), @"RPM (\d+);").Groups[1].Value) > 8500, 5f));
     }
 }
