@@ -53,6 +53,7 @@ public class ColorPicker : MonoBehaviour{
     }
 
     public void OnEnter(){
+        brightnessValue = brightnessSlider.value / brightnessSlider.maxValue;
         if (brightnessValue > 0.1){
             isDraggable = true;
         }
@@ -127,6 +128,7 @@ public class ColorPicker : MonoBehaviour{
             }else if (dist > allowedDist){
                 coordinates = new Vector2(frame.transform.position.x + allowedDist * Mathf.Sin(Mathf.PI / 180 * angle), frame.transform.position.y + allowedDist * Mathf.Cos(Mathf.PI / 180 * angle));
                 pickerObj.transform.position = coordinates;
+                colorChangedManually = true;
                 actualColorPositionX = Mathf.RoundToInt((coordinates.x - this.transform.position.x) * (1 / GetComponent<RectTransform>().localScale.x) * (1 / GetComponentInParent<Canvas>().scaleFactor));
                 actualColorPositionY = Mathf.RoundToInt((coordinates.y - this.transform.position.y) * (1 / GetComponent<RectTransform>().localScale.y) * (1 / GetComponentInParent<Canvas>().scaleFactor)) + GetComponent<Image>().sprite.texture.height;
                 actualColor = texture.GetPixel(actualColorPositionX, actualColorPositionY);
@@ -134,6 +136,7 @@ public class ColorPicker : MonoBehaviour{
             else if (dist < minimumDistance){
                 coordinates = new Vector2(frame.transform.position.x + minimumDistance * Mathf.Sin(Mathf.PI / 180 * angle), frame.transform.position.y + minimumDistance * Mathf.Cos(Mathf.PI / 180 * angle));
                 pickerObj.transform.position = coordinates;
+                colorChangedManually = true;
                 actualColorPositionX = Mathf.RoundToInt((coordinates.x - this.transform.position.x) * (1 / GetComponent<RectTransform>().localScale.x) * (1 / GetComponentInParent<Canvas>().scaleFactor));
                 actualColorPositionY = Mathf.RoundToInt((coordinates.y - this.transform.position.y) * (1 / GetComponent<RectTransform>().localScale.y) * (1 / GetComponentInParent<Canvas>().scaleFactor)) + GetComponent<Image>().sprite.texture.height;
                 actualColor = texture.GetPixel(actualColorPositionX, actualColorPositionY);
@@ -228,10 +231,10 @@ public class ColorPicker : MonoBehaviour{
     {
         float H, S, V;
         Color.RGBToHSV(actualColor, out H, out S, out V);
-        // Only V comes from actualColor. Hue and saturation come from the last click's angle and
-        // distance. Slider 128 of max 255 halves V.
+        // Hue and saturation are actualColor's own; the slider scales V. Slider 128 of max 255
+        // halves V.
         V = V * (brightnessSlider.value / brightnessSlider.maxValue);
-        colorHSVTest = Color.HSVToRGB(angle / 360f, saturationNormalized, V);
+        colorHSVTest = Color.HSVToRGB(H, S, V);
         pickedColor = colorHSVTest;
 
         // Brightness is stored as a 0–1 fraction of the slider maximum.

@@ -14,12 +14,14 @@ using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.XML.SteeringWheel;
 using SFB;
 using TMPro;
+using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
 // The steering wheel panel as a user meets it from the start's console, with the simulated wheel plugged in: the
-// header, the Buttons, ShiftLights and FlagLights pages, the gamepad mode, profiles and the developer page's LED tests.
+// header, the Buttons, ShiftLights and FlagLights pages, the gamepad mode, profiles and the developer page's LED tests;
+// and the colour wheel picker.
 public class SteeringWheelPanelTests : IDisposable
 {
     const string Panel = "Canvas/ContentPanel/SteeringWheel";
@@ -342,5 +344,24 @@ public class SteeringWheelPanelTests : IDisposable
         Run("click Canvas/LeftPanel/DevPlayground");
         // The sweep starts at 80 % and climbs.
         Assert.True(Host.RunUntil(() => int.Parse(Regex.Match(simulatedWheel.Console(new string[0]), @"RPM (\d+);").Groups[1].Value) > 8500, 5f));
+    }
+
+    [Fact]
+    public void TheColourWheelTakesAGivenColoursHueAndSaturationAndTakesClicksWhileBright()
+    {
+        Host.Reset();
+        var g = new GameObject("ColorPicker");
+        g.SetActive(false);
+        g.AddComponent<Image>();
+        var picker = g.AddComponent<ColorPicker>();
+        picker.brightnessSlider = new GameObject("Brightness").AddComponent<Slider>();
+        picker.brightnessSlider.value = 1;
+        picker.pickerObj = new GameObject("Marker");
+        g.SetActive(true);
+
+        picker.SetActualColor(Color.red);
+        Assert.Equal(Color.red, picker.pickedColor);
+        picker.OnEnter();
+        Assert.True(picker.isDraggable);
     }
 }
