@@ -4,6 +4,7 @@ using UnityEngine;
 public class LEDToggleSwitch : MonoBehaviour
 {
     bool firstTime = true;
+    bool toggleActionAdded = false;
 
     public ToggleButtonHandler toggleButton;
     public CanvasGroup canvasGroup;
@@ -45,6 +46,9 @@ public class LEDToggleSwitch : MonoBehaviour
             canvasGroup.blocksRaycasts = false;
         }
         
+        // The handler is added once, on the first enable with a selected pedal.
+        if (toggleActionAdded) return;
+        toggleActionAdded = true;
         toggleButton.AddToToggleButtonDelegate(state =>
         {
             SetCanvasGroupStateInverse(state);
