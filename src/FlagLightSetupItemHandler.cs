@@ -131,11 +131,11 @@ public class FlagLightSetupItemHandler : MonoBehaviour
 
     private void SubscribeToToggleButtonAction()
     {
-        // The enabled state is set inside the loop, so with no registered actions a toggle changes
-        // neither enabled nor the canvas group.
-        toggleButtonHandler.AddToToggleButtonDelegate(delegate (bool toggleValue) { foreach (Action<FlagLightSetupItemHandler> toggleAction in toggleActions) {
-                enabled = toggleValue;
-                UpdateCanvasGroupState(!enabled);
+        // The enabled state and the canvas group are set once, before the registered actions run.
+        toggleButtonHandler.AddToToggleButtonDelegate(delegate (bool toggleValue) {
+            enabled = toggleValue;
+            UpdateCanvasGroupState(!enabled);
+            foreach (Action<FlagLightSetupItemHandler> toggleAction in toggleActions) {
                 toggleAction(this);
             }
         });

@@ -14,6 +14,7 @@ using UnityEngine;
 public class PushButtonLedTestScript : MonoBehaviour
 {
     private RenroTorSteeringWheel _steeringWheel;
+    private bool colorChangedActionAdded = false;
 
     public LEDColorPickerHSV colorPickerHSV;
 
@@ -32,9 +33,10 @@ public class PushButtonLedTestScript : MonoBehaviour
         var list = GlobalDeviceManager.GetAllDevicesOfType<RenroTorSteeringWheel>();
         _steeringWheel = list.Count > 0 ? list[0] : null;
 
-        // Registers again on every enable; repeated enables can add the same callback more than
-        // once.
-        colorPickerHSV.AddColorChangedAction(ColorPickerChanged);
+        // Registers on the first enable only, so repeated enables add the callback once.
+        if (!colorChangedActionAdded)
+            colorPickerHSV.AddColorChangedAction(ColorPickerChanged);
+        colorChangedActionAdded = true;
 
         // Casts assume every LED in the button group is a SteeringWheelButtonLed; each gets blue
         // active and green inactive, then priorities are sent.
