@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Assets.Race_Hub_Scripts.Services.SimData;
 using Hardware.Hid;
 using QuavaVex.MelteNo;
@@ -13,12 +14,14 @@ using Race_Hub_Scripts.MelteNo.XML;
 using Race_Hub_Scripts.MelteNo.XML.SteeringWheel;
 using SFB;
 using TMPro;
+using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
 // The steering wheel panel as a user meets it from the start's console, with the simulated wheel plugged in: the
-// header, the Buttons, ShiftLights and FlagLights pages, the gamepad mode, profiles and the developer page's LED tests.
+// header, the Buttons, ShiftLights and FlagLights pages, the gamepad mode, profiles and the developer page's LED tests;
+// and the colour wheel picker.
 public class SteeringWheelPanelTests : IDisposable
 {
     const string Panel = "Canvas/ContentPanel/SteeringWheel";
@@ -111,6 +114,45 @@ public class SteeringWheelPanelTests : IDisposable
         Run("click " + Selector + "/PaddleLeft");
         Run("set " + Buttons + "/PaddleSettings/Calibration/Combined/BitePoint 0.3");
         Assert.True(Host.RunUntil(() => simulatedWheel.ClutchBitePoint(0) == 30 && simulatedWheel.ClutchBitePoint(1) == 30, 5f));
+    }
+
+    [Fact]
+    public void APaletteRebuiltAndGivenItsActionAgainRunsItOncePerClickOnItsOffCell()
+    {
+        StartWithWheel();
+        Open("Buttons");
+        Run("click " + Selector + "/Button3");
+        var colors = Host.FindPath(Buttons + "/ButtonSettings/Colors").GetComponent<LEDSelectorGroup>();
+        int offClicks = 0;
+        for (int i = 0; i < 2; i++)
+        {
+            colors.RebuildSelectors();
+            colors.AddSelectorActionToGroup((color, index) => offClicks += index == -1 ? 1 : 0);
+        }
+
+        Run("click " + Buttons + "/ButtonSettings/ColorsOff");
+        Assert.Equal(1, offClicks);
+    }
+
+    [Fact]
+    public void AChangeWhoseWheelIsUnpluggedBeforeItsSaveLeavesTheNextWheelsChangesSaved()
+    {
+        StartWithWheel();
+        Open("Buttons");
+        Run("click " + Selector + "/PaddleLeft");
+        Run("set " + Buttons + "/PaddleSettings/Calibration/Combined/BitePoint 0.3");
+        UnplugWheel(); // within the half second before the save
+        Host.RunFor(1f);
+        PlugWheel();
+        Open("Buttons");
+        Run("click " + Selector + "/PaddleLeft");
+        Run("set " + Buttons + "/PaddleSettings/Calibration/Combined/BitePoint 0.4");
+        Host.RunFor(1f);
+
+        UnplugWheel();
+        AppStart.StartApp();
+        PlugWheel();
+        Assert.True(Host.RunUntil(() => simulatedWheel.ClutchBitePoint(0) == 40, 5f));
     }
 
     [Fact]
@@ -281,5 +323,45 @@ public class SteeringWheelPanelTests : IDisposable
         Assert.True(WheelShows("flag group: flags 111111, over priority 0, blink timeout 0, active #FF0000/127"));
         Assert.True(WheelShows("switch 1 led 1: active #0000FF/127, inactive #FF0000/127"));
         Assert.True(WheelShows("rotary 2: mode absolute, leds active #FF0000/128"));
+    }
+
+    [Fact]
+    public void TheRpmTestsAutoSweepRunsWithoutAWheelAndMovesAPluggedInWheelsRevs()
+    {
+        Host.DevelopmentBuild = true;
+        AppStart.StartApp();
+        Run("click Canvas/LeftPanel/DevPlayground");
+        Host.FindPath("Canvas/ContentPanel/DevPlayground/Pages/Tests/WheelLedTests/Rpm").GetComponent<rpmTestScript>().autoRpm = true;
+        var log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
+        Host.RunFrames(3);
+        Console.SetOut(console);
+        Assert.DoesNotContain("Exception", log.ToString());
+
+        PlugWheel();
+        Run("click Canvas/LeftPanel/Settings");
+        Run("click Canvas/LeftPanel/DevPlayground");
+        // The sweep starts at 80 % and climbs.
+        Assert.True(Host.RunUntil(() => int.Parse(Regex.Match(simulatedWheel.Console(new string[0]), @"RPM (\d+);").Groups[1].Value) > 8500, 5f));
+    }
+
+    [Fact]
+    public void TheColourWheelTakesAGivenColoursHueAndSaturationAndTakesClicksWhileBright()
+    {
+        Host.Reset();
+        var g = new GameObject("ColorPicker");
+        g.SetActive(false);
+        g.AddComponent<Image>();
+        var picker = g.AddComponent<ColorPicker>();
+        picker.brightnessSlider = new GameObject("Brightness").AddComponent<Slider>();
+        picker.brightnessSlider.value = 1;
+        picker.pickerObj = new GameObject("Marker");
+        g.SetActive(true);
+
+        picker.SetActualColor(Color.red);
+        Assert.Equal(Color.red, picker.pickedColor);
+        picker.OnEnter();
+        Assert.True(picker.isDraggable);
     }
 }
