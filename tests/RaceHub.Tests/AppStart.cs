@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Assets.Race_Hub_Scripts.Services.SimData;
@@ -26,5 +28,22 @@ public static class AppStart
         Host.LoadScene(BootScene.Name);
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == MainScene.Name, 5f));
         Host.RunFrames(2);
+    }
+
+    // What the program prints (Debug.Log*, a click's exceptions) while the action runs.
+    public static string Logged(Action action)
+    {
+        var log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return log.ToString();
     }
 }

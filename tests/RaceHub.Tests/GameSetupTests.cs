@@ -212,18 +212,8 @@ public class GameSetupTests : IDisposable
     {
         ChooseFolder(Sim_ID.AMS_2, false);
         OpenGames();
-        TextWriter console = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try
-        {
-            Host.Execute($"click {Games}/Detected/GameSettingItem Automobilista 2/Guide");
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.Contains("OpenURL: " + SoftwareUpdateService.GetCommonDataPath() + "AMS_2.pdf", log.ToString());
+        Assert.Contains("OpenURL: " + SoftwareUpdateService.GetCommonDataPath() + "AMS_2.pdf",
+            AppStart.Logged(() => Host.Execute($"click {Games}/Detected/GameSettingItem Automobilista 2/Guide")));
     }
 
     [Fact]

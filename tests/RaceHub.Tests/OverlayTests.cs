@@ -29,19 +29,9 @@ public class OverlayTests
         Assert.Equal(0.25f, Host.FindPath("Canvas/InputLocker/Overlay/LoadingBar/Fill").transform.localScale.x);
         Assert.Contains("text \"Updating pedals\"", Host.Execute("tree Canvas/InputLocker/Overlay/Message"));
 
-        var log = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(log);
-        try
-        {
-            Task.Run(() => InputLockerManager.SetSpinnerEnable(false)).Wait();
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.Contains("only be called from the main thread", log.ToString());
-        Assert.Contains("SetSpinnerEnable", log.ToString());
+        string log = AppStart.Logged(() => Task.Run(() => InputLockerManager.SetSpinnerEnable(false)).Wait());
+        Assert.Contains("only be called from the main thread", log);
+        Assert.Contains("SetSpinnerEnable", log);
         Assert.True(Host.FindPath("Canvas/InputLocker/Overlay/Spinner").activeSelf);
 
         Task.Run(() => InputLockerManager.DisableInputLockerAsync()).Wait();

@@ -211,12 +211,7 @@ public class PedalTests : IDisposable
         Run("click Canvas/LeftPanel/DevPlayground");
 
         // What a click's listeners throw is logged.
-        var log = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(log);
-        Run("click " + Tools + "/BootloaderMode");
-        Console.SetOut(console);
-        Assert.DoesNotContain("Exception", log.ToString());
+        Assert.DoesNotContain("Exception", AppStart.Logged(() => Run("click " + Tools + "/BootloaderMode")));
     }
 
     [Fact]

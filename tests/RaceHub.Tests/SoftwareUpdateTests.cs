@@ -341,20 +341,12 @@ public class SoftwareUpdateTests : IDisposable
         Host.Execute("wheelbase bootloader");
         Assert.True(Host.RunUntil(() => HidStack.Find("wheelbase").DfuIds != null, 5f));
         // A chosen file that cannot be read ends the flash with its error in the log.
-        var log = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(log);
-        try
+        Assert.Contains("FileNotFoundException", AppStart.Logged(() =>
         {
             StandaloneFileBrowser.QueueAnswer(server.PathOf("missing.bin"));
             Host.Execute($"click {DeveloperTests}/LibUsbDfuTest/FlashBin");
             Host.RunFor(2f);
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.Contains("FileNotFoundException", log.ToString());
+        }));
         StandaloneFileBrowser.QueueAnswer(chosen);
         Host.Execute($"click {DeveloperTests}/LibUsbDfuTest/FlashBin");
         Assert.Equal(new Version(1, 2, 0), ((VersionBasedFirmwareVersion)Back(wheelbase).FirmwareVersion).Version);

@@ -332,12 +332,7 @@ public class SteeringWheelPanelTests : IDisposable
         AppStart.StartApp();
         Run("click Canvas/LeftPanel/DevPlayground");
         Host.FindPath("Canvas/ContentPanel/DevPlayground/Pages/Tests/WheelLedTests/Rpm").GetComponent<rpmTestScript>().autoRpm = true;
-        var log = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(log);
-        Host.RunFrames(3);
-        Console.SetOut(console);
-        Assert.DoesNotContain("Exception", log.ToString());
+        Assert.DoesNotContain("Exception", AppStart.Logged(() => Host.RunFrames(3)));
 
         PlugWheel();
         Run("click Canvas/LeftPanel/Settings");

@@ -78,22 +78,6 @@ public class WheelbaseTests : IDisposable
 
     static string Text(string path) => Host.FindPath(path).GetComponent<TMPro.TMP_Text>().text;
 
-    static string Logged(Action action)
-    {
-        var log = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(log);
-        try
-        {
-            action();
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        return log.ToString();
-    }
-
     [Fact]
     public void APluggedInWheelbaseIsReportedConnectedAndItsPanelShowsItsProfilesSettingsAndWarnings()
     {
@@ -134,8 +118,8 @@ public class WheelbaseTests : IDisposable
 
         Run("key LeftShift+UpArrow", "wait 0.5", "click " + Panel + "/Menu/Torque");
         Assert.Contains("not interactable", Host.Execute("set " + Damping + " 0.9"));
-        Assert.Contains("Mode change isn't possible with a read-only profile.", Logged(() => Run("click " + Torque + "/Advanced/Switch")));
-        Assert.Contains("rename an uneditable dropdown menu item", Logged(() => Run("key F2", "wait 0.3")));
+        Assert.Contains("Mode change isn't possible with a read-only profile.", AppStart.Logged(() => Run("click " + Torque + "/Advanced/Switch")));
+        Assert.Contains("rename an uneditable dropdown menu item", AppStart.Logged(() => Run("key F2", "wait 0.3")));
         Assert.Equal("GT3", Text(Panel + "/Profiles/Header/Current"));
         Assert.Equal(15, device.ProfileSetting(1, (int)WheelbaseProfileSettings.addr_damping));
     }
@@ -364,7 +348,7 @@ public class WheelbaseTests : IDisposable
         Assert.Equal(("A name longer th", true, 9500, 70, profile.guid, false), (read.Name, read.IsSimple, read.Settings[WheelbaseProfileSettings.addr_slew_rate_limit], read.GetSimpleUISetting(WheelbaseProfile.SimpleUISetting.Smoothness), read.guid, read.Dirty));
 
         Plug();
-        string log = Logged(() =>
+        string log = AppStart.Logged(() =>
         {
             wheelbase.SetProfileSetting(0, WheelbaseProfileSettings.addr_damping, 99);
             Assert.True(Host.RunUntil(() => wheelbase.profiles[0].Settings[WheelbaseProfileSettings.addr_damping] == 10, 5f));
