@@ -1,5 +1,6 @@
 using System;
 using QuavaVex.Services.DAO;
+using QuavaVex.Services.Analog.Enums;
 using System.Drawing;
 using QuavaVex.MelteNo.Devices;
 using QuavaVex.Utils;
@@ -35,8 +36,8 @@ public class LEDService
 		{
 			byte[] buffer = DAO.SendDataWithReturn(LEDUtilPIC.CreateGetRGBBrightnessDataPackage());
 			// Reply bytes 2, 3 and 4 are read as red, green and blue.
-			Color rGB = Color.FromArgb(buffer[2], buffer[3], buffer[4]);
-			device.RGB = rGB;
+			Color color = Color.FromArgb(buffer[2], buffer[3], buffer[4]);
+			device.RGB = color;
 		};
 		DAO.queue.Enqueue(action);
 	}
@@ -49,34 +50,34 @@ public class LEDService
 	{
 		DAO.queue.Enqueue(delegate
 		{
-			int num = colors.Length;
-			int num2 = 0;
-			byte[] array = new byte[64];
-			array[0] = 2;
-			array[1] = 20;
-			while (num2 < num)
+			int count = colors.Length;
+			int sent = 0;
+			byte[] packet = new byte[64];
+			packet[0] = (byte)DeviceCollection.General;
+			packet[1] = 20;
+			while (sent < count)
 			{
-				int num3 = num - num2;
-				int num4 = ((num3 >= 19) ? 19 : num3);
-				array[2] = (byte)((uint)num4 & 0xFFu);
+				int remaining = count - sent;
+				int chunkSize = ((remaining >= 19) ? 19 : remaining);
+				packet[2] = (byte)chunkSize;
 				// Start index is split big-endian into bytes 3 and 4; for example 300 becomes 0x01
 				// and 0x2C.
-				array[3] = (byte)(startIndex + num2 >> 8);
-				array[4] = (byte)((uint)(startIndex + num2) & 0xFFu);
-				for (int i = 0; i < num4; i++)
+				packet[3] = (byte)(startIndex + sent >> 8);
+				packet[4] = (byte)((startIndex + sent) & 0xFF);
+				for (int i = 0; i < chunkSize; i++)
 				{
-					array[5 + i * 3] = colors[i + num2].R;
-					array[6 + i * 3] = colors[i + num2].G;
-					array[7 + i * 3] = colors[i + num2].B;
+					packet[5 + i * 3] = colors[i + sent].R;
+					packet[6 + i * 3] = colors[i + sent].G;
+					packet[7 + i * 3] = colors[i + sent].B;
 				}
 				// A failed chunk stops the loop, so the remaining LEDs keep their previous
 				// colours.
-				if (!DAO.SendDataNoRead(array))
+				if (!DAO.SendDataNoRead(packet))
 				{
 					ErrorInformer.AddMessageWithTrace("LED colors were not set successfully - breaking..", Environment.StackTrace);
 					break;
 				}
-				num2 += num4;
+				sent += chunkSize;
 			}
 		});
 	}
