@@ -1,4 +1,5 @@
 using QuavaVex.Services.DAO;
+using QuavaVex.Services.Analog.Enums;
 using QuavaVex.MelteNo.Devices.Pedals;
 using QuavaVex.Utils;
 using System;
@@ -44,15 +45,15 @@ public class GeneralFunctionsServicePIC : IGeneralFunctionsServicePIC
 	{
 		Action action = delegate
 		{
-			byte[] array = GeneralFunctionsUtilPIC.SetFactoryDefaults(deviceDefaultType);
+			byte[] packet = GeneralFunctionsUtilPIC.SetFactoryDefaults(deviceDefaultType);
 			if (rebootDevice)
 			{
 				// Reboot request overwrites bytes 3 and 4 of the factory-defaults packet after it
 				// is built; without the flag they keep whatever the builder set.
-				array[3] = 1;
-				array[4] = byte.MaxValue;
+				packet[3] = 1;
+				packet[4] = byte.MaxValue;
 			}
-            DAO.SendDataNoRead(array);
+            DAO.SendDataNoRead(packet);
 		};
 		DAO.queue.Enqueue(action);
 	}
@@ -69,7 +70,7 @@ public class GeneralFunctionsServicePIC : IGeneralFunctionsServicePIC
 				ErrorInformer.AddMessageWithTrace(string.Format("Incorrect serial number lenght: {0} - should be 10", bytes.Length), Environment.StackTrace);
 				return;
 			}
-			else if (DAO.SendDataWithReturn(GeneralFunctionsUtilPIC.SetProductSerial(bytes))[0] != 2)
+			else if (DAO.SendDataWithReturn(GeneralFunctionsUtilPIC.SetProductSerial(bytes))[0] != (byte)DeviceCollection.General)
 			{
 				ErrorInformer.AddMessageWithTrace("Error while sending serial number", Environment.StackTrace);
 				return;
@@ -86,12 +87,12 @@ public class GeneralFunctionsServicePIC : IGeneralFunctionsServicePIC
 		{
 			// Sends through the analog service's DAO, not this service's own DAO, though the work
 			// is queued on this one.
-			byte[] array = pedal.analogService.DAO.SendDataWithReturn(GeneralFunctionsUtilPIC.GetProductSerial());
-			if (array[0] == 2)
+			byte[] reply = pedal.analogService.DAO.SendDataWithReturn(GeneralFunctionsUtilPIC.GetProductSerial());
+			if (reply[0] == (byte)DeviceCollection.General)
 			{
 				// Bytes 2 to 11 of the reply hold the serial, for example a 64-byte reply yields a
 				// 10-character string.
-				string serial = Encoding.ASCII.GetString(array[2..12]);
+				string serial = Encoding.ASCII.GetString(reply[2..12]);
 				pedal.SetSerialNumber(serial);
 			}
 		});
@@ -101,15 +102,15 @@ public class GeneralFunctionsServicePIC : IGeneralFunctionsServicePIC
 	{
         DAO.queue.Enqueue(delegate
 		{
-			byte[] array = new byte[64];
-			array[0] = 2;
-			array[1] = 2;
-			byte[] array2 = DAO.SendDataWithReturn(array, 5);
+			byte[] request = new byte[64];
+			request[0] = (byte)DeviceCollection.General;
+			request[1] = 2;
+			byte[] reply = DAO.SendDataWithReturn(request, 5);
 			// Only a reply echoing the request header 2, 2 is treated as a firmware version
 			// buffer; any other reply is ignored.
-			if (array2[0] == 2 && array2[1] == 2)
+			if (reply[0] == (byte)DeviceCollection.General && reply[1] == 2)
 			{
-				pedal.ParseFirmwareVersionBuffer(array2);
+				pedal.ParseFirmwareVersionBuffer(reply);
 			}
 		});
 	}
