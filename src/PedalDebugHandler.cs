@@ -82,7 +82,7 @@ public class PedalDebugHandler : MonoBehaviour
                 {
                     // Joins one row of the curve as comma-separated bytes; the trailing spaces
                     // align the next row under the header.
-                    var values = ((byte[,])e.value).GetRow(row);
+                    var values = curve.GetRow(row);
                     sb.Append(string.Join(",", values));
                     
                     sb.Append("\n");
@@ -122,7 +122,7 @@ public class PedalDebugHandler : MonoBehaviour
         // Replaces any older text for the same key, so a flood of events costs one entry per pin
         // and property.
         eventDictionary.AddOrUpdate(valuePair, tempStr,
-            (key, exisitingValue) => { return exisitingValue = tempStr; });
+            (key, existingValue) => tempStr);
     }
 
     void LateUpdate()
