@@ -183,7 +183,7 @@ public class PedalDeviceHolder : MonoBehaviour
         // app loses focus.
         if (hasFocus && !clutchConnectionCheckRunning)
         {
-            StartCoroutine(PeriodicCluthConnectionCheck());
+            StartCoroutine(PeriodicClutchConnectionCheck());
         }
     }
 
@@ -208,7 +208,7 @@ public class PedalDeviceHolder : MonoBehaviour
         SelectFirstPedalAndEnableBehaviours();
         // Started without checking clutchConnectionCheckRunning, so each enable can add another
         // poll next to a running one.
-        StartCoroutine(PeriodicCluthConnectionCheck());
+        StartCoroutine(PeriodicClutchConnectionCheck());
 
         if (selectedPedal == null)
         {
@@ -236,10 +236,10 @@ public class PedalDeviceHolder : MonoBehaviour
             // Raised on every refresh, not only when the pedal actually changed.
             PedalChangedEvent?.Invoke(this, new DevicePropertyEventArgs(DevicePropertyEventType.CalibrationsAndDeadzones, 0, this.selectedPedal));  
 
-            Color systemColor = ConverterUtil.ConvertSystemColorToUnityColor(selectedPedal.RGB);
+            Color ledColor = ConverterUtil.ConvertSystemColorToUnityColor(selectedPedal.RGB);
             // Converts the pedal's stored LED colour back to the uncompensated colour shown on the
             // model and UI.
-            color = ColorUnityColorToLEDConversionUtil.GetUncompensatedLEDColorFromLEDColor(systemColor);
+            color = ColorUnityColorToLEDConversionUtil.GetUncompensatedLEDColorFromLEDColor(ledColor);
 
             LED.SetColorOn3DModelandUI(color);
 
@@ -339,7 +339,7 @@ public class PedalDeviceHolder : MonoBehaviour
         yield return null;
     }
 
-    public IEnumerator PeriodicCluthConnectionCheck()
+    public IEnumerator PeriodicClutchConnectionCheck()
     {
         if (selectedPedal == null)
         {
