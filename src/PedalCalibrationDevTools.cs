@@ -28,10 +28,10 @@ public class PedalCalibrationDevTools : MonoBehaviour
     }
 
     /// <summary>
-    /// Despite the name, this writes either the min or the max calibration, depending on the method
+    /// Writes either the min or the max calibration of the chosen pin, depending on the method
     /// dropdown.
     /// </summary>
-    public void OnCalibrationMinInputChanged(string input)
+    public void OnCalibrationValueInputChanged(string input)
     {
         try
         {

@@ -20,7 +20,7 @@ namespace RaceHub.Start.Scenes.Pedals
             Transform t = tools.transform;
             Dropdown(t, "Pin", System.Enum.GetNames(typeof(PedalPin)), calibration.OnPedalPinDropdownChanged);
             Dropdown(t, "Method", new[] { "CalMin", "CalMax" }, calibration.OnCalibrationMethodChanged);
-            TmpInputField(t, "CalibrationValue", calibration.OnCalibrationMinInputChanged);
+            TmpInputField(t, "CalibrationValue", calibration.OnCalibrationValueInputChanged);
             calibration.redInput = TmpInputField(t, "Red");
             calibration.greenInput = TmpInputField(t, "Green");
             calibration.blueInput = TmpInputField(t, "Blue");
