@@ -21,7 +21,7 @@ public class GetAxis : MonoBehaviour
     /// Moves the 3D pedal animation and the sliders from Input System values and tracks the pedal
     /// LED colour.
     /// </summary>
-    public delegate void OnVariableChangeDelegate(float newVal, float newVal2, float newVal3, string aniname);
+    public delegate void OnVariableChangeDelegate(float clutch, float brake, float throttle, string aniname);
 
     private float m_MyVar = 0;
     public float myVar = 0;
@@ -105,7 +105,7 @@ public class GetAxis : MonoBehaviour
 
     }
 
-    private void VariableChangeHandler(float newVal, float newVal2, float newVal3, string aniname)
+    private void VariableChangeHandler(float clutch, float brake, float throttle, string aniname)
     {
         anim = GetComponent<Animation>();
 
@@ -117,15 +117,15 @@ public class GetAxis : MonoBehaviour
 
         if(aniname == "speeder-pin")
         {
-           floatnow = newVal3;
+           floatnow = throttle;
         }
         else if(aniname == "clutch-pin")
         {
-            floatnow = newVal;
+            floatnow = clutch;
         }
         else if(aniname == "brake-pin")
         {
-            floatnow = newVal2;
+            floatnow = brake;
         }
 
 
