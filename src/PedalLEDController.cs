@@ -161,7 +161,7 @@ public class PedalLEDController : MonoBehaviour
                 systemColors[i] = ConverterUtil.ConvertUnityColorToSystemColor(ledColors[i]);
             }
 
-            _pedalsInvicta.LedService.SetArgbColorsSequential(systemColors, (int)0);
+            _pedalsInvicta.LedService.SetArgbColorsSequential(systemColors, 0);
 
             // Shift HSV offset before next loop
             HsvStart += ledCycleSpeed * Time.deltaTime;

@@ -18,7 +18,7 @@ public class PedalMapPresetController : MonoBehaviour
     new byte[,]{{   0,    7,   16,   29,   53,   100},{   0,   20,   40,   60,   80,   100}}, //Out
     new byte[,]{{   0,   55,   75,   86,   94,   100},{   0,   20,   40,   60,   80,   100}}};//In
     /// <summary>
-    /// Not set by the code shown here.
+    /// True while FillupLineChartMap applies a preset to the sliders and the chart.
     /// </summary>
     public  static bool isSettingPreset;
     public PedalMapsPresetButtonHolder[] pedalMapsPresetButtonHolders;
