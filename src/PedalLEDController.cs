@@ -122,7 +122,7 @@ public class PedalLEDController : MonoBehaviour
         _pedalsInvicta.LedService.SetRGB(colorRGB);
         deviceHolder.StartSaveCoroutine();
 
-        SetColorOn3DModelandUI(new Color(pureColor.r, pureColor.g, pureColor.b, pureColor.a));
+        SetColorOn3DModelandUI(pureColor);
         StartCoroutine(RTT3DCameraUtil.Render1Frame());
 
         if (pureColor != Color.black || LEDToggle.GetButtonState())
