@@ -472,9 +472,9 @@ public class MediatorSteeringWheelButtonConfiguration
 
         // Enum.TryParse on a number string also succeeds for values that are not defined in the
         // enum.
-        bool mode = Enum.TryParse(index.ToString(), out AbsoluteEncoderMode parsedMode);
+        bool parsed = Enum.TryParse(index.ToString(), out AbsoluteEncoderMode parsedMode);
         var currentSteeringWheel = mediatorSteeringWheelMaster.GetCurrentRenroTorSteeringWheel();
-        if (mode)
+        if (parsed)
         {
             foreach (var selectorButtonHandler in wheelButtonSelectorHandler
                          .SelectorButtonsSelected)
@@ -485,7 +485,7 @@ public class MediatorSteeringWheelButtonConfiguration
 
             SaveToCurrentProfile();
         }
-        else if (!mode)
+        else if (!parsed)
         {
             // After an invalid index, the log below still prints parsedMode, which holds the
             // default value.
@@ -508,7 +508,7 @@ public class MediatorSteeringWheelButtonConfiguration
             return;
         }
 
-        bool mode = Enum.TryParse(index.ToString(), out WheelPaddleMode paddleMode);
+        bool parsed = Enum.TryParse(index.ToString(), out WheelPaddleMode paddleMode);
 
         // The calibration sub panel is switched before the wheel check, so the panel changes even
         // when no wheel is present.
@@ -522,7 +522,7 @@ public class MediatorSteeringWheelButtonConfiguration
 
         // An index that cannot be parsed is only logged. The loop below still sends paddleMode,
         // which TryParse leaves at its default value.
-        if (!mode)
+        if (!parsed)
         {
             Debug.LogError("Attempted to set Steering Wheel paddle mode to an invalid index: " + index);
         }
@@ -635,10 +635,9 @@ public class MediatorSteeringWheelButtonConfiguration
             calibrationBarHandler.SetSecondaryArea(oldValue, Mathf.Clamp(wheelInput.x, oldValue, 1));
 
             //Value text
-            float realValue = 0;
             // Scales the normalised bar value onto the range 0 to calibrationBarValueMaxScale for
             // the label, and calibrationBarValueEndString is added after it.
-            realValue = NormalizationUtil.GetRawValue(oldValue, 0, calibrationBarValueMaxScale, true);
+            float realValue = NormalizationUtil.GetRawValue(oldValue, 0, calibrationBarValueMaxScale, true);
             var valueString = realValue.ToString() + calibrationBarValueEndString;
             calibrationBarHandler.SetValueString(valueString);
         }
