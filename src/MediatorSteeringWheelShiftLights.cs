@@ -211,7 +211,7 @@ public class MediatorSteeringWheelShiftLights
             {
                 // Apply the default offset here
                 blinkLimit = blinkLimit + blinkLimitOffset;
-                blinkLimit = Mathf.Clamp(blinkLimit, 0, 100);
+                blinkLimit = Mathf.Clamp(blinkLimit, minValue, maxValue);
             }
 
             float blinkLimitNormalized = NormalizationUtil.GetNormalizedValue(blinkLimit, minValue, maxValue);
@@ -219,7 +219,7 @@ public class MediatorSteeringWheelShiftLights
             blinkLimitValidatedLast = blinkLimitNormalized;
         } else 
         {
-            float blinkLimitNormalized = Mathf.Clamp(maxActiveVal + (blinkLimitOffset/100) , 0, 1);
+            float blinkLimitNormalized = Mathf.Clamp(maxActiveVal + (blinkLimitOffset/maxValue) , 0, 1);
             blinkValueSliderHandler.SetSliderValue(blinkLimitNormalized, false, true);
             blinkLimitValidatedLast = blinkLimitNormalized;
         }
@@ -294,7 +294,7 @@ public class MediatorSteeringWheelShiftLights
     {
         if (steeringWheel == null) { return; }
 
-        float normalizedValue = NormalizationUtil.GetRawValue(value, minValue, maxValue, true);
+        float rawValue = NormalizationUtil.GetRawValue(value, minValue, maxValue, true);
         // 255 is above the 0–100 range, so the blink limit can never be reached and the LED never
         // blinks.
         float rawBlinkLimit = 255;
@@ -303,12 +303,12 @@ public class MediatorSteeringWheelShiftLights
             rawBlinkLimit = NormalizationUtil.GetRawValue(blinkLimitValidatedLast, minValue, maxValue, true);
         }
 
-        steeringWheel.ledControlService.SetRpmLedValues(index, normalizedValue, rawBlinkLimit);
+        steeringWheel.ledControlService.SetRpmLedValues(index, rawValue, rawBlinkLimit);
         // Dragging the top slider above the blink slider pushes the blink limit up with it. The
         // returned label string is not needed here.
         if (index == revLightSliderGroup.GetSliderWithHighestValueIndex() && value > blinkValueSliderHandler.sliderValue)
         {
-            var _ = HandleBlinkValueSliderChanged(blinkValueSliderHandler.sliderValue, value, false);
+            HandleBlinkValueSliderChanged(blinkValueSliderHandler.sliderValue, value, false);
         }
     }
 
@@ -498,9 +498,9 @@ public class MediatorSteeringWheelShiftLights
 
     private void SetBlinkLimits(float value)
     {
-        float normalizedValue = NormalizationUtil.GetRawValue(value, minValue, maxValue, true);
+        float rawValue = NormalizationUtil.GetRawValue(value, minValue, maxValue, true);
 
-        steeringWheel?.ledControlService.SetRpmBlinkLimits(normalizedValue);
+        steeringWheel?.ledControlService.SetRpmBlinkLimits(rawValue);
     }
 
 
@@ -689,7 +689,7 @@ public class MediatorSteeringWheelShiftLights
                     float blinkLimitRaw = rpmLedsFromSimControlService[rpmLedsFromSimControlService.Length - 1].RpmBlinkLimit;
                     // Raw blink limits above 100, such as the 255 used to switch blinking off, map
                     // to 1, the top of the normalised range.
-                    if (blinkLimitRaw > 100F) { blinkLimitNorm = 1; } else { blinkLimitNorm = NormalizationUtil.GetNormalizedValue(blinkLimitRaw, minValue, maxValue); }
+                    if (blinkLimitRaw > maxValue) { blinkLimitNorm = 1; } else { blinkLimitNorm = NormalizationUtil.GetNormalizedValue(blinkLimitRaw, minValue, maxValue); }
                 }
                 
                 // maxIndex and minIndex2 come from the slider group, but they index rpmListNorm,
