@@ -184,12 +184,12 @@ public class LEDSelectorGroup : MonoBehaviour
     {
         foreach (var selector in ledSelectors)
         {
-            Action<Color> colorChangedAction = delegate(Color color)
+            Action<Color> clickAction = delegate(Color color)
             {
                 int index = ledSelectors.IndexOf(selector);
                 action.Invoke(color, index);
             };
-            selector.AddSelectorClickAction(colorChangedAction);
+            selector.AddSelectorClickAction(clickAction);
         }
 
         if (offSelector != null)
