@@ -28,9 +28,9 @@ public class ColorPicker : MonoBehaviour{
     
     // Start is called before the first frame update
     void Start(){
-        RectTransform tf_crosshairGroup = GetComponent<RectTransform>();
-        positionCenter = new Vector3(this.transform.position.x + (tf_crosshairGroup.rect.width / 2f) * (1 / GetComponent<RectTransform>().localScale.x) * (1 / GetComponentInParent<Canvas>().scaleFactor),
-            this.transform.position.y + (tf_crosshairGroup.rect.height / 2f) * (1 / GetComponent<RectTransform>().localScale.y) * (1 / GetComponentInParent<Canvas>().scaleFactor), 0);
+        RectTransform rectTransform = GetComponent<RectTransform>();
+        positionCenter = new Vector3(this.transform.position.x + (rectTransform.rect.width / 2f) * (1 / GetComponent<RectTransform>().localScale.x) * (1 / GetComponentInParent<Canvas>().scaleFactor),
+            this.transform.position.y + (rectTransform.rect.height / 2f) * (1 / GetComponent<RectTransform>().localScale.y) * (1 / GetComponentInParent<Canvas>().scaleFactor), 0);
     }
 
     private void Awake(){
