@@ -48,9 +48,9 @@ public class AbsoluteEncoderTestScript : MonoBehaviour
         var ledColor = new LedColor(color.GetLEDColor(), 128);
 
         // Throws if the wheel exists but returned a null group array.
-        foreach (var ag in _absoluteEncoderLedGroups)
+        foreach (var encoderGroup in _absoluteEncoderLedGroups)
         {
-            _steeringWheel.ledControlService.SetAbsoluteEncoderLedsColor(ag.rotaryIndex, ledColor, ledColor);
+            _steeringWheel.ledControlService.SetAbsoluteEncoderLedsColor(encoderGroup.rotaryIndex, ledColor, ledColor);
         }
     }
 }

@@ -27,7 +27,7 @@ public class FlagLedTestScript : MonoBehaviour
 
         // Builds a priority setup with all six control bits on and red active / black inactive;
         // the handler built from it is local and not kept.
-        var myTest = new SteeringWheelFlagLedGroupPriority()
+        var priority = new SteeringWheelFlagLedGroupPriority()
         {
             activeGroupColor = new LedColor(Color.red, 127),
             blinkRateMs = 0,
@@ -36,7 +36,7 @@ public class FlagLedTestScript : MonoBehaviour
             ledControlBits = new bool[]{true,true,true,true,true,true}
         };
 
-        var drs0 = new SteeringWheelFlagLedGroupPriorityHandler<KeyShort>(KeyShort.DRS, myTest);
+        var drs0 = new SteeringWheelFlagLedGroupPriorityHandler<KeyShort>(KeyShort.DRS, priority);
     }
 
     void OnEnable()

@@ -74,7 +74,7 @@ public class rpmTestScript : MonoBehaviour
         _steeringWheel = list.Count > 0 ? list[0] : null;
       
         dropdownType = typeof(LED_OVERALL_STATE_TYPE);
-        FillDropdownWithEnum<LED_OVERALL_STATE_TYPE>((TMPro.TMP_Dropdown)dropdownMenuTMP);
+        FillDropdownWithEnum<LED_OVERALL_STATE_TYPE>(dropdownMenuTMP);
         dropdownMenuTMP.onValueChanged.AddListener(OnDropdownChanged);
     }
 
@@ -213,9 +213,8 @@ public class rpmTestScript : MonoBehaviour
 
     public void SendRpmLedValues()
     {
-        // Cast through object, so this throws at runtime if ledGroup.Leds is not a
-        // SteeringWheelRpmLed sequence.
-        _steeringWheel?.communicationService.SetRpmLedsWithAction((IEnumerable<SteeringWheelRpmLed>)(object)ledGroup.Leds);
+        // The cast throws at runtime if ledGroup.Leds is not a SteeringWheelRpmLed sequence.
+        _steeringWheel?.communicationService.SetRpmLedsWithAction((IEnumerable<SteeringWheelRpmLed>)ledGroup.Leds);
     }
 
     public void SendRpmPriorities()
