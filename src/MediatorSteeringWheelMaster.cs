@@ -263,8 +263,7 @@ public class MediatorSteeringWheelMaster : MonoBehaviour, IDeviceMediator
         ledRainbowSettingsType.hsvValue = 0x40;
         ledRainbowSettingsType.HueStart = 0x00;
         ledRainbowSettingsType.HueStop = 10000;
-        // The cast keeps the negative value in the signed byte field.
-        ledRainbowSettingsType.Speed = (sbyte)-50;
+        ledRainbowSettingsType.Speed = -50;
         
         renroTorSteeringWheel.communicationService.SendUsbCommandWithReturn(StructUtil.Serialize(ledRainbowSettingsType, 64));
         renroTorSteeringWheel.communicationService.SetGlobalLedStateWithAction(LED_OVERALL_STATE_TYPE.LED_STANDALONE_STATE);
