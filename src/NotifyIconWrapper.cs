@@ -9,7 +9,7 @@ using Debug = UnityEngine.Debug;
 /// </summary>
 public static class NotifyIconWrapper
 {
-    private static System.Windows.NotifyIcon notifyIcon;
+    private static System.Windows.Forms.NotifyIcon notifyIcon;
     private static IntPtr windowPointer;
     private static bool clickActionsAdded = false;
     private static string contextMenuExitString;
@@ -30,7 +30,7 @@ public static class NotifyIconWrapper
         if (notifyIcon == null)
         {
             Debug.LogError("No Notify Icon");
-            notifyIcon = System.Windows.NotifyIcon.Create();
+            notifyIcon = new System.Windows.Forms.NotifyIcon();
         }
         notifyIcon.Icon = new System.Drawing.Icon(iconPath);
         Debug.LogError("Notify Icon Set");

@@ -3,7 +3,7 @@ using System.IO;
 using System.Reflection;
 using Xunit;
 
-// The tray icon through NotifyIconWrapper and System.Windows.NotifyIcon over Windows Forms (needs a display: the
+// The tray icon through NotifyIconWrapper and the Windows Forms NotifyIcon (needs a display: the
 // tests run under xvfb-run). The shipped icon is a blank placeholder.
 public class TrayIconTests
 {
@@ -24,7 +24,7 @@ public class TrayIconTests
         NotifyIconWrapper.SetNotifyIconVisible(true);
 
         // The Windows Forms tray icon under the wrapper.
-        object forms = Field(typeof(System.Windows.NotifyIcon), Field(typeof(NotifyIconWrapper), null, "notifyIcon"), "notifyIcon");
+        object forms = Field(typeof(NotifyIconWrapper), null, "notifyIcon");
         Assert.Equal(1, ((System.Drawing.Icon)Property(forms, "Icon")).Width);
         Assert.Equal("Race Hub", Property(forms, "Text"));
         Assert.True((bool)Property(forms, "Visible"));
