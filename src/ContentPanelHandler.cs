@@ -80,7 +80,7 @@ public class ContentPanelHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// ·Activates a panel
+    /// Activates a panel
     /// </summary>
     /// <param name="panelType"></param>
     public void PanelActivate(int panelType)

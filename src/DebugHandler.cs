@@ -41,8 +41,7 @@ public class DebugHandler : MonoBehaviour
         int indexDebugText = 0;
         foreach (string str in debugStringList)
         {
-            char[] delimiterChars = new char[] { '\n' };
-            foreach (var sub in str.Split(delimiterChars[0]))
+            foreach (var sub in str.Split('\n'))
             {
                 i++;
                 stringBuilder.Append(sub + Environment.NewLine);

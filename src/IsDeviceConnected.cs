@@ -43,8 +43,8 @@ public class IsDeviceConnected : MonoBehaviour
     {
         // Start reruns from OnEnable, so the subscription is dropped first and each event is queued
         // only once.
-        GlobalDeviceManager.DeviceChangedEvent -= OnDeviceAddedEvent;
-        GlobalDeviceManager.DeviceChangedEvent += OnDeviceAddedEvent;
+        GlobalDeviceManager.DeviceChangedEvent -= OnDeviceChangedEvent;
+        GlobalDeviceManager.DeviceChangedEvent += OnDeviceChangedEvent;
         foreach (QuavaVex.MelteNo.SimDeviceType type in Enum.GetValues(typeof(QuavaVex.MelteNo.SimDeviceType)))
         {
             var devices = GlobalDeviceManager.GetAllDevicesOfType(type);
@@ -76,7 +76,7 @@ public class IsDeviceConnected : MonoBehaviour
         Start();
     }
 
-    private void OnDeviceAddedEvent(object sender, DeviceChangedEventArgs args)
+    private void OnDeviceChangedEvent(object sender, DeviceChangedEventArgs args)
     {
         switch (args.eventType)
         {
@@ -103,13 +103,13 @@ public class IsDeviceConnected : MonoBehaviour
     {
         if (deviceTypeActivated.Count > 0)
         {
-            bool populateNotification = false;
+            bool suppressNotification = false;
             
             while (!deviceTypeActivated.IsEmpty)
             {
                 // Reset for each item so a known device does not suppress notifications for the
                 // next one.
-                populateNotification = false;
+                suppressNotification = false;
                 if (deviceTypeActivated.TryTake(out var activatedDevice))
                 {
                     var deviceIdentifier = activatedDevice.Item1;
@@ -119,10 +119,10 @@ public class IsDeviceConnected : MonoBehaviour
                     if(deviceTypePresentAtStart.Count != 0 && deviceTypePresentAtStart.Contains(deviceIdentifier))
                     {
                         deviceTypePresentAtStart.Remove(deviceIdentifier);
-                        populateNotification = true;
+                        suppressNotification = true;
                     }
 
-                    if (!populateNotification)
+                    if (!suppressNotification)
                     {
                         // Pedals use the plural message, all other devices the singular one.
                         if (deviceIdentifier.DeviceType == QuavaVex.MelteNo.SimDeviceType.Pedal)
