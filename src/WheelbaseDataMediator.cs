@@ -820,7 +820,7 @@ public class WheelbaseDataMediator : MonoBehaviour
             
             // Profiles 0 and 1 are read-only presets, so only entries from index 2 on are passed
             // as editable.
-            dropDownDataHandler.DropDownMenuItemAdd(name, index >= 2, profile.Dirty);
+            dropDownDataHandler.DropDownMenuItemAdd(name, index >= RenroTorWheelbase.ReadOnlyProfilesCount, profile.Dirty);
         }
 
         if (renroTorWheelbase.CurrentProfile >= renroTorWheelbase.profiles.Count)
@@ -832,7 +832,7 @@ public class WheelbaseDataMediator : MonoBehaviour
         {
             dropDownDataHandler.SelectMenuItem(renroTorWheelbase.CurrentProfile, true);
             // The torque canvas groups are enabled for the read-only presets (index below 2).
-            SetTorqueInteractableState(dropDownDataHandler.GetDropDownSelectedIndex() < 2);
+            SetTorqueInteractableState(dropDownDataHandler.GetDropDownSelectedIndex() < RenroTorWheelbase.ReadOnlyProfilesCount);
         }
         
         CheckButtonAddProfileState();
@@ -874,7 +874,7 @@ public class WheelbaseDataMediator : MonoBehaviour
         //we do this so that if the event times out we still know we are in slider mode
         toggleButtonAdvancedTorque.SetToggleValue(!state);
 
-        if (renroTorWheelbase != null && renroTorWheelbase.CurrentProfile < 2)
+        if (renroTorWheelbase != null && renroTorWheelbase.CurrentProfile < RenroTorWheelbase.ReadOnlyProfilesCount)
         {
             Debug.Log("Mode change isn't possible with a read-only profile.");
             return;
@@ -1013,7 +1013,7 @@ public class WheelbaseDataMediator : MonoBehaviour
             //This will be where we select a profile.
             renroTorWheelbase.communicationService.SetActiveProfileWithAction(index);
             
-            SetTorqueInteractableState(index < 2);
+            SetTorqueInteractableState(index < RenroTorWheelbase.ReadOnlyProfilesCount);
             
             newProfileSelection = true;
             CheckAndUpdateDefaultProfile();
@@ -1086,7 +1086,7 @@ public class WheelbaseDataMediator : MonoBehaviour
                 }
 
                 //Force update before this is called by the setting being set with a check to disallow changes to read only profiles.            
-                if (renroTorWheelbase.CurrentProfile >= 2)
+                if (renroTorWheelbase.CurrentProfile >= RenroTorWheelbase.ReadOnlyProfilesCount)
                 {
                     SetRawNumber(renroTorWheelbase.CurrentProfile,setting, rawValue);
                 }
@@ -1106,7 +1106,7 @@ public class WheelbaseDataMediator : MonoBehaviour
                 }
 
                 //Force update before this is called by the setting being set with a check to disallow changes to read only profiles.            
-                if (renroTorWheelbase.CurrentProfile >= 2)
+                if (renroTorWheelbase.CurrentProfile >= RenroTorWheelbase.ReadOnlyProfilesCount)
                 {
                     SetRawNumber(renroTorWheelbase.CurrentProfile,setting, rawValue);
                 }
@@ -1129,7 +1129,7 @@ public class WheelbaseDataMediator : MonoBehaviour
                 }
 
                 //Force update before this is called by the setting being set with a check to disallow changes to read only profiles.            
-                if (renroTorWheelbase.CurrentProfile >= 2)
+                if (renroTorWheelbase.CurrentProfile >= RenroTorWheelbase.ReadOnlyProfilesCount)
                 {
                     SetRawNumber(renroTorWheelbase.CurrentProfile,setting, rawValue);
                 }
@@ -1372,7 +1372,7 @@ public class WheelbaseDataMediator : MonoBehaviour
             return dataHandler.SliderValueUpdated();
         }
 
-        if (renroTorWheelbase.CurrentProfile >= 2)
+        if (renroTorWheelbase.CurrentProfile >= RenroTorWheelbase.ReadOnlyProfilesCount)
         {
             SetRawNumber(renroTorWheelbase.CurrentProfile, dataHandler.backEndEnum, rawNumber);
         }
@@ -1412,7 +1412,7 @@ public class WheelbaseDataMediator : MonoBehaviour
         if (renroTorWheelbase.profiles[currentProfile].Dirty)
         {
             //If we are dealing with a writable profile we want to update the sliders, if we are dealing with a ready only one we want to do it only on new profile
-            if (renroTorWheelbase.CurrentProfile >= 2 || newProfileSelection)
+            if (renroTorWheelbase.CurrentProfile >= RenroTorWheelbase.ReadOnlyProfilesCount || newProfileSelection)
             {
                 forceSliderUpdateOnGUI = true;
             }
@@ -1864,7 +1864,7 @@ public class WheelbaseDataMediator : MonoBehaviour
     private void OnButtonAddProfileAsOverride()
     {
         // Read-only presets (index 0 and 1) can't be overwritten by an import.
-        if (renroTorWheelbase.CurrentProfile < 2)
+        if (renroTorWheelbase.CurrentProfile < RenroTorWheelbase.ReadOnlyProfilesCount)
         {
             Debug.LogError("Can't override read only profiles.");
             return;
@@ -1898,7 +1898,7 @@ public class WheelbaseDataMediator : MonoBehaviour
             buttonAddProfileAsNew.interactable = true;
         }
 
-        if (renroTorWheelbase.CurrentProfile < 2)
+        if (renroTorWheelbase.CurrentProfile < RenroTorWheelbase.ReadOnlyProfilesCount)
         {
             buttonAddProfileAsOverride.interactable = false;
         }
