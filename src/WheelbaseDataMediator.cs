@@ -429,11 +429,11 @@ public class WheelbaseDataMediator : MonoBehaviour
 
         var standby = renroTorWheelbase.statusBitsDict[WheelbaseSimucubeStatusBits.SERVO_STANDBY_BIT].Status;
         
-        var FLT_PSTAGE_FORCED_OFF = renroTorWheelbase.motorFaultBitsDict[WheelbaseMotorFaultBits.FLT_PSTAGE_FORCED_OFF].Status;
+        var powerStageForcedOff = renroTorWheelbase.motorFaultBitsDict[WheelbaseMotorFaultBits.FLT_PSTAGE_FORCED_OFF].Status;
         
         // The precedence is: power stage forced off over standby over torque mode. Only the first
         // two states enable the tooltip.
-        if (FLT_PSTAGE_FORCED_OFF)
+        if (powerStageForcedOff)
         {
             leftPanelStatusText.text = leftPanelStatusTorqueOff.GetLocalizedString();
             leftPanelStatusTooltip.toolTipEnabled = true;
@@ -736,8 +736,8 @@ public class WheelbaseDataMediator : MonoBehaviour
         toggleButtonHighTorque.SetToggleValue(highTorqueOn);
 
         //Notifications
-        var devicestart01 = renroTorWheelbase[WheelbaseHardwareSettingsBits.BIT_AUDIBLE_NOTIFICATIONS_ENA].Status;
-        toggleButtonNotificationDeviceStart.SetToggleValue(devicestart01);
+        var audibleNotificationsOn = renroTorWheelbase[WheelbaseHardwareSettingsBits.BIT_AUDIBLE_NOTIFICATIONS_ENA].Status;
+        toggleButtonNotificationDeviceStart.SetToggleValue(audibleNotificationsOn);
         
         toggleButtonNotificationResonanceReduction.SetToggleValue(renroTorWheelbase.ResonanceReductionEnabled);
         toggleButtonNotificationTorqueClipping.SetToggleValue(renroTorWheelbase.TorqueSaturationSoundEnabled);
@@ -945,8 +945,7 @@ public class WheelbaseDataMediator : MonoBehaviour
                 return;
             }
 
-            var statusHolderBool = new StatusHolderBool(toggleState);
-            renroTorWheelbase[WheelbaseHardwareSettingsBits.BIT_AUDIBLE_NOTIFICATIONS_ENA] = statusHolderBool;
+            renroTorWheelbase[WheelbaseHardwareSettingsBits.BIT_AUDIBLE_NOTIFICATIONS_ENA] = new StatusHolderBool(toggleState);
         });
         
         //Notification Resonance Reduction
@@ -1274,7 +1273,7 @@ public class WheelbaseDataMediator : MonoBehaviour
         // For example, a 1 Nm minimum with constant 1.5 and 8 A gives (1/1.5/8)*100 = 8.3.
         var torqueMinRawRate = (float)System.Math.Round((renroTorWheelbase.MinTorqueNm / torqueConstant / ampsMax) * 100, 1);
 
-        var rawSpinnerNumber = 100;
+        var rawRangeMax = 100;
         
         var pipCount = 0;
 
@@ -1287,7 +1286,7 @@ public class WheelbaseDataMediator : MonoBehaviour
             // In low torque mode the raw maximum becomes the safe torque as a percentage of full
             // current, rounded up. For example, 6 Nm with constant 1.5 and 8 A gives ceil(50.0) =
             // 50, which caps the slider at half range.
-            rawSpinnerNumber = (int)Math.Ceiling((max / torqueConstant / ampsMax) * 100);
+            rawRangeMax = (int)Math.Ceiling((max / torqueConstant / ampsMax) * 100);
         }
 
         
@@ -1309,7 +1308,7 @@ public class WheelbaseDataMediator : MonoBehaviour
                     break;
                 }
     
-                dataHandler.rawRangeMaxCustom = rawSpinnerNumber;
+                dataHandler.rawRangeMaxCustom = rawRangeMax;
                 dataHandler.rawRangeMinCustom = torqueMinRawRate;
             }
     
@@ -1335,9 +1334,9 @@ public class WheelbaseDataMediator : MonoBehaviour
     {
         var slewrateMaxValue = renroTorWheelbase.MaxSlewRateNmS;
         // The human-friendly slew rate values are the raw values divided by 1000.
-        var slewrateMaxFrictionValue = slewrateMaxValue / 1000;
+        var slewrateMaxHumanFriendlyValue = slewrateMaxValue / 1000;
         var slewrateMinValue = renroTorWheelbase.MinSlewRateNmS;
-        var slewrateMinFrictionValue = slewrateMinValue / 1000;
+        var slewrateMinHumanFriendlyValue = slewrateMinValue / 1000;
         
         //set up slew rate slider ranges
         foreach (var dataHandlerHolder in sliderDataHandlersMultiProfile)
@@ -1355,8 +1354,8 @@ public class WheelbaseDataMediator : MonoBehaviour
                 dataHandler.rawRangeMaxCustom = slewrateMaxValue;
             }
                 
-            dataHandlerHolder.normalizedToHumanFriendlyMaxVal = slewrateMaxFrictionValue;
-            dataHandlerHolder.normalizedToHumanFriendlyMinVal = slewrateMinFrictionValue;
+            dataHandlerHolder.normalizedToHumanFriendlyMaxVal = slewrateMaxHumanFriendlyValue;
+            dataHandlerHolder.normalizedToHumanFriendlyMinVal = slewrateMinHumanFriendlyValue;
         }
     }
 
@@ -1435,7 +1434,7 @@ public class WheelbaseDataMediator : MonoBehaviour
             switch (sliderSettingHolder.dataHandlers[0].backEndEnum)
             {
                 case SafetySliderSetting.HandsOffSensitivity:
-                    normalizedValue = NormalizationUtil.GetNormalizedValue((float)renroTorWheelbase.HandsOffDetectionLevel, 0, 3f);
+                    normalizedValue = NormalizationUtil.GetNormalizedValue(renroTorWheelbase.HandsOffDetectionLevel, 0, 3f);
                     sliderSettingHolder.slider.SetSliderValue(normalizedValue,false);
                     break;
                 case SafetySliderSetting.AutomaticCenteringStrength:
@@ -1753,12 +1752,12 @@ public class WheelbaseDataMediator : MonoBehaviour
      private bool UpdateWarningState<T>(List<WarningUIObject<T>> warningUIObjects, T identifier, WarningUIHandler handler) where T : Enum
     {
         var updated = false;
-        foreach (var faultStatus in warningUIObjects)
+        foreach (var warningUIObject in warningUIObjects)
         {
-            if (EqualityComparer<T>.Default.Equals(faultStatus.warningIdentifier, identifier))
+            if (EqualityComparer<T>.Default.Equals(warningUIObject.warningIdentifier, identifier))
             {
-                faultStatus.ErrorId = renroTorWheelbase.MotorFaultLocationID;
-                handler.WarningEnable(faultStatus);
+                warningUIObject.ErrorId = renroTorWheelbase.MotorFaultLocationID;
+                handler.WarningEnable(warningUIObject);
                 updated = true;
             }
         }
