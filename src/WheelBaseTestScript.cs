@@ -49,19 +49,19 @@ public class WheelbaseTestScript : MonoBehaviour
     {
         var data = wheelbase.InputActual;
         
-        int tmpStrongStateStr = 0;
+        int signedInput = 0;
 
           // Reads the raw value as 16-bit two's complement: 65535 becomes -1 and 32768 becomes
           // -32768.
           if (data > 32767)
           {
-            tmpStrongStateStr = (65536 - data) * -1;
+            signedInput = (65536 - data) * -1;
           }
           else
           {
-            tmpStrongStateStr = data;
+            signedInput = data;
           }
-        textInputActual.text = tmpStrongStateStr.ToString();
+        textInputActual.text = signedInput.ToString();
     }
 
     public void OnSetHwId()
@@ -153,10 +153,10 @@ public class WheelbaseTestScript : MonoBehaviour
         List<RenroTorWheelbase> connectedWheelbases = GlobalDeviceManager.GetAllDevicesOfType<RenroTorWheelbase>();
         if (connectedWheelbases.Count == 0)
         {
-            var inv = new WheelbaseProfile();
-            inv.Name = "testSjov";
+            var profile = new WheelbaseProfile();
+            profile.Name = "testSjov";
             var simInv = new RenroTorWheelbaseInvicta("", null, null, null);
-            simInv.profiles.Add(inv);
+            simInv.profiles.Add(profile);
             typeof(QuavaVex.MelteNo.Devices.RenroTorDevice).GetProperty("FirmwareVersion")
                 .SetValue(simInv, new VersionBasedFirmwareVersion(new System.Version(1,2,3)));
             XMLImportExportService.ExportXml<WheelbaseProfileXML, WheelbaseProfile, RenroTorWheelbase>(
