@@ -408,7 +408,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         {
                             foreach (byte[] receivedBytes in receivedPackets)
                             {
-                                DoStuff(receivedBytes);
+                                ProcessPacket(receivedBytes);
 
                                 lastTickCount = Environment.TickCount;
                                 notRunning = false;
@@ -452,7 +452,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             BLACK = 8
         }
 
-        void DoStuff(byte[] receiveBytes)
+        void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null) { return; }
 
@@ -1002,7 +1002,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // processed, so the trimming above runs once for each rewind.
                 flashback = false;
 
-                // DoStuff only notifies the display after a full frame was published here.
+                // ProcessPacket only notifies the display after a full frame was published here.
                 refreshLCD = true;
                 lastPacketLapDataNew = packetLapDataNew;
             }

@@ -755,7 +755,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     {
                         for (int i = 0; i < bytes.Count; i++)
                         {
-                            DoStuff(bytes[i]);
+                            ProcessPacket(bytes[i]);
                             // The timestamp is refreshed per datagram, so the 2000 ms silence
                             // window counts from the last packet handled, not from the last poll.
                             lastReceivedTime = Environment.TickCount;
@@ -776,7 +776,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         /// Decodes one datagram and routes it by packet type. All exceptions are swallowed, so a
         /// malformed packet is simply skipped.
         /// </summary>
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null) { return; }
             try
