@@ -1137,7 +1137,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             int playerLap = packetLapDataNew.packetLapDataNew2021.m_lapData[playerCarIndex].m_currentLapNum - 1;
 
             int driversLapCount = 0;
-            bool DriverAdded = false;
+            bool updatePositions = false;
 
             // Lap and sector bookkeeping is done for every driver already registered by AddDriver,
             // not only for the player.
@@ -1167,13 +1167,13 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     // the last lap time is added under the zero-based lap number.
                     if (driversLapCount < currentLap)
                     {
-                        DriverAdded = true;
+                        updatePositions = true;
                         GlobalSimData.AddLap(driverID, new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_lastLapTimeInMS, false), driverLap, true, false);
                         driversLapCount = GlobalSimData.GetDriversLapCount(driverID);
                     }
                     else if (driversLapCount != driverLap + 1 && flashback)
                     {
-                        DriverAdded = true;
+                        updatePositions = true;
                         GlobalSimData.RemoveLaps(driverID, currentLap, packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector + 1, true);
                         driversLapCount = GlobalSimData.GetDriversLapCount(driverID);
                     }
@@ -1183,7 +1183,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     // the +1 in these comparisons.
                     if (driversInSector != packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector + 1)
                     {
-                        DriverAdded = true;
+                        updatePositions = true;
                         if (flashback)
                         {// Erase current sector and ahead
                             // A flashback erases the current sector and the sectors after it,
@@ -1245,7 +1245,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     // changed, so positions and gaps are recalculated below.
                     if (GlobalSimData.UpdateCurrentLapTime(driverID, new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapTimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid), SetLapTimeType.progress), packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector + 1, ((float)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_lapDistance / (float)packetSessionDataNew.sessionData2021.m_trackLength), (PitState)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_pitStatus, false))
                     {
-                        DriverAdded = true;
+                        updatePositions = true;
                     }
                 }
             }
@@ -1253,7 +1253,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             // Positions are rebuilt when fewer are known than the active car count (once a
             // participants packet has given it), or when any driver changed in this frame. Race
             // sessions order by race progress and all other sessions by best times.
-            if ((packetParticipantDataNew != null && GlobalSimData.GetPosCount() < packetParticipantDataNew.m_numActiveCars) || DriverAdded)
+            if ((packetParticipantDataNew != null && GlobalSimData.GetPosCount() < packetParticipantDataNew.m_numActiveCars) || updatePositions)
             {
                 if (packetSessionDataNew.sessionData2021.m_sessionType >= F12021UDPFormat.SessionType.R &&
                     packetSessionDataNew.sessionData2021.m_sessionType <= F12021UDPFormat.SessionType.R3)
@@ -1427,38 +1427,38 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             // avoids needless updates to the shared driver data.
             foreach (var driverID in GlobalSimData.GetDriverIDs())
             {
-                var tValue = GlobalSimData.GetValue_Drivers_InfoDict(driverID, KeyShort.Name);
-                bool b = false;
+                var storedValue = GlobalSimData.GetValue_Drivers_InfoDict(driverID, KeyShort.Name);
+                bool changed = false;
 
-                if (tValue == null)
+                if (storedValue == null)
                 {
-                    b = true;
+                    changed = true;
                 }
-                else if (tValue.ToString() != packetParticipantDataNew.m_participants[driverID].m_name)
+                else if (storedValue.ToString() != packetParticipantDataNew.m_participants[driverID].m_name)
                 {
-                    b = true;
+                    changed = true;
                 }
 
-                if (b) { GlobalSimData.AddorUpdate_Drivers_InfoDict(driverID, KeyShort.Name, packetParticipantDataNew.m_participants[driverID].m_name); }
+                if (changed) { GlobalSimData.AddorUpdate_Drivers_InfoDict(driverID, KeyShort.Name, packetParticipantDataNew.m_participants[driverID].m_name); }
 
                 // Team IDs missing from teamsDict leave the stored car value unchanged.
                 if (teamsDict.ContainsKey((int)packetParticipantDataNew.m_participants[driverID].m_teamId))
                 {
                     var team = teamsDict[(int)packetParticipantDataNew.m_participants[driverID].m_teamId];
 
-                    tValue = GlobalSimData.GetValue_Drivers_InfoDict(driverID, KeyShort.Car);
-                    b = false;
+                    storedValue = GlobalSimData.GetValue_Drivers_InfoDict(driverID, KeyShort.Car);
+                    changed = false;
 
-                    if (tValue == null)
+                    if (storedValue == null)
                     {
-                        b = true;
+                        changed = true;
                     }
-                    else if (tValue.ToString() != team)
+                    else if (storedValue.ToString() != team)
                     {
-                        b = true;
+                        changed = true;
                     }
 
-                    if (b)
+                    if (changed)
                     { GlobalSimData.AddorUpdate_Drivers_InfoDict(driverID, KeyShort.Car, team); }
                 }
             }
@@ -1587,17 +1587,17 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // The loop starts at index 1, so the first history entry is never read.
                 for (int i = 1; i < numLaps; i++)
                 {
-                    F12021UDPFormat.LapHistoryData lastLap = packetSessionHistoryDataNew.m_lapHistoryData[i];
+                    F12021UDPFormat.LapHistoryData historyData = packetSessionHistoryDataNew.m_lapHistoryData[i];
 
-                    var validFlags = (F12021UDPFormat.ValidFlag)lastLap.m_lapValidBitFlags;
+                    var validFlags = (F12021UDPFormat.ValidFlag)historyData.m_lapValidBitFlags;
 
                     // A time is flagged invalid when its valid bit is absent.
-                    CustomTimes lapTYime = new CustomTimes(lastLap.m_lapTimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Lap));
+                    CustomTimes lapTime = new CustomTimes(historyData.m_lapTimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Lap));
 
                     CustomTimes[] sectorTimes = new CustomTimes[3];
-                    sectorTimes[0] = new CustomTimes((int)lastLap.m_sector1TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_1));
-                    sectorTimes[1] = new CustomTimes((int)lastLap.m_sector2TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_2));
-                    sectorTimes[2] = new CustomTimes((int)lastLap.m_sector3TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_3));
+                    sectorTimes[0] = new CustomTimes((int)historyData.m_sector1TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_1));
+                    sectorTimes[1] = new CustomTimes((int)historyData.m_sector2TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_2));
+                    sectorTimes[2] = new CustomTimes((int)historyData.m_sector3TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_3));
                 }
                 lapHistoryReceived[carIdx] = true;
             }
