@@ -662,7 +662,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.PitLimiter, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_pitLimiterStatus));
 
                 // DRS values are only published for formula 0, 2 and 3.
-                if (packetSessionDataNew.m_formula == 0 || packetSessionDataNew.m_formula == 2 || packetSessionDataNew.m_formula == 3)
+                if (packetSessionDataNew.m_formula == (byte)CarClass.F1Mod || packetSessionDataNew.m_formula == (byte)CarClass.F2 || packetSessionDataNew.m_formula == (byte)CarClass.F1Gen)
                 {
                     GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_NextZone, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_drsActivationDistance));
                     GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_Allowed, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_drsAllowed));
@@ -715,7 +715,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
 
                 // Battery and energy values are only published for formula 0 and 3.
-                if (packetSessionDataNew.m_formula == 3 || packetSessionDataNew.m_formula == 0)
+                if (packetSessionDataNew.m_formula == (byte)CarClass.F1Gen || packetSessionDataNew.m_formula == (byte)CarClass.F1Mod)
                 {
                     // A store of 4,000,000 reads as a full bar (1.0). Bat_Lvl uses a divisor 100
                     // times smaller to get a percentage. For example, 2,000,000 gives 0.5 for the
@@ -1018,7 +1018,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         /// </summary>
         void SetRevArray(int teamId, byte formula)
         {
-            if(formula == 2 || formula == 7)
+            if(formula == (byte)CarClass.F2 || formula == (byte)CarClass.F2_2021)
                 revPercentLED = new byte[] { 30, 33, 37, 40, 43, 53, 56, 60, 63, 66, 71, 75, 78, 87, 95, 95 };
             else
             {

@@ -908,7 +908,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // that actually holds an entry for the player index. Until both have arrived,
                 // nothing is reset or refreshed.
                 if (packetSessionDataNew == null) { return; }
-                if (packetSessionDataNew.sessionData2021.m_sessionType == 0) { return; }
+                if (packetSessionDataNew.sessionData2021.m_sessionType == F12021UDPFormat.SessionType.Unknown) { return; }
                 if (packetCarStatusDataNew == null) { return; }
                 // The player car index comes from the header, so it is checked against the status
                 // array length before anything indexes the array with it.
@@ -982,25 +982,25 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // over from an earlier frame is therefore cleared as soon as the status value
                 // changes. Only one of these can be true at a time, because they all test the same
                 // byte for different values.
-                if (CarStatus.m_vehicleFiaFlags == 8) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlackFlag, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.BLACK) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlackFlag, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlackFlag, false); }
 
-                if (CarStatus.m_vehicleFiaFlags == 2) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlueFlag, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.BLUE) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlueFlag, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlueFlag, false); }
 
-                if (CarStatus.m_vehicleFiaFlags == 6) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.ChequeredFlag, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.CHEQUERED) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.ChequeredFlag, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.ChequeredFlag, false); }
 
-                if (CarStatus.m_vehicleFiaFlags == 7) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.DoubleYellow, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.Double_YELLOW) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.DoubleYellow, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.DoubleYellow, false); }
 
-                if (CarStatus.m_vehicleFiaFlags == 1) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.GreenFlag, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.GREEN) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.GreenFlag, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.GreenFlag, false); }
 
-                if (CarStatus.m_vehicleFiaFlags == 5) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.WhiteFlag, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.WHITE) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.WhiteFlag, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.WhiteFlag, false); }
 
-                if (CarStatus.m_vehicleFiaFlags == 3) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.YellowFlag, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.YELLOW) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.YellowFlag, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.YellowFlag, false); }
 
 
@@ -1026,7 +1026,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                 // DRS values are published only for formula IDs 0, 2 and 3. For other formulas the
                 // DRS LEDs and data keep whatever was last written.
-                if (packetSessionDataNew.sessionData2021.m_formula == 0 || packetSessionDataNew.sessionData2021.m_formula == 2 || packetSessionDataNew.sessionData2021.m_formula == 3)
+                if (packetSessionDataNew.sessionData2021.m_formula == (byte)CarClass.F1Mod || packetSessionDataNew.sessionData2021.m_formula == (byte)CarClass.F2 || packetSessionDataNew.sessionData2021.m_formula == (byte)CarClass.F1Gen)
                 {
                     // Any non-zero activation distance counts as "DRS zone ahead", because
                     // Convert.ToBoolean maps every non-zero number to true.
@@ -1086,7 +1086,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
 
                 // ERS values are published only for formula IDs 0 and 3.
-                if (packetSessionDataNew.sessionData2021.m_formula == 3 || packetSessionDataNew.sessionData2021.m_formula == 0)
+                if (packetSessionDataNew.sessionData2021.m_formula == (byte)CarClass.F1Gen || packetSessionDataNew.sessionData2021.m_formula == (byte)CarClass.F1Mod)
                 {
                     // Store energy divided by 4,000,000 gives the fraction used for the bars. The
                     // same value divided by 40,000 gives the percentage shown. For example,
@@ -1479,7 +1479,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             // meters.
             for (int i = 0; i < packetLapDataNew.packetLapDataNew2021.m_lapData.Length; i++)
             {
-                if (packetLapDataNew.packetLapDataNew2021.m_lapData[i].m_resultStatus != 0 && !driverIds.Contains(i))
+                if (packetLapDataNew.packetLapDataNew2021.m_lapData[i].m_resultStatus != F12021UDPFormat.ResultStatus.Invalid && !driverIds.Contains(i))
                 {
                     GlobalSimData.AddDriver(i, packetLapDataNew.packetLapDataNew2021.m_lapData[i].m_currentLapNum - 1, packetSessionDataNew.sessionData2021.m_trackLength, PersonalBestData.Unit.meters, 5);
                 }
@@ -1662,7 +1662,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         {
             // Formula IDs 2 and 7 (both F2 per GetCarClass) use their own thresholds regardless of
             // team.
-            if (formula == 2 || formula == 7)
+            if (formula == (byte)CarClass.F2 || formula == (byte)CarClass.F2_2021)
             {
                 revPercentLED = new byte[] { 30, 33, 37, 40, 43, 53, 56, 60, 63, 66, 71, 75, 78, 87, 95, 95 };
                 return;
