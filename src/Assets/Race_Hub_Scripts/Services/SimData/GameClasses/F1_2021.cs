@@ -1070,9 +1070,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                 // Team ids missing from teamsDict leave the car entry unchanged instead of writing
                 // an empty name.
-                if (teamsDict.ContainsKey((int)participants[key].m_teamId))
+                if (teamsDict.ContainsKey(participants[key].m_teamId))
                 {
-                    String team = teamsDict[(int)participants[key].m_teamId];
+                    String team = teamsDict[participants[key].m_teamId];
                     object listTeam = GlobalSimData.GetValue_Drivers_InfoDict(key, KeyShort.Car);
                     if (listTeam == null || listTeam.ToString() != team)
                     {
@@ -1122,7 +1122,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.SetPlayerID(packetSessionDataNew.m_header.m_playerCarIndex);
 
                 string carClass = GetCarClass(packetSessionDataNew.m_formula);
-                string currentSession = GetSession((SessionType)packetSessionDataNew.m_sessionType);
+                string currentSession = GetSession(packetSessionDataNew.m_sessionType);
                 string currentTrack = "TID_" + packetSessionDataNew.m_trackId.ToString();
                 String subFolder = GetSubFolder(packetSessionDataNew.m_networkGame);
 
@@ -1134,7 +1134,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // needed for session time
                 if (packetSessionDataNew.m_sessionType == SessionType.Race || packetSessionDataNew.m_sessionType == SessionType.Race_2)
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength((int)packetSessionDataNew.m_totalLaps));
+                    GlobalSimData.SetRaceLength(new RaceLength(packetSessionDataNew.m_totalLaps));
                 }
                 else
                 {
@@ -1213,9 +1213,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     //Need to to this according to Codemasters, because in Silverstone they changed the 3rd Sector after starting the Race
                     CustomTimes[] sectorTimes = { new CustomTimes(historyData.m_sector1TimeInMS, !validFlags.HasFlag(ValidFlag.Sector_1), SetLapTimeType.millis),
                                                      new CustomTimes(historyData.m_sector2TimeInMS, !validFlags.HasFlag(ValidFlag.Sector_2), SetLapTimeType.millis),
-                                                     new CustomTimes((int)historyData.m_sector3TimeInMS, !validFlags.HasFlag(ValidFlag.Sector_3), SetLapTimeType.millis) };
+                                                     new CustomTimes(historyData.m_sector3TimeInMS, !validFlags.HasFlag(ValidFlag.Sector_3), SetLapTimeType.millis) };
                 }
-                lapHistoryReceived[(byte)packetSessionHistoryDataNew.m_carIdx] = true;
+                lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx] = true;
             }
 
             //not needed anymore but maybe later...
@@ -1299,7 +1299,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 return "TimeTrial";
             }
-            else if ((byte)SessionType.Q1 <= (byte)m_sessionType && (byte)m_sessionType <= (byte)SessionType.OSQ)
+            else if (SessionType.Q1 <= m_sessionType && m_sessionType <= SessionType.OSQ)
             {
                 return "Qualy";
             }
@@ -1307,7 +1307,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 return "Race";
             }
-            else if ((byte)SessionType.FP1 <= (byte)m_sessionType && (byte)m_sessionType <= (byte)SessionType.Short_P)
+            else if (SessionType.FP1 <= m_sessionType && m_sessionType <= SessionType.Short_P)
             {
                 return "Practice";
             }

@@ -1022,7 +1022,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     GlobalSimData.SetMaxRPM(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_maxRPM);
                 }
 
-                GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.PitLimiter, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[(int)(packetCarStatusDataNew.m_header.m_playerCarIndex)].m_pitLimiterStatus));
+                GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.PitLimiter, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_pitLimiterStatus));
 
                 // DRS values are published only for formula IDs 0, 2 and 3. For other formulas the
                 // DRS LEDs and data keep whatever was last written.
@@ -1030,12 +1030,12 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 {
                     // Any non-zero activation distance counts as "DRS zone ahead", because
                     // Convert.ToBoolean maps every non-zero number to true.
-                    GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_NextZone, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[(int)packetCarStatusDataNew.m_header.m_playerCarIndex].m_drsActivationDistance));
-                    GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_Allowed, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[(int)(packetCarStatusDataNew.m_header.m_playerCarIndex)].m_drsAllowed));
-                    GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_Active, Convert.ToBoolean(packetCarTelemetryDataNew.m_carTelemetryData[(int)packetCarTelemetryDataNew.m_header.m_playerCarIndex].m_drs));
+                    GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_NextZone, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_drsActivationDistance));
+                    GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_Allowed, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_drsAllowed));
+                    GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_Active, Convert.ToBoolean(packetCarTelemetryDataNew.m_carTelemetryData[packetCarTelemetryDataNew.m_header.m_playerCarIndex].m_drs));
 
-                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.DrsAllowed, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[(int)(packetCarStatusDataNew.m_header.m_playerCarIndex)].m_drsAllowed));
-                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.DRS, Convert.ToBoolean(packetCarTelemetryDataNew.m_carTelemetryData[(int)packetCarTelemetryDataNew.m_header.m_playerCarIndex].m_drs));
+                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.DrsAllowed, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_drsAllowed));
+                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.DRS, Convert.ToBoolean(packetCarTelemetryDataNew.m_carTelemetryData[packetCarTelemetryDataNew.m_header.m_playerCarIndex].m_drs));
                 }
 
                 // The first frame after a reset only records ABS, brake bias, fuel mix and TC and
@@ -1147,7 +1147,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // currentLap is the one-based lap from total distance. For example, 11,000 m on a
                 // 5,000 m track gives 3. driverLap below is the zero-based form of the same value,
                 // which is 2.
-                int currentLap = (int)(((float)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_totalDistance / (float)packetSessionDataNew.sessionData2021.m_trackLength)) + 1;
+                int currentLap = (int)(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_totalDistance / packetSessionDataNew.sessionData2021.m_trackLength) + 1;
 
                 float totalDistance = packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_totalDistance;
                 int driverLap = (int)(totalDistance / packetSessionDataNew.sessionData2021.m_trackLength);
@@ -1243,7 +1243,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     // The lap fraction passed here is lap distance over track length. For example,
                     // 2,500 m of 5,000 m gives 0.5. A true return means the driver's state
                     // changed, so positions and gaps are recalculated below.
-                    if (GlobalSimData.UpdateCurrentLapTime(driverID, new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapTimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid), SetLapTimeType.progress), packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector + 1, ((float)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_lapDistance / (float)packetSessionDataNew.sessionData2021.m_trackLength), (PitState)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_pitStatus, false))
+                    if (GlobalSimData.UpdateCurrentLapTime(driverID, new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapTimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid), SetLapTimeType.progress), packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector + 1, (packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_lapDistance / packetSessionDataNew.sessionData2021.m_trackLength), (PitState)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_pitStatus, false))
                     {
                         updatePositions = true;
                     }
@@ -1269,8 +1269,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
             // Fuel uses the player's distance-based lap plus the fraction of the current lap, and
             // is told about flashbacks so the fuel history can be rewound instead of extended.
-            GlobalSimData.UpdateFuel((double)packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_fuelintank,
-                                     (double)packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_fuelCapacity,
+            GlobalSimData.UpdateFuel(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_fuelintank,
+                                     packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_fuelCapacity,
                                      playerLap, (double)packetLapDataNew.packetLapDataNew2021.m_lapData[packetLapDataNew.packetLapDataNew2021.m_header.m_playerCarIndex].m_lapDistance / (double)packetSessionDataNew.sessionData2021.m_trackLength,
                                      true, flashback);
 
@@ -1442,9 +1442,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 if (changed) { GlobalSimData.AddorUpdate_Drivers_InfoDict(driverID, KeyShort.Name, packetParticipantDataNew.m_participants[driverID].m_name); }
 
                 // Team IDs missing from teamsDict leave the stored car value unchanged.
-                if (teamsDict.ContainsKey((int)packetParticipantDataNew.m_participants[driverID].m_teamId))
+                if (teamsDict.ContainsKey(packetParticipantDataNew.m_participants[driverID].m_teamId))
                 {
-                    var team = teamsDict[(int)packetParticipantDataNew.m_participants[driverID].m_teamId];
+                    var team = teamsDict[packetParticipantDataNew.m_participants[driverID].m_teamId];
 
                     storedValue = GlobalSimData.GetValue_Drivers_InfoDict(driverID, KeyShort.Car);
                     changed = false;
@@ -1514,11 +1514,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 if (packetSessionDataNew.sessionData2021.m_sessionType >= F12021UDPFormat.SessionType.R &&
                     packetSessionDataNew.sessionData2021.m_sessionType <= F12021UDPFormat.SessionType.R3)
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength((int)packetSessionDataNew.sessionData2021.m_totalLaps));
+                    GlobalSimData.SetRaceLength(new RaceLength(packetSessionDataNew.sessionData2021.m_totalLaps));
                 }
                 else
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes((int)packetSessionDataNew.sessionData2021.m_sessionDuration * 1000, false)));
+                    GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes(packetSessionDataNew.sessionData2021.m_sessionDuration * 1000, false)));
                 }
 
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.CarClass, carClass);
@@ -1532,7 +1532,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TrackTemp, new CustomInt(packetSessionDataNew.sessionData2021.m_trackTemperature, false));
             // Time left arrives in seconds and is stored in milliseconds. For example, 90 s
             // becomes 90,000 ms.
-            GlobalSimData.UpdateTimeLeft(new CustomTimes((int)packetSessionDataNew.sessionData2021.m_sessionTimeLeft * 1000, false, SetLapTimeType.progress));
+            GlobalSimData.UpdateTimeLeft(new CustomTimes(packetSessionDataNew.sessionData2021.m_sessionTimeLeft * 1000, false, SetLapTimeType.progress));
         }
 
         /// <summary>
@@ -1595,9 +1595,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     CustomTimes lapTime = new CustomTimes(historyData.m_lapTimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Lap));
 
                     CustomTimes[] sectorTimes = new CustomTimes[3];
-                    sectorTimes[0] = new CustomTimes((int)historyData.m_sector1TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_1));
-                    sectorTimes[1] = new CustomTimes((int)historyData.m_sector2TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_2));
-                    sectorTimes[2] = new CustomTimes((int)historyData.m_sector3TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_3));
+                    sectorTimes[0] = new CustomTimes(historyData.m_sector1TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_1));
+                    sectorTimes[1] = new CustomTimes(historyData.m_sector2TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_2));
+                    sectorTimes[2] = new CustomTimes(historyData.m_sector3TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_3));
                 }
                 lapHistoryReceived[carIdx] = true;
             }
