@@ -537,7 +537,7 @@ public class GameSettingMediator : MonoBehaviour
 
                     // Zero is the enum's default value, treated here as an unknown plugin state
                     // for any detected game.
-                    if (pluginResult == 0 && (itemHandler.game.gameSettingType != GameSettingType.GameNotDetected))
+                    if (pluginResult == is_enabled.Unknown && (itemHandler.game.gameSettingType != GameSettingType.GameNotDetected))
                     {
                         itemHandler.SetUnknownState(true);
 

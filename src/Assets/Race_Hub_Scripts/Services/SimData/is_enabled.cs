@@ -1,8 +1,8 @@
 namespace Assets.Race_Hub_Scripts.Services.SimData
 {
     /// <summary>
-    /// Whether a sim sends its data to the app. Unknown must stay 0: the settings screen tests
-    /// the state against 0.
+    /// Whether a sim sends its data to the app. Unknown stays 0, the enum's default, so a state
+    /// never set reads as Unknown.
     /// </summary>
     public enum is_enabled
     {
