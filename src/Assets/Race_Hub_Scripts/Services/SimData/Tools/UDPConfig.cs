@@ -40,9 +40,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
            
             if (GlobalData.CompareIdentifyer(controlNum, true))
             {
-                var wUD = SoftwareUpdateService.GetWinUserDataPath();
+                var userDataPath = SoftwareUpdateService.GetWinUserDataPath();
 
-                var filedir = wUD
+                var filedir = userDataPath
                     + @"UDP_Config\"
                                         + @"UDP_Receive.ini";
 
@@ -180,9 +180,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
             if (udpInfo == null)
                 return forwardingEndPoints;
 
-            var wUD = SoftwareUpdateService.GetWinUserDataPath();
+            var userDataPath = SoftwareUpdateService.GetWinUserDataPath();
 
-            var filePath = wUD
+            var filePath = userDataPath
                                     + @"UDP_Config\"
                                     + id.ToString()
                                     + @".ini";
@@ -253,12 +253,12 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
             if (ip == null)
                 return;
 
-            EndPoint mepoint;
+            EndPoint endpoint;
             try
             {
-                mepoint = new EndPoint()
+                endpoint = new EndPoint()
                 {
-                    IpEndPoint = new IPEndPoint(ip, Convert.ToInt32(forwarding.port)),
+                    IpEndPoint = new IPEndPoint(ip, forwarding.port),
                     Active = forwarding.active,
                     Format = forwarding.format
                 };
@@ -288,7 +288,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
                 if (endp != null)
                 {
                     var endpcheck = endp.Value;
-                    if (endpcheck.IpEndPoint.Port == mepoint.IpEndPoint.Port && endpcheck.IpEndPoint.Address.ToString() == mepoint.IpEndPoint.Address.ToString())
+                    if (endpcheck.IpEndPoint.Port == endpoint.IpEndPoint.Port && endpcheck.IpEndPoint.Address.ToString() == endpoint.IpEndPoint.Address.ToString())
                         return;
                 }
             }
@@ -308,10 +308,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
                 return;
 
             var newEntry = new SectionData(section_Name);
-            newEntry.Keys.AddKey("IP", mepoint.IpEndPoint.Address.ToString());
-            newEntry.Keys.AddKey("port", mepoint.IpEndPoint.Port.ToString());
-            newEntry.Keys.AddKey("active", mepoint.Active.ToString());
-            newEntry.Keys.AddKey("Format", mepoint.Format);
+            newEntry.Keys.AddKey("IP", endpoint.IpEndPoint.Address.ToString());
+            newEntry.Keys.AddKey("port", endpoint.IpEndPoint.Port.ToString());
+            newEntry.Keys.AddKey("active", endpoint.Active.ToString());
+            newEntry.Keys.AddKey("Format", endpoint.Format);
             data.Sections.Add(newEntry);
             
             parser.WriteFile(filedir, data);
@@ -328,10 +328,10 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
             if (forwarding == null)
                 return;
 
-            var wUD = SoftwareUpdateService.GetWinUserDataPath();
+            var userDataPath = SoftwareUpdateService.GetWinUserDataPath();
 
 
-            var filedir = wUD
+            var filedir = userDataPath
                 + @"UDP_Config\"
                 + sim_Id.ToString()
                 + @".ini";
@@ -404,8 +404,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.Tools
             }
             catch
             {
-                EndPoint? mep = null;
-                return mep;
+                return null;
             }
         }
     }
