@@ -941,7 +941,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData
             return f;
         }
 
-        public static PlugInInfo GetPLugIninfo(Sim_ID id)
+        public static PlugInInfo GetPlugInInfo(Sim_ID id)
         {
             if (!isInitialized)
             {
