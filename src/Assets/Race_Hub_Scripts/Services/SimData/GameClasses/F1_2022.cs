@@ -1202,7 +1202,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                                 if (oldSector == 1)
                                 {
-                                    sectorTime = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
+                                    sectorTime = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
                                 }
                                 else
                                 {
@@ -1212,18 +1212,18 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                     // stored without a sector 1 when a packet was missed.
                                     if (driversInSector == 1)
                                     {
-                                        sectorTime = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
+                                        sectorTime = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
                                         GlobalSimData.AddCurrentSector(driverID, sectorTime, Sector.sector1, true);
                                     }
                                     else if (GlobalSimData.GetSectortime(driverID, 0, Sector.sector1).totalTimeInMS <= 0)
                                     {
-                                        sectorTime = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
+                                        sectorTime = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
                                         GlobalSimData.AddCurrentSector(driverID, sectorTime, Sector.sector1);
                                     }
 
                                     // The sector 2 time uses the lap's current invalid flag, as
                                     // does the sector 1 time above.
-                                    sectorTime = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector2TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
+                                    sectorTime = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector2TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
                                 }
 
                                 GlobalSimData.AddCurrentSector(driverID, sectorTime, (Sector)oldSector, true);
