@@ -222,15 +222,15 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         string GetSession(F12021UDPFormat.SessionType m_sessionType)
         {
             string session;
-            if ((byte)m_sessionType <= 0)
+            if (m_sessionType <= F12021UDPFormat.SessionType.Unknown)
             {
                 session = "Unknown";
             }
-            else if ((byte)m_sessionType <= 4)
+            else if (m_sessionType <= F12021UDPFormat.SessionType.Short_P)
             {
                 session = "Practice";
             }
-            else if ((byte)m_sessionType <= 9)
+            else if (m_sessionType <= F12021UDPFormat.SessionType.OSQ)
             {
                 session = "Qualy";
             }
