@@ -56,7 +56,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         enum surface { Tarmac, Rumble_strip, Concrete, Rock, Gravel, Mud, Sand, Grass, Water, Cobblestone, Metal, Ridged };
 
         string sessionTypeLocal;
-        string carIDLocal;
+        string carClassIDLocal;
 
         double SC_Dlta;
 
@@ -1127,7 +1127,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 String subFolder = GetSubFolder(packetSessionDataNew.m_networkGame);
 
                 sessionTypeLocal = currentSession;
-                carIDLocal = carClass;
+                carClassIDLocal = carClass;
 
                 GlobalSimData.CarTrackSessionChange(Sim_ID.F1_2021.ToString(), carClass, currentTrack, currentSession, subFolder, false);
 
