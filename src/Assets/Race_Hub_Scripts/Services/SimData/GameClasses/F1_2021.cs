@@ -56,7 +56,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         enum surface { Tarmac, Rumble_strip, Concrete, Rock, Gravel, Mud, Sand, Grass, Water, Cobblestone, Metal, Ridged };
 
         string sessionTypeLocal;
-        string carIDLocal;
+        string carClassIDLocal;
 
         double SC_Dlta;
 
@@ -408,7 +408,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                         {
                             foreach (byte[] receivedBytes in receivedPackets)
                             {
-                                DoStuff(receivedBytes);
+                                ProcessPacket(receivedBytes);
 
                                 lastTickCount = Environment.TickCount;
                                 notRunning = false;
@@ -452,7 +452,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             BLACK = 8
         }
 
-        void DoStuff(byte[] receiveBytes)
+        void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null) { return; }
 
@@ -662,7 +662,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.PitLimiter, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_pitLimiterStatus));
 
                 // DRS values are only published for formula 0, 2 and 3.
-                if (packetSessionDataNew.m_formula == 0 || packetSessionDataNew.m_formula == 2 || packetSessionDataNew.m_formula == 3)
+                if (packetSessionDataNew.m_formula == (byte)CarClass.F1Mod || packetSessionDataNew.m_formula == (byte)CarClass.F2 || packetSessionDataNew.m_formula == (byte)CarClass.F1Gen)
                 {
                     GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_NextZone, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_drsActivationDistance));
                     GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_Allowed, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_drsAllowed));
@@ -715,7 +715,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
 
                 // Battery and energy values are only published for formula 0 and 3.
-                if (packetSessionDataNew.m_formula == 3 || packetSessionDataNew.m_formula == 0)
+                if (packetSessionDataNew.m_formula == (byte)CarClass.F1Gen || packetSessionDataNew.m_formula == (byte)CarClass.F1Mod)
                 {
                     // A store of 4,000,000 reads as a full bar (1.0). Bat_Lvl uses a divisor 100
                     // times smaller to get a percentage. For example, 2,000,000 gives 0.5 for the
@@ -1002,7 +1002,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // processed, so the trimming above runs once for each rewind.
                 flashback = false;
 
-                // DoStuff only notifies the display after a full frame was published here.
+                // ProcessPacket only notifies the display after a full frame was published here.
                 refreshLCD = true;
                 lastPacketLapDataNew = packetLapDataNew;
             }
@@ -1018,7 +1018,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         /// </summary>
         void SetRevArray(int teamId, byte formula)
         {
-            if(formula == 2 || formula == 7)
+            if(formula == (byte)CarClass.F2 || formula == (byte)CarClass.F2_2021)
                 revPercentLED = new byte[] { 30, 33, 37, 40, 43, 53, 56, 60, 63, 66, 71, 75, 78, 87, 95, 95 };
             else
             {
@@ -1070,9 +1070,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                 // Team ids missing from teamsDict leave the car entry unchanged instead of writing
                 // an empty name.
-                if (teamsDict.ContainsKey((int)participants[key].m_teamId))
+                if (teamsDict.ContainsKey(participants[key].m_teamId))
                 {
-                    String team = teamsDict[(int)participants[key].m_teamId];
+                    String team = teamsDict[participants[key].m_teamId];
                     object listTeam = GlobalSimData.GetValue_Drivers_InfoDict(key, KeyShort.Car);
                     if (listTeam == null || listTeam.ToString() != team)
                     {
@@ -1122,19 +1122,19 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 GlobalSimData.SetPlayerID(packetSessionDataNew.m_header.m_playerCarIndex);
 
                 string carClass = GetCarClass(packetSessionDataNew.m_formula);
-                string currentSession = GetSession((SessionType)packetSessionDataNew.m_sessionType);
+                string currentSession = GetSession(packetSessionDataNew.m_sessionType);
                 string currentTrack = "TID_" + packetSessionDataNew.m_trackId.ToString();
                 String subFolder = GetSubFolder(packetSessionDataNew.m_networkGame);
 
                 sessionTypeLocal = currentSession;
-                carIDLocal = carClass;
+                carClassIDLocal = carClass;
 
                 GlobalSimData.CarTrackSessionChange(Sim_ID.F1_2021.ToString(), carClass, currentTrack, currentSession, subFolder, false);
 
                 // needed for session time
                 if (packetSessionDataNew.m_sessionType == SessionType.Race || packetSessionDataNew.m_sessionType == SessionType.Race_2)
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength((int)packetSessionDataNew.m_totalLaps));
+                    GlobalSimData.SetRaceLength(new RaceLength(packetSessionDataNew.m_totalLaps));
                 }
                 else
                 {
@@ -1213,9 +1213,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     //Need to to this according to Codemasters, because in Silverstone they changed the 3rd Sector after starting the Race
                     CustomTimes[] sectorTimes = { new CustomTimes(historyData.m_sector1TimeInMS, !validFlags.HasFlag(ValidFlag.Sector_1), SetLapTimeType.millis),
                                                      new CustomTimes(historyData.m_sector2TimeInMS, !validFlags.HasFlag(ValidFlag.Sector_2), SetLapTimeType.millis),
-                                                     new CustomTimes((int)historyData.m_sector3TimeInMS, !validFlags.HasFlag(ValidFlag.Sector_3), SetLapTimeType.millis) };
+                                                     new CustomTimes(historyData.m_sector3TimeInMS, !validFlags.HasFlag(ValidFlag.Sector_3), SetLapTimeType.millis) };
                 }
-                lapHistoryReceived[(byte)packetSessionHistoryDataNew.m_carIdx] = true;
+                lapHistoryReceived[packetSessionHistoryDataNew.m_carIdx] = true;
             }
 
             //not needed anymore but maybe later...
@@ -1299,7 +1299,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 return "TimeTrial";
             }
-            else if ((byte)SessionType.Q1 <= (byte)m_sessionType && (byte)m_sessionType <= (byte)SessionType.OSQ)
+            else if (SessionType.Q1 <= m_sessionType && m_sessionType <= SessionType.OSQ)
             {
                 return "Qualy";
             }
@@ -1307,7 +1307,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             {
                 return "Race";
             }
-            else if ((byte)SessionType.FP1 <= (byte)m_sessionType && (byte)m_sessionType <= (byte)SessionType.Short_P)
+            else if (SessionType.FP1 <= m_sessionType && m_sessionType <= SessionType.Short_P)
             {
                 return "Practice";
             }

@@ -222,15 +222,15 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         string GetSession(F12021UDPFormat.SessionType m_sessionType)
         {
             string session;
-            if ((byte)m_sessionType <= 0)
+            if (m_sessionType <= F12021UDPFormat.SessionType.Unknown)
             {
                 session = "Unknown";
             }
-            else if ((byte)m_sessionType <= 4)
+            else if (m_sessionType <= F12021UDPFormat.SessionType.Short_P)
             {
                 session = "Practice";
             }
-            else if ((byte)m_sessionType <= 9)
+            else if (m_sessionType <= F12021UDPFormat.SessionType.OSQ)
             {
                 session = "Qualy";
             }
@@ -755,7 +755,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     {
                         for (int i = 0; i < bytes.Count; i++)
                         {
-                            DoStuff(bytes[i]);
+                            ProcessPacket(bytes[i]);
                             // The timestamp is refreshed per datagram, so the 2000 ms silence
                             // window counts from the last packet handled, not from the last poll.
                             lastReceivedTime = Environment.TickCount;
@@ -776,7 +776,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         /// Decodes one datagram and routes it by packet type. All exceptions are swallowed, so a
         /// malformed packet is simply skipped.
         /// </summary>
-        private void DoStuff(byte[] receiveBytes)
+        private void ProcessPacket(byte[] receiveBytes)
         {
             if (receiveBytes == null) { return; }
             try
@@ -908,7 +908,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // that actually holds an entry for the player index. Until both have arrived,
                 // nothing is reset or refreshed.
                 if (packetSessionDataNew == null) { return; }
-                if (packetSessionDataNew.sessionData2021.m_sessionType == 0) { return; }
+                if (packetSessionDataNew.sessionData2021.m_sessionType == F12021UDPFormat.SessionType.Unknown) { return; }
                 if (packetCarStatusDataNew == null) { return; }
                 // The player car index comes from the header, so it is checked against the status
                 // array length before anything indexes the array with it.
@@ -982,25 +982,25 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // over from an earlier frame is therefore cleared as soon as the status value
                 // changes. Only one of these can be true at a time, because they all test the same
                 // byte for different values.
-                if (CarStatus.m_vehicleFiaFlags == 8) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlackFlag, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.BLACK) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlackFlag, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlackFlag, false); }
 
-                if (CarStatus.m_vehicleFiaFlags == 2) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlueFlag, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.BLUE) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlueFlag, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.BlueFlag, false); }
 
-                if (CarStatus.m_vehicleFiaFlags == 6) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.ChequeredFlag, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.CHEQUERED) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.ChequeredFlag, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.ChequeredFlag, false); }
 
-                if (CarStatus.m_vehicleFiaFlags == 7) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.DoubleYellow, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.Double_YELLOW) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.DoubleYellow, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.DoubleYellow, false); }
 
-                if (CarStatus.m_vehicleFiaFlags == 1) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.GreenFlag, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.GREEN) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.GreenFlag, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.GreenFlag, false); }
 
-                if (CarStatus.m_vehicleFiaFlags == 5) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.WhiteFlag, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.WHITE) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.WhiteFlag, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.WhiteFlag, false); }
 
-                if (CarStatus.m_vehicleFiaFlags == 3) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.YellowFlag, true); }
+                if (CarStatus.m_vehicleFiaFlags == (sbyte)FlagColours.YELLOW) { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.YellowFlag, true); }
                 else { GlobalSimData.AddorUpdate_FlagDictionary(FIA_Flags.YellowFlag, false); }
 
 
@@ -1022,20 +1022,20 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     GlobalSimData.SetMaxRPM(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_maxRPM);
                 }
 
-                GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.PitLimiter, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[(int)(packetCarStatusDataNew.m_header.m_playerCarIndex)].m_pitLimiterStatus));
+                GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.PitLimiter, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_pitLimiterStatus));
 
                 // DRS values are published only for formula IDs 0, 2 and 3. For other formulas the
                 // DRS LEDs and data keep whatever was last written.
-                if (packetSessionDataNew.sessionData2021.m_formula == 0 || packetSessionDataNew.sessionData2021.m_formula == 2 || packetSessionDataNew.sessionData2021.m_formula == 3)
+                if (packetSessionDataNew.sessionData2021.m_formula == (byte)CarClass.F1Mod || packetSessionDataNew.sessionData2021.m_formula == (byte)CarClass.F2 || packetSessionDataNew.sessionData2021.m_formula == (byte)CarClass.F1Gen)
                 {
                     // Any non-zero activation distance counts as "DRS zone ahead", because
                     // Convert.ToBoolean maps every non-zero number to true.
-                    GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_NextZone, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[(int)packetCarStatusDataNew.m_header.m_playerCarIndex].m_drsActivationDistance));
-                    GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_Allowed, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[(int)(packetCarStatusDataNew.m_header.m_playerCarIndex)].m_drsAllowed));
-                    GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_Active, Convert.ToBoolean(packetCarTelemetryDataNew.m_carTelemetryData[(int)packetCarTelemetryDataNew.m_header.m_playerCarIndex].m_drs));
+                    GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_NextZone, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_drsActivationDistance));
+                    GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_Allowed, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_drsAllowed));
+                    GlobalSimData.AddorUpdate_LedDictionary(LED_EventNew.DRS_Active, Convert.ToBoolean(packetCarTelemetryDataNew.m_carTelemetryData[packetCarTelemetryDataNew.m_header.m_playerCarIndex].m_drs));
 
-                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.DrsAllowed, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[(int)(packetCarStatusDataNew.m_header.m_playerCarIndex)].m_drsAllowed));
-                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.DRS, Convert.ToBoolean(packetCarTelemetryDataNew.m_carTelemetryData[(int)packetCarTelemetryDataNew.m_header.m_playerCarIndex].m_drs));
+                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.DrsAllowed, Convert.ToBoolean(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_drsAllowed));
+                    GlobalSimData.AddorUpdate_DataDictionary(KeyShort.DRS, Convert.ToBoolean(packetCarTelemetryDataNew.m_carTelemetryData[packetCarTelemetryDataNew.m_header.m_playerCarIndex].m_drs));
                 }
 
                 // The first frame after a reset only records ABS, brake bias, fuel mix and TC and
@@ -1086,7 +1086,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 }
 
                 // ERS values are published only for formula IDs 0 and 3.
-                if (packetSessionDataNew.sessionData2021.m_formula == 3 || packetSessionDataNew.sessionData2021.m_formula == 0)
+                if (packetSessionDataNew.sessionData2021.m_formula == (byte)CarClass.F1Gen || packetSessionDataNew.sessionData2021.m_formula == (byte)CarClass.F1Mod)
                 {
                     // Store energy divided by 4,000,000 gives the fraction used for the bars. The
                     // same value divided by 40,000 gives the percentage shown. For example,
@@ -1137,7 +1137,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             int playerLap = packetLapDataNew.packetLapDataNew2021.m_lapData[playerCarIndex].m_currentLapNum - 1;
 
             int driversLapCount = 0;
-            bool DriverAdded = false;
+            bool updatePositions = false;
 
             // Lap and sector bookkeeping is done for every driver already registered by AddDriver,
             // not only for the player.
@@ -1147,7 +1147,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // currentLap is the one-based lap from total distance. For example, 11,000 m on a
                 // 5,000 m track gives 3. driverLap below is the zero-based form of the same value,
                 // which is 2.
-                int currentLap = (int)(((float)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_totalDistance / (float)packetSessionDataNew.sessionData2021.m_trackLength)) + 1;
+                int currentLap = (int)(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_totalDistance / packetSessionDataNew.sessionData2021.m_trackLength) + 1;
 
                 float totalDistance = packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_totalDistance;
                 int driverLap = (int)(totalDistance / packetSessionDataNew.sessionData2021.m_trackLength);
@@ -1167,13 +1167,13 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     // the last lap time is added under the zero-based lap number.
                     if (driversLapCount < currentLap)
                     {
-                        DriverAdded = true;
+                        updatePositions = true;
                         GlobalSimData.AddLap(driverID, new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_lastLapTimeInMS, false), driverLap, true, false);
                         driversLapCount = GlobalSimData.GetDriversLapCount(driverID);
                     }
                     else if (driversLapCount != driverLap + 1 && flashback)
                     {
-                        DriverAdded = true;
+                        updatePositions = true;
                         GlobalSimData.RemoveLaps(driverID, currentLap, packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector + 1, true);
                         driversLapCount = GlobalSimData.GetDriversLapCount(driverID);
                     }
@@ -1183,7 +1183,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     // the +1 in these comparisons.
                     if (driversInSector != packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector + 1)
                     {
-                        DriverAdded = true;
+                        updatePositions = true;
                         if (flashback)
                         {// Erase current sector and ahead
                             // A flashback erases the current sector and the sectors after it,
@@ -1202,7 +1202,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
 
                                 if (oldSector == 1)
                                 {
-                                    sectorTime = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
+                                    sectorTime = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
                                 }
                                 else
                                 {
@@ -1212,18 +1212,18 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                                     // stored without a sector 1 when a packet was missed.
                                     if (driversInSector == 1)
                                     {
-                                        sectorTime = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
+                                        sectorTime = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
                                         GlobalSimData.AddCurrentSector(driverID, sectorTime, Sector.sector1, true);
                                     }
                                     else if (GlobalSimData.GetSectortime(driverID, 0, Sector.sector1).totalTimeInMS <= 0)
                                     {
-                                        sectorTime = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
+                                        sectorTime = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector1TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
                                         GlobalSimData.AddCurrentSector(driverID, sectorTime, Sector.sector1);
                                     }
 
                                     // The sector 2 time uses the lap's current invalid flag, as
                                     // does the sector 1 time above.
-                                    sectorTime = new CustomTimes((int)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector2TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
+                                    sectorTime = new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector2TimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid));
                                 }
 
                                 GlobalSimData.AddCurrentSector(driverID, sectorTime, (Sector)oldSector, true);
@@ -1243,9 +1243,9 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                     // The lap fraction passed here is lap distance over track length. For example,
                     // 2,500 m of 5,000 m gives 0.5. A true return means the driver's state
                     // changed, so positions and gaps are recalculated below.
-                    if (GlobalSimData.UpdateCurrentLapTime(driverID, new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapTimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid), SetLapTimeType.progress), packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector + 1, ((float)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_lapDistance / (float)packetSessionDataNew.sessionData2021.m_trackLength), (PitState)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_pitStatus, false))
+                    if (GlobalSimData.UpdateCurrentLapTime(driverID, new CustomTimes(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapTimeInMS, Convert.ToBoolean(packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_currentLapInvalid), SetLapTimeType.progress), packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_sector + 1, (packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_lapDistance / packetSessionDataNew.sessionData2021.m_trackLength), (PitState)packetLapDataNew.packetLapDataNew2021.m_lapData[driverID].m_pitStatus, false))
                     {
-                        DriverAdded = true;
+                        updatePositions = true;
                     }
                 }
             }
@@ -1253,7 +1253,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             // Positions are rebuilt when fewer are known than the active car count (once a
             // participants packet has given it), or when any driver changed in this frame. Race
             // sessions order by race progress and all other sessions by best times.
-            if ((packetParticipantDataNew != null && GlobalSimData.GetPosCount() < packetParticipantDataNew.m_numActiveCars) || DriverAdded)
+            if ((packetParticipantDataNew != null && GlobalSimData.GetPosCount() < packetParticipantDataNew.m_numActiveCars) || updatePositions)
             {
                 if (packetSessionDataNew.sessionData2021.m_sessionType >= F12021UDPFormat.SessionType.R &&
                     packetSessionDataNew.sessionData2021.m_sessionType <= F12021UDPFormat.SessionType.R3)
@@ -1269,8 +1269,8 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             }
             // Fuel uses the player's distance-based lap plus the fraction of the current lap, and
             // is told about flashbacks so the fuel history can be rewound instead of extended.
-            GlobalSimData.UpdateFuel((double)packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_fuelintank,
-                                     (double)packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_fuelCapacity,
+            GlobalSimData.UpdateFuel(packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_fuelintank,
+                                     packetCarStatusDataNew.m_carStatusData[packetCarStatusDataNew.m_header.m_playerCarIndex].m_fuelCapacity,
                                      playerLap, (double)packetLapDataNew.packetLapDataNew2021.m_lapData[packetLapDataNew.packetLapDataNew2021.m_header.m_playerCarIndex].m_lapDistance / (double)packetSessionDataNew.sessionData2021.m_trackLength,
                                      true, flashback);
 
@@ -1427,38 +1427,38 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             // avoids needless updates to the shared driver data.
             foreach (var driverID in GlobalSimData.GetDriverIDs())
             {
-                var tValue = GlobalSimData.GetValue_Drivers_InfoDict(driverID, KeyShort.Name);
-                bool b = false;
+                var storedValue = GlobalSimData.GetValue_Drivers_InfoDict(driverID, KeyShort.Name);
+                bool changed = false;
 
-                if (tValue == null)
+                if (storedValue == null)
                 {
-                    b = true;
+                    changed = true;
                 }
-                else if (tValue.ToString() != packetParticipantDataNew.m_participants[driverID].m_name)
+                else if (storedValue.ToString() != packetParticipantDataNew.m_participants[driverID].m_name)
                 {
-                    b = true;
+                    changed = true;
                 }
 
-                if (b) { GlobalSimData.AddorUpdate_Drivers_InfoDict(driverID, KeyShort.Name, packetParticipantDataNew.m_participants[driverID].m_name); }
+                if (changed) { GlobalSimData.AddorUpdate_Drivers_InfoDict(driverID, KeyShort.Name, packetParticipantDataNew.m_participants[driverID].m_name); }
 
                 // Team IDs missing from teamsDict leave the stored car value unchanged.
-                if (teamsDict.ContainsKey((int)packetParticipantDataNew.m_participants[driverID].m_teamId))
+                if (teamsDict.ContainsKey(packetParticipantDataNew.m_participants[driverID].m_teamId))
                 {
-                    var team = teamsDict[(int)packetParticipantDataNew.m_participants[driverID].m_teamId];
+                    var team = teamsDict[packetParticipantDataNew.m_participants[driverID].m_teamId];
 
-                    tValue = GlobalSimData.GetValue_Drivers_InfoDict(driverID, KeyShort.Car);
-                    b = false;
+                    storedValue = GlobalSimData.GetValue_Drivers_InfoDict(driverID, KeyShort.Car);
+                    changed = false;
 
-                    if (tValue == null)
+                    if (storedValue == null)
                     {
-                        b = true;
+                        changed = true;
                     }
-                    else if (tValue.ToString() != team)
+                    else if (storedValue.ToString() != team)
                     {
-                        b = true;
+                        changed = true;
                     }
 
-                    if (b)
+                    if (changed)
                     { GlobalSimData.AddorUpdate_Drivers_InfoDict(driverID, KeyShort.Car, team); }
                 }
             }
@@ -1479,7 +1479,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             // meters.
             for (int i = 0; i < packetLapDataNew.packetLapDataNew2021.m_lapData.Length; i++)
             {
-                if (packetLapDataNew.packetLapDataNew2021.m_lapData[i].m_resultStatus != 0 && !driverIds.Contains(i))
+                if (packetLapDataNew.packetLapDataNew2021.m_lapData[i].m_resultStatus != F12021UDPFormat.ResultStatus.Invalid && !driverIds.Contains(i))
                 {
                     GlobalSimData.AddDriver(i, packetLapDataNew.packetLapDataNew2021.m_lapData[i].m_currentLapNum - 1, packetSessionDataNew.sessionData2021.m_trackLength, PersonalBestData.Unit.meters, 5);
                 }
@@ -1514,11 +1514,11 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 if (packetSessionDataNew.sessionData2021.m_sessionType >= F12021UDPFormat.SessionType.R &&
                     packetSessionDataNew.sessionData2021.m_sessionType <= F12021UDPFormat.SessionType.R3)
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength((int)packetSessionDataNew.sessionData2021.m_totalLaps));
+                    GlobalSimData.SetRaceLength(new RaceLength(packetSessionDataNew.sessionData2021.m_totalLaps));
                 }
                 else
                 {
-                    GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes((int)packetSessionDataNew.sessionData2021.m_sessionDuration * 1000, false)));
+                    GlobalSimData.SetRaceLength(new RaceLength(new CustomTimes(packetSessionDataNew.sessionData2021.m_sessionDuration * 1000, false)));
                 }
 
                 GlobalSimData.AddorUpdate_DataDictionary(KeyShort.CarClass, carClass);
@@ -1532,7 +1532,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
             GlobalSimData.AddorUpdate_DataDictionary(KeyShort.TrackTemp, new CustomInt(packetSessionDataNew.sessionData2021.m_trackTemperature, false));
             // Time left arrives in seconds and is stored in milliseconds. For example, 90 s
             // becomes 90,000 ms.
-            GlobalSimData.UpdateTimeLeft(new CustomTimes((int)packetSessionDataNew.sessionData2021.m_sessionTimeLeft * 1000, false, SetLapTimeType.progress));
+            GlobalSimData.UpdateTimeLeft(new CustomTimes(packetSessionDataNew.sessionData2021.m_sessionTimeLeft * 1000, false, SetLapTimeType.progress));
         }
 
         /// <summary>
@@ -1587,17 +1587,17 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
                 // The loop starts at index 1, so the first history entry is never read.
                 for (int i = 1; i < numLaps; i++)
                 {
-                    F12021UDPFormat.LapHistoryData lastLap = packetSessionHistoryDataNew.m_lapHistoryData[i];
+                    F12021UDPFormat.LapHistoryData historyData = packetSessionHistoryDataNew.m_lapHistoryData[i];
 
-                    var validFlags = (F12021UDPFormat.ValidFlag)lastLap.m_lapValidBitFlags;
+                    var validFlags = (F12021UDPFormat.ValidFlag)historyData.m_lapValidBitFlags;
 
                     // A time is flagged invalid when its valid bit is absent.
-                    CustomTimes lapTYime = new CustomTimes(lastLap.m_lapTimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Lap));
+                    CustomTimes lapTime = new CustomTimes(historyData.m_lapTimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Lap));
 
                     CustomTimes[] sectorTimes = new CustomTimes[3];
-                    sectorTimes[0] = new CustomTimes((int)lastLap.m_sector1TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_1));
-                    sectorTimes[1] = new CustomTimes((int)lastLap.m_sector2TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_2));
-                    sectorTimes[2] = new CustomTimes((int)lastLap.m_sector3TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_3));
+                    sectorTimes[0] = new CustomTimes(historyData.m_sector1TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_1));
+                    sectorTimes[1] = new CustomTimes(historyData.m_sector2TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_2));
+                    sectorTimes[2] = new CustomTimes(historyData.m_sector3TimeInMS, !validFlags.HasFlag(F12021UDPFormat.ValidFlag.Sector_3));
                 }
                 lapHistoryReceived[carIdx] = true;
             }
@@ -1662,7 +1662,7 @@ namespace Assets.Race_Hub_Scripts.Services.SimData.GameClasses
         {
             // Formula IDs 2 and 7 (both F2 per GetCarClass) use their own thresholds regardless of
             // team.
-            if (formula == 2 || formula == 7)
+            if (formula == (byte)CarClass.F2 || formula == (byte)CarClass.F2_2021)
             {
                 revPercentLED = new byte[] { 30, 33, 37, 40, 43, 53, 56, 60, 63, 66, 71, 75, 78, 87, 95, 95 };
                 return;
