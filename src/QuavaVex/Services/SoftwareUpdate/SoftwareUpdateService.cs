@@ -72,10 +72,10 @@ namespace QuavaVex.Services.SoftwareUpdate
 
         private static Dictionary<SimDeviceType, Version> _requiredRaceHubVersionsForFirmwareUpdate;
         private static Dictionary<SimDeviceType, Version> _firmwareVersionsNewest;
-        private static Dictionary<SimDeviceType, MelteNoupportedVersions> _firmwareVersionsSupported = new Dictionary<SimDeviceType, MelteNoupportedVersions>()
+        private static Dictionary<SimDeviceType, MelteNoSupportedVersions> _firmwareVersionsSupported = new Dictionary<SimDeviceType, MelteNoSupportedVersions>()
         {
             //Default to only supporting new version on steering wheel
-            {SimDeviceType.SteeringWheel, new MelteNoupportedVersions(new Version(1,0,0), null, SimDeviceType.SteeringWheel)}
+            {SimDeviceType.SteeringWheel, new MelteNoSupportedVersions(new Version(1,0,0), null, SimDeviceType.SteeringWheel)}
         };
 
         private static Timer updateCheckTimer;
@@ -925,7 +925,7 @@ namespace QuavaVex.Services.SoftwareUpdate
                             secondParsedVersion = Version.Parse(splittedVersions[1]);
                         }
 
-                        _firmwareVersionsSupported[deviceType] = new MelteNoupportedVersions(firstParsedVersion, secondParsedVersion, deviceType);
+                        _firmwareVersionsSupported[deviceType] = new MelteNoSupportedVersions(firstParsedVersion, secondParsedVersion, deviceType);
                     }
                     catch (Exception e)
                     {

@@ -8,13 +8,13 @@ namespace QuavaVex.Services.SoftwareUpdate
     /// The firmware versions of a device type that this RaceHub version supports. No maximum means every
     /// version from the minimum on.
     /// </summary>
-    public class MelteNoupportedVersions
+    public class MelteNoSupportedVersions
     {
         public readonly Version MinVersion;
         public readonly Version MaxVersion;
         public readonly SimDeviceType DeviceType;
 
-        public MelteNoupportedVersions(Version minVersion, Version maxVersion, SimDeviceType deviceType)
+        public MelteNoSupportedVersions(Version minVersion, Version maxVersion, SimDeviceType deviceType)
         {
             MinVersion = minVersion;
             MaxVersion = maxVersion;
