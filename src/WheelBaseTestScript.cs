@@ -139,7 +139,7 @@ public class WheelbaseTestScript : MonoBehaviour
                 return;
             }
 
-            SoftwareUpdateService.DownloadeFileToUsbDevice(usbDevice, rawMemory,
+            SoftwareUpdateService.DownloadFileToUsbDevice(usbDevice, rawMemory,
                 (o, args) =>
                 {
                 });

@@ -660,7 +660,7 @@ namespace QuavaVex.Services.SoftwareUpdate
                 Segment firmwareFileToFlash = new Segment(device.AddressFirmwareStart, firmware);
                 RawMemory rawFileToUpload = new RawMemory();
                 rawFileToUpload.TryAddSegment(firmwareFileToFlash);
-                DownloadeFileToUsbDevice(usbDevice, rawFileToUpload, OnDownloadFileProgress);
+                DownloadFileToUsbDevice(usbDevice, rawFileToUpload, OnDownloadFileProgress);
 
                 if (id.DeviceType == SimDeviceType.Wheelbase)
                 {
@@ -686,7 +686,7 @@ namespace QuavaVex.Services.SoftwareUpdate
             IsUpdatingFirmware = false;
         }
 
-        public static void DownloadeFileToUsbDevice(Device usbDevice, RawMemory rawMemory, Action<object, ProgressChangedEventArgs> downloadProgressChangedMethod)
+        public static void DownloadFileToUsbDevice(Device usbDevice, RawMemory rawMemory, Action<object, ProgressChangedEventArgs> downloadProgressChangedMethod)
         {
             usbDevice.DownloadProgressChanged += (o, e) => downloadProgressChangedMethod(o, e);
             usbDevice.DownloadFirmware(rawMemory);
