@@ -295,8 +295,8 @@ namespace QuavaVex.Services.SoftwareUpdate
 
         public static UpdateState CheckFirmwareVersionSTM(DateBasedFirmwareVersion STMfirmwareVersion, SimDeviceType type)
         {
-            UpdateState requiredRaceHubVersion = GetRaceHubUpdateStateForFirmware(type);
-            if (requiredRaceHubVersion == UpdateState.OutDated || requiredRaceHubVersion == UpdateState.Unknown)
+            UpdateState raceHubUpdateState = GetRaceHubUpdateStateForFirmware(type);
+            if (raceHubUpdateState == UpdateState.OutDated || raceHubUpdateState == UpdateState.Unknown)
             {
                 return UpdateState.Unknown;
             }
@@ -355,8 +355,8 @@ namespace QuavaVex.Services.SoftwareUpdate
 
         public static UpdateState CheckFirmwareVersionVsOnline(SimDeviceType deviceType, VersionBasedFirmwareVersion firmwareVersion)
         {
-            UpdateState requiredRaceHubVersion = GetRaceHubUpdateStateForFirmware(deviceType);
-            if (requiredRaceHubVersion == UpdateState.OutDated || requiredRaceHubVersion == UpdateState.Unknown)
+            UpdateState raceHubUpdateState = GetRaceHubUpdateStateForFirmware(deviceType);
+            if (raceHubUpdateState == UpdateState.OutDated || raceHubUpdateState == UpdateState.Unknown)
             {
                 return UpdateState.Unknown;
             }
@@ -874,7 +874,7 @@ namespace QuavaVex.Services.SoftwareUpdate
             using (WebClient webClient = new WebClient())
             {
                 webClient.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
-                string didDownloadStringReturn = null;
+                string fileContent = null;
                 string fileName = "RaceHub V" + CurrentVersion.ToString(3) + " Supported Firmware Versions.txt";
                 string localPathToFile = DownloadFolder + fileName;
                 bool didDownloadFile = false;
@@ -887,7 +887,7 @@ namespace QuavaVex.Services.SoftwareUpdate
                         return;
                     }
                     didDownloadFile = true;
-                    didDownloadStringReturn = File.ReadAllText(localPathToFile);
+                    fileContent = File.ReadAllText(localPathToFile);
                 }
                 catch (Exception)
                 {
@@ -895,16 +895,16 @@ namespace QuavaVex.Services.SoftwareUpdate
 
                     if (!didDownloadFile && File.Exists(localPathToFile))
                     {
-                        didDownloadStringReturn = File.ReadAllText(localPathToFile);
+                        fileContent = File.ReadAllText(localPathToFile);
                     }
                 }
 
-                if (didDownloadStringReturn == null)
+                if (fileContent == null)
                 {
                     return;
                 }
 
-                string[] lines = didDownloadStringReturn.Split('\n');
+                string[] lines = fileContent.Split('\n');
 
                 foreach (string line in lines)
                 {
