@@ -804,11 +804,7 @@ namespace QuavaVex.Services.SoftwareUpdate
 
             if (!InternetConnectionService.IsConnectedToInternet) return;
 
-            using (var webclient = new WebClient())
-            {
-                webclient.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
-                DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "requiredracehubversions.txt", _requiredRaceHubVersionsForFirmwareUpdate);
-            }
+            DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "requiredracehubversions.txt", _requiredRaceHubVersionsForFirmwareUpdate);
         }
         
         /// <summary>
@@ -819,11 +815,7 @@ namespace QuavaVex.Services.SoftwareUpdate
             _firmwareVersionsNewest = new Dictionary<SimDeviceType, Version>(Enum.GetValues(typeof(SimDeviceType)).Length);
 
             if (!InternetConnectionService.IsConnectedToInternet) return;
-            using (var webclient = new WebClient())
-            {
-                webclient.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
-                DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "NewestFirmwareVersions.txt", _firmwareVersionsNewest);
-            }
+            DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "NewestFirmwareVersions.txt", _firmwareVersionsNewest);
         }
 
         /// <summary>
