@@ -72,10 +72,10 @@ namespace QuavaVex.Services.SoftwareUpdate
 
         private static Dictionary<SimDeviceType, Version> _requiredRaceHubVersionsForFirmwareUpdate;
         private static Dictionary<SimDeviceType, Version> _firmwareVersionsNewest;
-        private static Dictionary<SimDeviceType, MelteNoupportedVersions> _firmwareVersionsSupported = new Dictionary<SimDeviceType, MelteNoupportedVersions>()
+        private static Dictionary<SimDeviceType, MelteNoSupportedVersions> _firmwareVersionsSupported = new Dictionary<SimDeviceType, MelteNoSupportedVersions>()
         {
             //Default to only supporting new version on steering wheel
-            {SimDeviceType.SteeringWheel, new MelteNoupportedVersions(new Version(1,0,0), null, SimDeviceType.SteeringWheel)}
+            {SimDeviceType.SteeringWheel, new MelteNoSupportedVersions(new Version(1,0,0), null, SimDeviceType.SteeringWheel)}
         };
 
         private static Timer updateCheckTimer;
@@ -295,8 +295,8 @@ namespace QuavaVex.Services.SoftwareUpdate
 
         public static UpdateState CheckFirmwareVersionSTM(DateBasedFirmwareVersion STMfirmwareVersion, SimDeviceType type)
         {
-            UpdateState requiredRaceHubVersion = GetRaceHubUpdateStateForFirmware(type);
-            if (requiredRaceHubVersion == UpdateState.OutDated || requiredRaceHubVersion == UpdateState.Unknown)
+            UpdateState raceHubUpdateState = GetRaceHubUpdateStateForFirmware(type);
+            if (raceHubUpdateState == UpdateState.OutDated || raceHubUpdateState == UpdateState.Unknown)
             {
                 return UpdateState.Unknown;
             }
@@ -355,8 +355,8 @@ namespace QuavaVex.Services.SoftwareUpdate
 
         public static UpdateState CheckFirmwareVersionVsOnline(SimDeviceType deviceType, VersionBasedFirmwareVersion firmwareVersion)
         {
-            UpdateState requiredRaceHubVersion = GetRaceHubUpdateStateForFirmware(deviceType);
-            if (requiredRaceHubVersion == UpdateState.OutDated || requiredRaceHubVersion == UpdateState.Unknown)
+            UpdateState raceHubUpdateState = GetRaceHubUpdateStateForFirmware(deviceType);
+            if (raceHubUpdateState == UpdateState.OutDated || raceHubUpdateState == UpdateState.Unknown)
             {
                 return UpdateState.Unknown;
             }
@@ -660,7 +660,7 @@ namespace QuavaVex.Services.SoftwareUpdate
                 Segment firmwareFileToFlash = new Segment(device.AddressFirmwareStart, firmware);
                 RawMemory rawFileToUpload = new RawMemory();
                 rawFileToUpload.TryAddSegment(firmwareFileToFlash);
-                DownloadeFileToUsbDevice(usbDevice, rawFileToUpload, OnDownloadFileProgress);
+                DownloadFileToUsbDevice(usbDevice, rawFileToUpload, OnDownloadFileProgress);
 
                 if (id.DeviceType == SimDeviceType.Wheelbase)
                 {
@@ -686,7 +686,7 @@ namespace QuavaVex.Services.SoftwareUpdate
             IsUpdatingFirmware = false;
         }
 
-        public static void DownloadeFileToUsbDevice(Device usbDevice, RawMemory rawMemory, Action<object, ProgressChangedEventArgs> downloadProgressChangedMethod)
+        public static void DownloadFileToUsbDevice(Device usbDevice, RawMemory rawMemory, Action<object, ProgressChangedEventArgs> downloadProgressChangedMethod)
         {
             usbDevice.DownloadProgressChanged += (o, e) => downloadProgressChangedMethod(o, e);
             usbDevice.DownloadFirmware(rawMemory);
@@ -804,11 +804,7 @@ namespace QuavaVex.Services.SoftwareUpdate
 
             if (!InternetConnectionService.IsConnectedToInternet) return;
 
-            using (var webclient = new WebClient())
-            {
-                webclient.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
-                DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "requiredracehubversions.txt", _requiredRaceHubVersionsForFirmwareUpdate);
-            }
+            DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "requiredracehubversions.txt", _requiredRaceHubVersionsForFirmwareUpdate);
         }
         
         /// <summary>
@@ -819,11 +815,7 @@ namespace QuavaVex.Services.SoftwareUpdate
             _firmwareVersionsNewest = new Dictionary<SimDeviceType, Version>(Enum.GetValues(typeof(SimDeviceType)).Length);
 
             if (!InternetConnectionService.IsConnectedToInternet) return;
-            using (var webclient = new WebClient())
-            {
-                webclient.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
-                DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "NewestFirmwareVersions.txt", _firmwareVersionsNewest);
-            }
+            DownloadAndParseTypeAndVersionFile(DOWNLOAD_URL_BASE + FIRMWARE_URL_BASE + "NewestFirmwareVersions.txt", _firmwareVersionsNewest);
         }
 
         /// <summary>
@@ -874,7 +866,7 @@ namespace QuavaVex.Services.SoftwareUpdate
             using (WebClient webClient = new WebClient())
             {
                 webClient.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
-                string didDownloadStringReturn = null;
+                string fileContent = null;
                 string fileName = "RaceHub V" + CurrentVersion.ToString(3) + " Supported Firmware Versions.txt";
                 string localPathToFile = DownloadFolder + fileName;
                 bool didDownloadFile = false;
@@ -887,7 +879,7 @@ namespace QuavaVex.Services.SoftwareUpdate
                         return;
                     }
                     didDownloadFile = true;
-                    didDownloadStringReturn = File.ReadAllText(localPathToFile);
+                    fileContent = File.ReadAllText(localPathToFile);
                 }
                 catch (Exception)
                 {
@@ -895,16 +887,16 @@ namespace QuavaVex.Services.SoftwareUpdate
 
                     if (!didDownloadFile && File.Exists(localPathToFile))
                     {
-                        didDownloadStringReturn = File.ReadAllText(localPathToFile);
+                        fileContent = File.ReadAllText(localPathToFile);
                     }
                 }
 
-                if (didDownloadStringReturn == null)
+                if (fileContent == null)
                 {
                     return;
                 }
 
-                string[] lines = didDownloadStringReturn.Split('\n');
+                string[] lines = fileContent.Split('\n');
 
                 foreach (string line in lines)
                 {
@@ -925,7 +917,7 @@ namespace QuavaVex.Services.SoftwareUpdate
                             secondParsedVersion = Version.Parse(splittedVersions[1]);
                         }
 
-                        _firmwareVersionsSupported[deviceType] = new MelteNoupportedVersions(firstParsedVersion, secondParsedVersion, deviceType);
+                        _firmwareVersionsSupported[deviceType] = new MelteNoSupportedVersions(firstParsedVersion, secondParsedVersion, deviceType);
                     }
                     catch (Exception e)
                     {
