@@ -44,18 +44,18 @@ namespace QuavaVex.Services.DAO
         {
             var action = new Action(()=>
             {
-                var test = GeneralFunctionsUtilPIC.SetFactoryDefaults((byte)id);
+                var packet = GeneralFunctionsUtilPIC.SetFactoryDefaults((byte)id);
                 // The reboot request is written straight into the built packet, at byte 3 = 1 and
                 // byte 4 = 255. Those indexes must stay in step with the layout that
                 // SetFactoryDefaults returns.
                 if (rebootWheel)
                 {
-                    test[3] = 1;
-                    test[4] = 255;
+                    packet[3] = 1;
+                    packet[4] = 255;
                 }
                 // Reply byte 0 is read as a CommunicationResult. A null or empty reply would throw
                 // here, inside the queued action.
-                var result = (CommunicationResult)DAO.SendDataWithReturn(test)[0];
+                var result = (CommunicationResult)DAO.SendDataWithReturn(packet)[0];
                 if(result != CommunicationResult.Success)
                 {
                     ErrorInformer.AddMessageWithTrace($"Factory Default not set - communication error: {result}", Environment.StackTrace);
@@ -102,7 +102,7 @@ namespace QuavaVex.Services.DAO
             var result = DAO.SendDataWithReturn(buffer, DeviceCollection.General, 0u);
             // Only a reply whose byte 0 is 2 is taken. The descriptor type sits at byte 2. A null
             // reply is skipped without an error message.
-            if (result != null && result[0] == 2)
+            if (result != null && result[0] == (byte)USB_COLLECTION.USB_COLLECTION_GENERAL)
             {
                 _steeringWheel.HidDescriptorType = (SteeringWheelDescriptorType) result[2];
             }
@@ -173,8 +173,8 @@ namespace QuavaVex.Services.DAO
         {
             USB_SET_BUTTON_COMMAND_TYPE command = new USB_SET_BUTTON_COMMAND_TYPE()
             {   UsbCollection = (byte)USB_COLLECTION.USB_COLLECTION_GENERAL, 
-                UsbGroupCommand = 81,
-                UsbButtonCommand = 5 };
+                UsbGroupCommand = (byte)USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_BUTTON,
+                UsbButtonCommand = (byte)BUTON_COMMANDS_ENUM.USB_ROTARY_GET_MODE };
             command.Data.FixedElementField = (byte)rotaryIndex;
             var buffer = command.Serialize(DAO.BufferSize);
             var result = DAO.SendDataWithReturn(buffer, DeviceCollection.General, 0u);
@@ -214,7 +214,7 @@ namespace QuavaVex.Services.DAO
             USB_SET_ROTARY_STATE_TYPE command = new USB_SET_ROTARY_STATE_TYPE()
             {   UsbCollection = (byte)USB_COLLECTION.USB_COLLECTION_GENERAL, 
                 UsbGroupCommand = (byte)USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_BUTTON,
-                UsbButtonCommand = 0,
+                UsbButtonCommand = (byte)BUTON_COMMANDS_ENUM.USB_ROTARY_SET_MODE,
                 RotaryIndex = (byte)rotaryIndex,
                 RotaryMode = (byte) mode
             };
@@ -248,17 +248,17 @@ namespace QuavaVex.Services.DAO
             switch (clutchIndex)
             {
                 case 0:
-                    index = 2;
+                    index = RenroTorSteeringWheel.ClutchAnalogIndexLeft;
                     break;
                 case 1:
-                    index = 5;
+                    index = RenroTorSteeringWheel.ClutchAnalogIndexRight;
                     break;
                 default:
                     return;
             }
             USB_SET_BUTTON_COMMAND_TYPE command = new USB_SET_BUTTON_COMMAND_TYPE()
             {   UsbCollection = (byte)USB_COLLECTION.USB_COLLECTION_GENERAL, 
-                UsbGroupCommand = 81,
+                UsbGroupCommand = (byte)USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_BUTTON,
                 UsbButtonCommand = (byte)USB_BUTTON_COMMAND.USB_BUTTON_COMMAND_ANALOG_CLUTCH_BITEPOINT };
             command.Data.FixedElementField = index;
             var buffer = command.Serialize(DAO.BufferSize);
@@ -286,10 +286,10 @@ namespace QuavaVex.Services.DAO
             switch (clutchIndex)
             {
                 case 0:
-                    index = 2;
+                    index = RenroTorSteeringWheel.ClutchAnalogIndexLeft;
                     break;
                 case 1:
-                    index = 5;
+                    index = RenroTorSteeringWheel.ClutchAnalogIndexRight;
                     break;
                 default:
                     return;
@@ -328,7 +328,7 @@ namespace QuavaVex.Services.DAO
             USB_SET_LED_OVERALL_STATE_TYPE command = new USB_SET_LED_OVERALL_STATE_TYPE()
             {   UsbCollection = (byte)USB_COLLECTION.USB_COLLECTION_GENERAL,
                 UsbGroupCommand = 83,
-                UsbLedCommand = 18,
+                UsbLedCommand = (byte)LED_COMMANDS_ENUM.USB_LED_GET_OVERALL_STATE,
             };
             var buffer = command.Serialize(DAO.BufferSize);
             var result = DAO.SendDataWithReturn(buffer, DeviceCollection.General, 0u);
@@ -379,7 +379,7 @@ namespace QuavaVex.Services.DAO
                 {
                     UsbCollection = (byte) USB_COLLECTION.USB_COLLECTION_GENERAL,
                     UsbGroupCommand = (byte) USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_LED_DYNAMIC,
-                    UsbLedCommand = 0,
+                    UsbLedCommand = (byte) LED_COMMANDS_ENUM.USB_LED_SET_OVERALL_STATE,
                     UsbOverallState = state
                 };
             // The buffer size is fixed at 64 here instead of using DAO.BufferSize.

@@ -655,7 +655,7 @@ namespace QuavaVex.MelteNo.Devices.Wheel
                     {
                         UsbCollection = (byte)USB_COLLECTION_TYPE.USB_COLLECTION_LED,
                         UsbGroupCommand = (byte)USB_LED_GROUP_COMMAND_TYPE.LED_SET_FULL_RAINBOW_SETTINGS,
-                        UsbLedCommand = 1,
+                        UsbLedCommand = (byte)LED_COMMANDS_ENUM.USB_LED_SET_STANDALONE_STATE_SETTINGS,
                         hsvValue = 64,
                         HueStart = 0,
                         HueStop = 10000,
