@@ -45,9 +45,9 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
         {
             var structType = new USB_SET_ROTARY_LEDS_STRUCT_TYPE
             {
-                UsbCollection = 0x02,
-                UsbGroupCommand = 0x52,
-                UsbLedCommand = 0x0D,
+                UsbCollection = (byte)USB_COLLECTION.USB_COLLECTION_GENERAL,
+                UsbGroupCommand = (byte)USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_LED_DYNAMIC,
+                UsbLedCommand = (byte)LED_COMMANDS_ENUM.USB_ROTARY_SWITCH_ALL_LEDS,
                 RotaryIndex = rotaryIndex,
                 Active0 = ((SteeringWheelRotaryLed)_leds[0]).activeColor.ToStruct(),
                 Active1 = ((SteeringWheelRotaryLed)_leds[1]).activeColor.ToStruct(),

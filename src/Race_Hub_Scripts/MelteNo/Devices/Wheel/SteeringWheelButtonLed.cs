@@ -37,8 +37,8 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
             var structType = new USB_SET_PUSH_BUTTON_PRIORITIES_STRUCT_TYPE
             {
                 UsbCollection = (byte)collection,
-                UsbGroupCommand = 0x52,
-                UsbLedCommand = 0x0A,
+                UsbGroupCommand = (byte)USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_LED_DYNAMIC,
+                UsbLedCommand = (byte)LED_COMMANDS_ENUM.USB_LED_SET_PUSH_BUTTON_LED,
                 LedIndex = this.LedIndex,
                 Active = this.activeColor.ToStruct(),
                 Inactive = this.inactiveColor.ToStruct(),

@@ -32,8 +32,8 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
             var structType = new USB_SET_LED_FLAG_PRIORITIES_TYPE
             {
                 UsbCollection = (byte)collection,
-                UsbGroupCommand = 0x52,
-                UsbLedCommand = 0x08,
+                UsbGroupCommand = (byte)USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_LED_DYNAMIC,
+                UsbLedCommand = (byte)LED_COMMANDS_ENUM.USB_LED_FLAG_SET_FLAG_PRIORITIES,
                 LedIndex = this.LedIndex,
                 Inactive = this.inactiveColor.ToStruct(),
                 priority1 = this.priorities[0].ToStruct(),

@@ -44,8 +44,8 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
             var structType = new USB_SET_LED_GROUP_FLAG_TYPE
             {
                 UsbCollection = (byte)collection,
-                UsbGroupCommand = 0x52,
-                UsbLedCommand = 0x06,
+                UsbGroupCommand = (byte)USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_LED_DYNAMIC,
+                UsbLedCommand = (byte)LED_COMMANDS_ENUM.USB_LED_SET_FLAG_GROUP,
                 Flag0 = Convert.ToByte(this.priority.ledControlBits[0]),
                 Flag1 = Convert.ToByte(this.priority.ledControlBits[1]),
                 Flag2 = Convert.ToByte(this.priority.ledControlBits[2]),

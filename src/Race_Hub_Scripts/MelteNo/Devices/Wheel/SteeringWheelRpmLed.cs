@@ -60,8 +60,8 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel {
             return new USB_SET_LED_RPM_TYPE
             {
                 UsbCollection = (byte) collection,
-                UsbGroupCommand = 0x52,
-                UsbLedCommand = 0x04,
+                UsbGroupCommand = (byte) USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_LED_DYNAMIC,
+                UsbLedCommand = (byte) LED_COMMANDS_ENUM.USB_LED_SET_RPM_LED,
                 LedIndex = LedIndex,
                 RpmBlinkLimit = ConverterUtil.ToUshortWithPercent(RpmBlinkLimit, true, true),
                 RpmActiveLimit = ConverterUtil.ToUshortWithPercent(RpmActiveLimit, true, true),
@@ -81,8 +81,8 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel {
             return new USB_SET_LED_RPM_PRIORITIES_TYPE
             {
                 UsbCollection = (byte) collection,
-                UsbGroupCommand = 0x52,
-                UsbLedCommand = 0x05,
+                UsbGroupCommand = (byte) USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_LED_DYNAMIC,
+                UsbLedCommand = (byte) LED_COMMANDS_ENUM.USB_LED_SET_RPM_LED_PRIORITIES,
                 LedIndex = LedIndex,
                 priority1 = priorities[0].ToStruct(),
                 priority2 = priorities[1].ToStruct(), 

@@ -72,8 +72,8 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                         return new USB_SET_LED_RPM_GROUP_TYPE
                         {
                                 UsbCollection = (byte) collection,
-                                UsbGroupCommand = 0x52,
-                                UsbLedCommand = 0x03,
+                                UsbGroupCommand = (byte) USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_LED_DYNAMIC,
+                                UsbLedCommand = (byte) LED_COMMANDS_ENUM.USB_LED_SET_RPM_GROUP,
                                 GroupBlinkRate = blinkRateMs,
                                 Inactive = inactiveColor.ToStruct()
                         };

@@ -47,7 +47,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
             var command = new USB_SET_SWITCH_BUTTON_PRIORIY_STRUCT_TYPE
             {
                 UsbCollection = (byte)collection,
-                UsbGroupCommand = 82,
+                UsbGroupCommand = (byte)USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_LED_DYNAMIC,
                 UsbLedCommand = (byte)LED_COMMANDS_ENUM.USB_SWITCH_BUTTON_LED,
                 LedIndex = this.LedIndex,
                 SwitchIndex = this.SwitchIndex,

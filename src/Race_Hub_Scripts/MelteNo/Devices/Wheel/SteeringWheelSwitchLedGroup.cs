@@ -56,8 +56,8 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
         {
             return new USB_SET_SWITCH_LEDS_STRUCT_TYPE
             {
-                UsbCollection = 0x02,
-                UsbGroupCommand = 0x52,
+                UsbCollection = (byte)USB_COLLECTION.USB_COLLECTION_GENERAL,
+                UsbGroupCommand = (byte)USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_LED_DYNAMIC,
                 UsbLedCommand = (byte)LED_COMMANDS_ENUM.USB_SWITCH_ALL_LEDS,
                 SwitchIndex = switchIndex,
                 Active0 = ((SteeringWheelSwitchLed)_leds[0]).activeColor.ToStruct(),
