@@ -63,16 +63,16 @@ namespace QuavaVex.Services.SteeringWheel
         /// <summary>
         /// Data buffers to send to the firmware. These add up to 18 priorities to determine which LedPriority level to use
         /// </summary>
-        private SteeringWheelSimDataBuffer _simDataBufferRpm = new SteeringWheelSimDataBuffer(10, SteeringWheelLedGroupType.RPM);
-        private SteeringWheelSimDataBuffer _simDataBufferFlag = new SteeringWheelSimDataBuffer(18, SteeringWheelLedGroupType.Flag);
-        private SteeringWheelSimDataBuffer _simDataBufferPush = new SteeringWheelSimDataBuffer(10, SteeringWheelLedGroupType.PushButton);
+        private SteeringWheelSimDataBuffer _simDataBufferRpm = new SteeringWheelSimDataBuffer(SteeringWheelRpmLedGroup.simDataBufferLength, SteeringWheelLedGroupType.RPM);
+        private SteeringWheelSimDataBuffer _simDataBufferFlag = new SteeringWheelSimDataBuffer(SteeringWheelFlagLedGroup.simDataBufferLength, SteeringWheelLedGroupType.Flag);
+        private SteeringWheelSimDataBuffer _simDataBufferPush = new SteeringWheelSimDataBuffer(SteeringWheelButtonLedGroup.simDataBufferLength, SteeringWheelLedGroupType.PushButton);
         
         /// <summary>
         /// 3 priorities per led. Each led can be told via data buffer to 3 priorities. This 2d array says which ILedPriorityHandler (identified by ledIndex x 3) is related to that priority
         /// </summary>
-        private readonly ILedPriorityHandler[,] _existingPrioritiesForFwRpm = new ILedPriorityHandler[(int)RPM_LED_TYPE.RPM_LED_NUMBER_OF_LEDS, 3];
-        private readonly ILedPriorityHandler[,] _existingPrioritiesForFwFlag = new ILedPriorityHandler[(int)FLAG_LED_TYPE.FLAG_LED_NUMBER_OF_LEDS, 3];
-        private readonly ILedPriorityHandler[,] _existingPrioritiesForFwPush = new ILedPriorityHandler[(int)PUSH_BUTTON_LED_TYPE.PUSH_BUTTON_LED_NUMBER_OF_LEDS, 3];
+        private readonly ILedPriorityHandler[,] _existingPrioritiesForFwRpm = new ILedPriorityHandler[(int)RPM_LED_TYPE.RPM_LED_NUMBER_OF_LEDS, SteeringWheelRpmLed.PrioritiesCount];
+        private readonly ILedPriorityHandler[,] _existingPrioritiesForFwFlag = new ILedPriorityHandler[(int)FLAG_LED_TYPE.FLAG_LED_NUMBER_OF_LEDS, SteeringWheelFlagLed.PrioritiesCount];
+        private readonly ILedPriorityHandler[,] _existingPrioritiesForFwPush = new ILedPriorityHandler[(int)PUSH_BUTTON_LED_TYPE.PUSH_BUTTON_LED_NUMBER_OF_LEDS, SteeringWheelButtonLed.PrioritiesCount];
         
         //Resources needed from other services
 
@@ -1143,7 +1143,7 @@ namespace QuavaVex.Services.SteeringWheel
 
 
                     // Blocks with no timeout until a sim starts or a stop request sets the pause event.
-                    _pauseEvent.WaitOne(-1);
+                    _pauseEvent.WaitOne(Timeout.Infinite);
                     if (_stopEvent.WaitOne(0)) return;
                     //Functionally the same as how the service starts up
                     LedControlInitialization(!(GlobalData.SimRunning == Sim_ID.None));
