@@ -128,13 +128,13 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
             // ignored without a message.
             if (simDataObject.GetIdentifierType() ==  typeof(KeyShort))
             {
-                AddSimDataObject((SimDataObject<KeyShort>) (object) simDataObject);
+                AddSimDataObject((SimDataObject<KeyShort>) simDataObject);
                 return;
             }
             
             if (simDataObject.GetIdentifierType() ==  typeof(FIA_Flags))
             {
-                AddSimDataObject((SimDataObject<FIA_Flags>) (object) simDataObject);
+                AddSimDataObject((SimDataObject<FIA_Flags>) simDataObject);
             }
         }
 
@@ -173,13 +173,13 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
             // The handler must have the same identifier type as the sim data, or the cast throws.
             if (simDataObject.GetIdentifierType() ==  typeof(KeyShort))
             {
-                RegisterLedPriorityHandler((SimDataObject<KeyShort>) (object) simDataObject, (ILedPriorityHandler<KeyShort>) (object) handler);
+                RegisterLedPriorityHandler((SimDataObject<KeyShort>) simDataObject, (ILedPriorityHandler<KeyShort>) handler);
                 return;
             }
             
             if (simDataObject.GetIdentifierType() ==  typeof(FIA_Flags))
             {
-                RegisterLedPriorityHandler((SimDataObject<FIA_Flags>) (object) simDataObject, (ILedPriorityHandler<FIA_Flags>) (object) handler);
+                RegisterLedPriorityHandler((SimDataObject<FIA_Flags>) simDataObject, (ILedPriorityHandler<FIA_Flags>) handler);
             }
         }
 
