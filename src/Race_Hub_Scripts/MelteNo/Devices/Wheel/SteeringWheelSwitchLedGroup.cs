@@ -27,13 +27,13 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
             // Starts from a new array, so every slot is empty and gets an LED that carries this
             // group's switch index.
             this._leds = new SteeringWheelSwitchLed[ledCount];
-            for (byte b = 0; b < Leds.Length; b++)
+            for (byte ledIndex = 0; ledIndex < Leds.Length; ledIndex++)
             {
-                if (Leds[b] == null)
+                if (Leds[ledIndex] == null)
                 {
-                    Leds[b] = new SteeringWheelSwitchLed
+                    Leds[ledIndex] = new SteeringWheelSwitchLed
                     {
-                        LedIndex = b,
+                        LedIndex = ledIndex,
                         SwitchIndex = this.switchIndex
                     };
                 }
