@@ -544,15 +544,15 @@ namespace QuavaVex.MelteNo.Devices.Wheel
             var secondAbsoluteEncoderButtons = buttons[14..26];
             var digitalButton1OfAbsoluteEncoder2 = buttons[26];
             var digitalButton2OfAbsoluteEncoder2 = buttons[27];
-            var absoluteEncoerAStateWasChanged = _inputHolder.SetAbsoluteEncoderValues(0, firstAbsoluteEncoderButtons, digitalButton1OfAbsoluteEncoder1, digitalButton2OfAbsoluteEncoder1);
-            var absoluteEncoerBStateWasChanged = 
+            var absoluteEncoderAStateWasChanged = _inputHolder.SetAbsoluteEncoderValues(0, firstAbsoluteEncoderButtons, digitalButton1OfAbsoluteEncoder1, digitalButton2OfAbsoluteEncoder1);
+            var absoluteEncoderBStateWasChanged = 
                 _inputHolder.SetAbsoluteEncoderValues(1, secondAbsoluteEncoderButtons, digitalButton1OfAbsoluteEncoder2, digitalButton2OfAbsoluteEncoder2);
 
             var clutchPaddles = _inputHolder.GetClutchPaddles();
             var paddleClutchLeftWasChanged = clutchPaddles[0].SetButtonPressed(buttons[28]);
             var paddleClutchRightWasChanged = clutchPaddles[1].SetButtonPressed(buttons[29]);
 
-            if (absoluteEncoerAStateWasChanged || absoluteEncoerBStateWasChanged || paddleClutchLeftWasChanged || paddleClutchRightWasChanged)
+            if (absoluteEncoderAStateWasChanged || absoluteEncoderBStateWasChanged || paddleClutchLeftWasChanged || paddleClutchRightWasChanged)
             {
                 OnInputHolderChangedEvent(_inputHolder);
             }
@@ -579,25 +579,25 @@ namespace QuavaVex.MelteNo.Devices.Wheel
             // Bit layout: 0–13 are absolute encoder 2 (12 positions and 2 buttons), 14–20 are
             // switch 0 and 21–27 are switch 1. The low hat nibble goes to switch 1.
             var buttons = gamepadHid.buttons.BitfieldToBooleans();
-            var firstAbsoluteEncoderButtons = buttons[..12];
-            var digitalButton1OfAbsoluteEncoder1 = buttons[12];
-            var digitalButton2OfAbsoluteEncoder1 = buttons[13];
-            var absoluteEncoerAStateWasChanged = _inputHolder.SetAbsoluteEncoderValues(2, firstAbsoluteEncoderButtons, digitalButton1OfAbsoluteEncoder1, digitalButton2OfAbsoluteEncoder1);
+            var thirdAbsoluteEncoderButtons = buttons[..12];
+            var digitalButton1OfAbsoluteEncoder3 = buttons[12];
+            var digitalButton2OfAbsoluteEncoder3 = buttons[13];
+            var absoluteEncoderCStateWasChanged = _inputHolder.SetAbsoluteEncoderValues(2, thirdAbsoluteEncoderButtons, digitalButton1OfAbsoluteEncoder3, digitalButton2OfAbsoluteEncoder3);
 
-            var kinkeSwitchButtons1 = new List<bool>();
-            kinkeSwitchButtons1.AddRange(buttons[14..21]);
+            var kinkySwitchButtons1 = new List<bool>();
+            kinkySwitchButtons1.AddRange(buttons[14..21]);
             var hatSwitchState1 = (HatSwitchInput) (gamepadHid.hats & 0xF);
 
-            var kinkeSwitchButtons2 = new List<bool>();
-            kinkeSwitchButtons2.AddRange(buttons[21..28]);
+            var kinkySwitchButtons2 = new List<bool>();
+            kinkySwitchButtons2.AddRange(buttons[21..28]);
 
-            var switchButtonsOneWasChanged = _inputHolder.SetKinkySwitchValues(0, kinkeSwitchButtons1);
+            var switchButtonsOneWasChanged = _inputHolder.SetKinkySwitchValues(0, kinkySwitchButtons1);
             // The non-short-circuit | makes sure the hat input is stored even when the buttons
             // already changed.
-            var switchButtonsTwoWasChanged = _inputHolder.SetKinkySwitchValues(1, kinkeSwitchButtons2) | _inputHolder.SetKinkySwitchHatSwitchInput(1, hatSwitchState1);
+            var switchButtonsTwoWasChanged = _inputHolder.SetKinkySwitchValues(1, kinkySwitchButtons2) | _inputHolder.SetKinkySwitchHatSwitchInput(1, hatSwitchState1);
 
 
-            if (BoolUtil.IsAnyTrue(switchButtonsOneWasChanged, switchButtonsTwoWasChanged, absoluteEncoerAStateWasChanged))
+            if (BoolUtil.IsAnyTrue(switchButtonsOneWasChanged, switchButtonsTwoWasChanged, absoluteEncoderCStateWasChanged))
             {
                 OnInputHolderChangedEvent(_inputHolder);
             }
