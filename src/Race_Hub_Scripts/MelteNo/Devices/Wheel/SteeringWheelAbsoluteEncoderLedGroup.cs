@@ -29,7 +29,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                 {
                     var rotaryLed = new SteeringWheelRotaryLed
                     {
-                        LedIndex = (byte)ledIndex,
+                        LedIndex = ledIndex,
                     };
                     Leds[ledIndex] = rotaryLed;
                 }

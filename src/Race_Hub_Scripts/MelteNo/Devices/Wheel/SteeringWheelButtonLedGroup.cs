@@ -33,7 +33,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                 {
                     var btnLed = new SteeringWheelButtonLed
                     {
-                        LedIndex = (byte)ledIndex,
+                        LedIndex = ledIndex,
                     };
                     Leds[ledIndex] = btnLed;
                 }

@@ -68,7 +68,7 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
             this.priorityLevel = priorityLevel;
             this.activeValue = activeValue;
             
-            var priorityHandler = new SteeringWheelFlagLedGroupPriority
+            priority = new SteeringWheelFlagLedGroupPriority
             {
                 activeGroupColor = activeColor,
                 groupPriorityOverride = groupPriorityOverride,
@@ -76,8 +76,6 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
                 blinkRateMs = blinkRate,
                 inactiveGroupColor = inactiveGroupColor,
             };
-
-            priority = priorityHandler;
         }
 
         public bool UpdateActiveState(ushort simData)
