@@ -27,13 +27,13 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
             // Starts from a new array, so every slot is empty and gets an LED that carries this
             // group's switch index.
             this._leds = new SteeringWheelSwitchLed[ledCount];
-            for (byte b = 0; b < Leds.Length; b++)
+            for (byte ledIndex = 0; ledIndex < Leds.Length; ledIndex++)
             {
-                if (Leds[b] == null)
+                if (Leds[ledIndex] == null)
                 {
-                    Leds[b] = new SteeringWheelSwitchLed
+                    Leds[ledIndex] = new SteeringWheelSwitchLed
                     {
-                        LedIndex = b,
+                        LedIndex = ledIndex,
                         SwitchIndex = this.switchIndex
                     };
                 }
@@ -56,8 +56,8 @@ namespace Race_Hub_Scripts.MelteNo.Devices.Wheel
         {
             return new USB_SET_SWITCH_LEDS_STRUCT_TYPE
             {
-                UsbCollection = 0x02,
-                UsbGroupCommand = 0x52,
+                UsbCollection = (byte)USB_COLLECTION.USB_COLLECTION_GENERAL,
+                UsbGroupCommand = (byte)USB_GENERAL_GROUP_COMMAND.USB_GENERAL_COMMAND_SET_LED_DYNAMIC,
                 UsbLedCommand = (byte)LED_COMMANDS_ENUM.USB_SWITCH_ALL_LEDS,
                 SwitchIndex = switchIndex,
                 Active0 = ((SteeringWheelSwitchLed)_leds[0]).activeColor.ToStruct(),
